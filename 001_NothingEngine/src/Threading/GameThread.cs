@@ -1,0 +1,6 @@
+using Microsoft.Xna.Framework;
+
+namespace NothingEngine.Threading
+{
+    public delegate void ThreadCodeDelegate(GameTime gameTime);
+}

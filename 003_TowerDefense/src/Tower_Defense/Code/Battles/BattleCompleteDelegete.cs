@@ -1,0 +1,4 @@
+namespace Tower_Defense.Battles
+{
+    public delegate void BattleCompleteDelegete(BattleInformation battleInformation);
+}

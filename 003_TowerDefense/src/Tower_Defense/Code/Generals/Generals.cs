@@ -1,0 +1,10 @@
+namespace Tower_Defense.Generals
+{
+    public enum Generals
+    {
+        Njal,
+        Richard,
+        Rosealia,
+        Misc
+    }
+}

@@ -1,0 +1,6 @@
+using Tower_Defense.User_Interface;
+
+namespace Tower_Defense.Scenes
+{
+    public delegate void DisplayGuideEvent(SaveLoadFilePanel panel);
+}

@@ -1,0 +1,10 @@
+namespace Tower_Defense.Units
+{
+    public enum Stats
+    {
+        Speed,
+        Damage,
+        AttackSpeed,
+        AttackRadius
+    }
+}

@@ -1,0 +1,52 @@
+using System;
+
+using Microsoft.Xna.Framework;
+
+namespace Tower_Defense.Generals.Skills
+{
+    public class DisciplineSkill:Skill
+    {
+        /// <summary>
+        /// The reduction amount.
+        /// </summary>
+        private const int Reduction = 1;
+
+        /// <summary>
+        /// The number of skill levels per bonus attack.
+        /// </summary>
+        private const float Modifier = 3f;
+        
+        public DisciplineSkill()
+            : base("Discipline", 1, "Increases Attack Speed For Paladin Units")
+        {
+
+        }
+
+        public override string GetValueDescription()
+        {
+            // Returns a string representation of how the skill modifies the target stat
+            string temp = this.description + "\nCurrent Level:\n";
+            temp += "+" + GetModifier().ToString() + " Attack(s)\n";
+
+            // If the skill is not maxed out, we include an extra 
+            // line that displays what it will be after its next level
+            if (this.value < Skill.MaxSkill)
+            {
+                temp += "Next Level:\n+" + GetModifier(value + 1).ToString() + " Attack(s)\n";
+            }
+            return temp;
+        }
+
+        public override float GetModifier()
+        {
+            // the number of skill levels above one; subtracting one ensures that at skill level 1 there is no bonus
+            return (int)Math.Floor((value - 1) / Modifier);
+        }
+
+        public override float GetModifier(int value)
+        {
+            // the number of skill levels above one; subtracting one ensures that at skill level 1 there is no bonus
+            return (int)Math.Floor((value - 1) / Modifier);
+        }
+    }
+}
