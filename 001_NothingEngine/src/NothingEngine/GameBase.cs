@@ -17,7 +17,7 @@ namespace NothingEngine
 
         #region Constructors
 
-        public GameBase(string id, Vector3 position, Vector3 velocity)
+        public GameBase(string id, Vector3 position = default(Vector3), Vector3 velocity = default(Vector3))
         {
             this.id = id;
             this.position = position;
@@ -25,6 +25,24 @@ namespace NothingEngine
         }
 
         #endregion Constructors
+
+        #region Services
+        /// <summary>
+        /// The running game.
+        /// </summary>
+        public static NothingGame Game
+        {
+            get { return Component.Game; }
+        }
+
+        /// <summary>
+        /// Gets a service of the running game.
+        /// </summary>
+        public static T GetService<T>()
+        {
+            return Component.GetService<T>();
+        }
+        #endregion Services
 
         #region Methods
         public override string ToString()

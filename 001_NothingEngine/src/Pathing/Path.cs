@@ -155,6 +155,16 @@ namespace NothingEngine.Pathing
 		/// <param name="time">total time traveling on the path</param>
 		/// <param name="point">what index of the path does the GO start the path on</param>
 		/// <returns></returns>
+		public Vector3 GetLocation(float speed, double time)
+		{
+			return GetLocation(speed, time, 1);
+		}
+
+		public float GetAngle()
+		{
+			return GetAngle(1);
+		}
+
 		public Vector3 GetLocation(float speed, double time, int point)
 		{
 			if (this.points.Count > 1)

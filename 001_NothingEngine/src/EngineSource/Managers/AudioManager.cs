@@ -113,6 +113,18 @@ namespace NothingEngine.Managers
         }
 
         /// <summary>
+        /// Constructor that sets up an audio manager with one sound bank and one wave bank.
+        /// </summary>
+        /// <param name="id">Game id</param>
+        /// <param name="audioenginename">Name of the audio engine</param>
+        /// <param name="soundbankname">Name of the sound bank to be added by default.</param>
+        /// <param name="wavebankname">Name of the wave bank to be added by default.</param>
+        public AudioManager(String id, String audioenginename, String soundbankname, String wavebankname)
+            : this(id, audioenginename, new String[] { soundbankname }, new String[] { wavebankname })
+        {
+        }
+
+        /// <summary>
         /// Adds an existing wave bank into the XACT audio engine.
         /// </summary>
         /// <param name="name">Name of a wave bank listed in the XACT project.</param>
@@ -167,7 +179,7 @@ namespace NothingEngine.Managers
         /// <param name="soundbankname">Name of the sound bank containing the cue.</param>
         /// <param name="cuename">Name of the cue you wish to play as a background.</param>
         /// <param name="stopoptions">Setting on how to fade out.</param>
-        public void StartBackground(String soundbankname, String cuename , AudioStopOptions stopoptions)
+        public void StartBackground(String soundbankname, String cuename , AudioStopOptions stopoptions = AudioStopOptions.AsAuthored)
         {
             if (background != null)
             {
@@ -214,7 +226,7 @@ namespace NothingEngine.Managers
         /// <param name="soundbankname">Name of the sound bank containing the cue.</param>
         /// <param name="cuename">Name of the cue you wish to play as a background.</param>
         /// <param name="source">Emmitting source in game.</param>
-        public Cue PlaySound(String soundbankname, String cuename, IGameBase source)
+        public Cue PlaySound(String soundbankname, String cuename, IGameBase source = null)
         {
             Cue tempcue = soundbank[soundbankname].GetCue(cuename);
 

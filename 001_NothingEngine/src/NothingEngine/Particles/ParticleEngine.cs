@@ -237,7 +237,7 @@ namespace NothingEngine.Particles
         /// <param name="id">String ID of this emitter.</param>
         /// <param name="position">Starting position of the particle source.</param>
         /// <param name="velocity">Velocity of the particle source.</param>
-        public BaseEmitter(string id, Vector3 position, Vector3 velocity) : base(id, position, velocity)
+        public BaseEmitter(string id, Vector3 position, Vector3 velocity = default(Vector3)) : base(id, position, velocity)
         {
 
         }

@@ -34,7 +34,7 @@ namespace NothingEngine.Scenes
         /// <param name="velocity">A 3 dimentional vector of type single that describes velocity.  Default value is the Vector3 zero object.</param>
         /// <param name="parentScene">The parent scene.  When NULL the scene is its own parent.</param>
         /// <param name="childObjects">Array of IGameBase objects that start in this scene. Default value is NULL.</param>
-        public Scene(string id, Vector3? position, Vector3? velocity, Scene parentScene, IGameBase[] childObjects)
+        public Scene(string id, Vector3? position, Vector3? velocity, Scene parentScene, IGameBase[] childObjects = null)
             : base(id, new Vector3(0, 0, 0), new Vector3(0, 0, 0))
         {
             if (velocity.HasValue)

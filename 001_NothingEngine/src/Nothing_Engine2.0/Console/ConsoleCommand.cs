@@ -19,6 +19,11 @@ namespace NothingEngine.Console
             return "Cannot Excute From Base Class";
         }
 
+        public static T GetService<T>()
+        {
+            return Component.GetService<T>();
+        }
+
         public IGameBase FindObject(string objectID)
         {
             foreach (Microsoft.Xna.Framework.IGameComponent component in Component.Game.Components )

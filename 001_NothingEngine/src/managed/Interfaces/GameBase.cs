@@ -30,14 +30,24 @@ namespace NothingEngine
         Width,
         Height,
         SourceRectSmallest,
-        SourceRectLargest
+        SourceRectLargest,
+        Horizontal = Width,
+        Vertical = Height,
+        X = Width
     };
 
     public enum ReferencePoint
     {
         TopLeft,      TopCenter,      TopRight,
         MiddleLeft,   Center,         MiddleRight,
-        BottomLeft,   BottomCenter,   BottomRight
+        BottomLeft,   BottomCenter,   BottomRight,
+        LeftTop = TopLeft, TopLeftCorner = TopLeft, Zero = TopLeft,
+        TopMiddle = TopCenter, UpperCenter = TopCenter,
+        CenterLeft = MiddleLeft, LeftMiddle = MiddleLeft,
+        MiddleCenter = Center, AlignCenter = Center,
+        CenterRight = MiddleRight, RightMiddle = MiddleRight, Right = MiddleRight,
+        BottomLeftCorner = BottomLeft,
+        Bottom = BottomCenter, BottomMiddle = BottomCenter
     }
 
     public enum CameraTypes

@@ -1,0 +1,9 @@
+namespace NothingEngine.Managers
+{
+    /// <summary>
+    /// A sky dome kept by the SkyDomeManager.
+    /// </summary>
+    public class SkyDome
+    {
+    }
+}
