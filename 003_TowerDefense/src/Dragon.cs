@@ -16,7 +16,6 @@ using NothingEngine.Pathing;
 
 using Tower_Defense.Battles;
 using Tower_Defense.Objects;
-using Tower_Defense.Towers;
 
 #endregion
 

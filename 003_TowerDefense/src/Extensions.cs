@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 
 using NothingEngine;
-using NothingEngine.Utilities;
 
 #endregion
 

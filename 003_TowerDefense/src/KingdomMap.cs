@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Graphics;
 
 using NothingEngine;
 using NothingEngine.Objects;
-using NothingEngine.Graphics;
 
 using Tower_Defense.DataTypes;
 
@@ -39,13 +38,13 @@ namespace Tower_Defense.Objects
         #region Initialization
 
         public KingdomMap()
-            : this(null, null)
+            : this(null, (string)null)
         {
             // Nothing here.
         }
 
         public KingdomMap(string id)
-            : this(id, null)
+            : this(id, (string)null)
         {
             // Nothing here.
         }

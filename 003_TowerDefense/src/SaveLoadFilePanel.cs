@@ -5,12 +5,12 @@ using System.Linq;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 
 using NothingEngine;
 using NothingEngine.User_Interface;
 using NothingEngine.Managers;
 using NothingEngine.Objects;
-using NothingEngine.Serializers;
 
 using Tower_Defense.State_Machine;
 
@@ -91,6 +91,22 @@ namespace Tower_Defense.User_Interface
         #endregion
         
         #region Initialization
+        /// <summary>
+        /// A panel showing a saved game's details, or "No Data" when info is null.
+        /// </summary>
+        public SaveLoadFilePanel(string id, Vector3 position, SaveFileInfo info)
+            : base(id, position, new Sprite2D[] {
+                new Sprite2D(id + "inactiveImage", position, 0, backgroundImageAsset, ReferencePoint.TopLeft, Color.LightGray),
+                new Sprite2D(id + "activeImage", position, 0, backgroundImageAsset, ReferencePoint.TopLeft, Color.White),
+                new Sprite2D(id + "selectedImage", position, 0, backgroundImageAsset, ReferencePoint.TopLeft, Color.LightYellow) },
+                Buttons.A, Keys.Enter)
+        {
+            labelFont = Component.GetService<FontManager>()["PescaderoBold"];
+            textFont = Component.GetService<FontManager>()["Pescadero"];
+            StartingX = HorizontalPadding + (int)labelFont.MeasureString("Time Played:").X;
+            FileInfo = info;
+        }
+
         void UpdateDisplay()
         {
             

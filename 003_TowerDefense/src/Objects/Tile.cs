@@ -4,7 +4,6 @@ using NothingEngine.Objects;
 using Tower_Defense.Generals;
 using Tower_Defense.State_Machine;
 using Tower_Defense.Units;
-using Tower_Defense.Interfaces;
 using Tower_Defense.DataTypes;
 
 namespace Tower_Defense.Objects

@@ -6,16 +6,13 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using NothingEngine;
 using NothingEngine.Managers;
-using NothingEngine.ObjectContainers;
 using NothingEngine.Objects;
 using NothingEngine.Pathing;
 using NothingEngine.Scenes;
 using NothingEngine.User_Interface;
 using Tower_Defense.DataTypes;
-using Tower_Defense.Modifiers;
 using Tower_Defense.Objects;
 using Tower_Defense.State_Machine;
-using Tower_Defense.Towers;
 using Tower_Defense.User_Interface;
 
 namespace Tower_Defense.Scenes

@@ -1,6 +1,6 @@
 namespace Tower_Defense
 {
-#if WINDOWS || XBOX
+#if WINDOWS || XBOX || LINUX
     static class Program
     {
         /// <summary>

@@ -83,8 +83,16 @@ namespace Tower_Defense.Scenes
         public void CreateVideo()
         {
 
-            logoVideo = Game.Content.Load<Microsoft.Xna.Framework.Media.Video>(logoVideoAsset);
-            player = new VideoPlayer();
+            try
+            {
+                logoVideo = Game.Content.Load<Microsoft.Xna.Framework.Media.Video>(logoVideoAsset);
+                player = new VideoPlayer();
+            }
+            catch (System.Exception)
+            {
+                // no video on this platform: the scene hands on to Splash as when the video ends
+                player = null;
+            }
         }
         #endregion
 
@@ -189,7 +197,7 @@ namespace Tower_Defense.Scenes
 
             //if the player presses escape or the back button skip the logo screen
             if (inputHelper.AllPlayerCheckMultipleButtonStates(acceptButtons, ButtonState.Pressed) ||
-                inputHelper.CheckKeyboardState(Keys.Escape, KeyState.Pressed))
+                inputHelper.CheckKeyboardState(Keys.Escape, KeyState.Down))
             {
                 //if the player has started then clear the video
                 ClearVideo();
@@ -200,7 +208,7 @@ namespace Tower_Defense.Scenes
 
             }
 
-            if (hasStarted)
+            if (hasStarted || player == null)
             {
                 if (gameTime.TotalGameTime.TotalMilliseconds > endTime)
                 {

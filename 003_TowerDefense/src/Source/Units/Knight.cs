@@ -7,7 +7,6 @@ using NothingEngine.Objects;
 using Tower_Defense.Battles;
 using Tower_Defense.Generals;
 using Tower_Defense.Objects;
-using Tower_Defense.Skills;
 using Tower_Defense.State_Machine;
 using Microsoft.Xna.Framework.Audio;
 

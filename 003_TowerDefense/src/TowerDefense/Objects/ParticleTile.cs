@@ -3,9 +3,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using NothingEngine;
 using NothingEngine.Objects;
-using NothingEngine.TMX;
 using NothingEngine.User_Interface;
-using Tower_Defense.CustomParticleSystem;
 using Tower_Defense.DataTypes;
 using NothingEngine.Managers;
 

@@ -24,11 +24,12 @@ using System.Xml.Serialization;
 using Microsoft.Xna.Framework.Storage;
 using System.IO;
 using System.Reflection;
+using System.Collections;
 
 
 namespace Tower_Defense.State_Machine
 {
-    class StateMachine : DrawableGameBaseComponent
+    public class StateMachine : DrawableGameBaseComponent
     {
         #region Enumerations
 
@@ -1452,7 +1453,7 @@ namespace Tower_Defense.State_Machine
                 spriteBatch.Begin(
                     SpriteSortMode.Deferred,
                     BlendState.NonPremultiplied);
-                spriteBatch.Draw(this.blackTexture, new Vector2(0, 0), new Color(255, 255, 255, (byte)alphaValue));
+                spriteBatch.Draw(this.blackTexture, new Vector2(0, 0), new Color(255, 255, 255, (int)alphaValue));
 
                 spriteBatch.End();
             }

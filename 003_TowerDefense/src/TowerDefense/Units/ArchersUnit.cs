@@ -5,7 +5,6 @@ using Tower_Defense.Objects;
 using NothingEngine.Pathing;
 using Microsoft.Xna.Framework;
 using Tower_Defense.Battles;
-using Tower_Defense.Populations;
 using NothingEngine;
 using Microsoft.Xna.Framework.Graphics;
 using Tower_Defense.DataTypes;

@@ -4,23 +4,15 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using NothingEngine;
-using NothingEngine.Actions;
-using NothingEngine.Controllers;
-using NothingEngine.Cursors;
-using NothingEngine.Listeners;
 using NothingEngine.Managers;
 using NothingEngine.Objects;
 using NothingEngine.Pathing;
 using NothingEngine.Scenes;
-using NothingEngine.Utilities;
-using NothingEngine.UI_Elements.Controls;
-using NothingEngine.UI_Elements.Dialogs;
 
 using Tower_Defense.State_Machine;
 using Tower_Defense.Objects;
 using Tower_Defense.Units;
 using Tower_Defense.Generals;
-using NothingEngine.Graphics.Particle_System;
 
 namespace Tower_Defense.Scenes
 {

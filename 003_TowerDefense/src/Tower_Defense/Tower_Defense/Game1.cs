@@ -11,15 +11,11 @@ using NothingEngine.Objects;
 using NothingEngine.Managers;
 using NothingEngine.Scripting;
 using NothingEngine.Scenes;
-using NothingEngine.Scenes.Transitions;
-using NothingEngine.Maths;
 using NothingEngine.Console;
 using NothingEngine.User_Interface;
 using NothingEngine.Threading;
 using Tower_Defense.Battles;
 using Tower_Defense.Console.Commands;
-using Tower_Defense.State_Machine.Transitions;
-using Tower_Defense.Windows;
 using Tower_Defense.State_Machine;
 using Tower_Defense.Objects;
 

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using NothingEngine;
 using NothingEngine.Objects;
-using Tower_Defense.Towers;
 
 namespace Tower_Defense.Unlockables
 {

@@ -3,11 +3,9 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using NothingEngine;
-using NothingEngine.Actions;
 using NothingEngine.Managers;
 using NothingEngine.Objects;
 using NothingEngine.Scenes;
-using NothingEngine.Particle_Engine.Emitters;
 using Tower_Defense.Battles;
 using Tower_Defense.Objects;
 

@@ -10,6 +10,7 @@ using NothingEngine.Scenes;
 using Tower_Defense.Battles;
 using Tower_Defense.Scenes;
 using Tower_Defense.Units;
+using Path = NothingEngine.Pathing.Path;
 
 namespace Tower_Defense.Unlockables
 {

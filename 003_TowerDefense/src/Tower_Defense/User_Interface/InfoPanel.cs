@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Tower_Defense.Objects;
-using Tower_Defense.Managers;
 using Tower_Defense.DataTypes;
 using Tower_Defense.State_Machine;
 using NothingEngine;
@@ -176,7 +175,7 @@ namespace Tower_Defense.User_Interface
 			missionCompleteLabelsRectangle = new Rectangle(0, 0, Size.X / 2, 0);
 			foreach (string battle in Location.BattleIDs)
 			{
-				if ((bool)scriptManager["BattleUnlocked"].Execute(battle).Data)
+				if ((bool)((ScriptData)scriptManager["BattleUnlocked"].Execute(battle)).Data)
 				{
 					string missionName = Helpers.WrapText(battleList.Battles[battle].BattleData.MissionName + ":",
 						textFont, new Rectangle(0, 0, Size.X / 2, Size.Y));

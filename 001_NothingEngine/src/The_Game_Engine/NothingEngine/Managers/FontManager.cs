@@ -19,7 +19,7 @@ namespace NothingEngine.Managers
             this.fonts = new Dictionary<string, SpriteFont>();
 
             //load every font found in the content fonts folder
-            System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(Component.Game.Content.RootDirectory + @"\Fonts\");
+            System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(System.IO.Path.Combine(AppContext.BaseDirectory, Component.Game.Content.RootDirectory, "Fonts"));
             if (dir.Exists)
             {
                 System.IO.FileInfo[] fonts = dir.GetFiles("*.xnb");
@@ -37,7 +37,7 @@ namespace NothingEngine.Managers
 
         public void AddFont(string fontAsset)
         {
-            string key = fontAsset.Substring(fontAsset.LastIndexOf('\\') + 1);
+            string key = fontAsset.Substring(fontAsset.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
             fonts.Add(key, Game.Content.Load<SpriteFont>(fontAsset));
             //Default Character must be set or the font is not truly loaded.
             if (fonts[key].DefaultCharacter == null)

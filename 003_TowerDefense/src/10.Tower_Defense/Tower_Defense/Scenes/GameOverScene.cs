@@ -11,7 +11,6 @@ using NothingEngine;
 using NothingEngine.Interfaces;
 using NothingEngine.Managers;
 using NothingEngine.Objects;
-using NothingEngine.Objects.Particles;
 
 namespace Tower_Defense.Scenes
 {

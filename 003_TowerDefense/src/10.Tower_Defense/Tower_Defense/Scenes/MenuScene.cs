@@ -9,15 +9,10 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using NothingEngine;
-using NothingEngine.Particle_Engine;
-using NothingEngine.UserInterface;
 using NothingEngine.Objects;
-using NothingEngine.Objects.Particles;
 using NothingEngine.Interfaces;
 using NothingEngine.Scenes;
-using NothingEngine.Profiling;
 using NothingEngine.Managers;
-using NothingEngine.Tile_Engine;
 using Tower_Defense.State_Machine;
 using NothingEngine.User_Interface;
 

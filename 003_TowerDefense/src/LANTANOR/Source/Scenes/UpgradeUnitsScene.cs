@@ -15,6 +15,7 @@ using Tower_Defense.Objects;
 using Tower_Defense.User_Interface;
 using Tower_Defense.State_Machine;
 using Tower_Defense.Generals;
+using MessageBox = NothingEngine.User_Interface.MessageBox;
 
 namespace Tower_Defense.Scenes
 {

@@ -15,6 +15,7 @@ using NothingEngine.Managers;
 using NothingEngine.Particles;
 
 using Tower_Defense.State_Machine;
+using MessageBox = NothingEngine.User_Interface.MessageBox;
 
 namespace Tower_Defense.Scenes
 {

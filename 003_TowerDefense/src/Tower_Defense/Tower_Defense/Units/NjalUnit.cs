@@ -1,11 +1,8 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Tower_Defense.Busts;
 using NothingEngine;
 using NothingEngine.Managers;
-using NothingEngine.Xml;
-using NothingEngine.Scene_Graph;
 using NothingEngine.User_Interface;
 using NothingEngine.Objects;
 using Tower_Defense.Objects;

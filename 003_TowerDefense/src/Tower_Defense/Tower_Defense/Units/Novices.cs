@@ -6,15 +6,12 @@ using NothingEngine;
 using NothingEngine.Objects;
 using NothingEngine.Pathing;
 using NothingEngine.Managers;
-using NothingEngine.Animations;
-using NothingEngine.Shaders;
 using NothingEngine.Particles;
 using NothingEngine.Particles.Objects;
 using Tower_Defense.Battles;
 using Tower_Defense.Objects;
 using Tower_Defense.Generals;
 using Tower_Defense.State_Machine;
-using Tower_Defense.Effects.Grid;
 
 namespace Tower_Defense.Units
 {

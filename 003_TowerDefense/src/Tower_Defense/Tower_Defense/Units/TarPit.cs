@@ -13,6 +13,7 @@ using Tower_Defense.Generals;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using System.IO;
+using Path = NothingEngine.Pathing.Path;
 
 namespace Tower_Defense.Units
 {

@@ -9,6 +9,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
+using MessageBox = NothingEngine.User_Interface.MessageBox;
 
 namespace Tower_Defense.User_Interface
 {

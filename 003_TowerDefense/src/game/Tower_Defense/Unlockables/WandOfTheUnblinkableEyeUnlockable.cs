@@ -6,8 +6,6 @@ using NothingEngine.Managers;
 using NothingEngine.Objects;
 using Tower_Defense.Battles;
 using Tower_Defense.Objects;
-using Tower_Defense.Managers;
-using Tower_Defense.Effects;
 
 namespace Tower_Defense.Unlockables
 {

@@ -1,5 +1,4 @@
 using NothingEngine;
-using NothingEngine.Input;
 using NothingEngine.Objects;
 using NothingEngine.Particles;
 using NothingEngine.Effects;

@@ -9,28 +9,24 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
-using NUnit.Framework;
 using NothingEngine;
 using NothingEngine.Objects;
 using NothingEngine.Scenes;
 using NothingEngine.Managers;
 using Tower_Defense.State_Machine;
 using Tower_Defense.Battles;
-using Tower_Defense.Managers;
 using Tower_Defense.Generals;
 using Tower_Defense.Units;
-using Tower_Defense.Spells;
 using NothingEngine.User_Interface;
 using Tower_Defense.Unlockables;
-using NothingEngine.TextureManagement;
 using Microsoft.Xna.Framework.Media;
 using NothingEngine.Scripting;
 using Tower_Defense.DataTypes;
 using NothingEngine.Lightning;
 using Tower_Defense.User_Interface;
 using NothingEngine.Particles;
-using Tower_Defense.Utils;
 using Tower_Defense.Objects;
+using MessageBox = NothingEngine.User_Interface.MessageBox;
 #endregion
 
 namespace Tower_Defense.Scenes
@@ -1087,20 +1083,6 @@ namespace Tower_Defense.Scenes
             stateMachine.PlacingUnitCancelled -= unitCancelledEvent;
             Component.GetService<ParticleEngine>().ClearEmitters();
             base.Dispose();
-        }
-
-        [TestFixture]
-        public class GameSceneTest
-        {
-            [SetUp]
-            public void Initialize()
-            {
-            }
-
-            [TearDown]
-            public void Dispose()
-            {
-            }
         }
     }
 }

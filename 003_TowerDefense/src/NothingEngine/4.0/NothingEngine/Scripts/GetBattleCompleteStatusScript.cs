@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using NothingEngine.Scripting;
 using Tower_Defense.State_Machine;
+using NothingEngine;
 
 namespace Tower_Defense.Scripting.Scripts
 {

@@ -1,5 +1,6 @@
 using NothingEngine.Scripting;
 using Tower_Defense.State_Machine;
+using NothingEngine;
 
 namespace Tower_Defense.Scripting.Scripts
 {

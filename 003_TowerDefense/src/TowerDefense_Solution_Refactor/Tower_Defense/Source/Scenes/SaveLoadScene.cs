@@ -19,9 +19,8 @@ using Tower_Defense.User_Interface;
 using NothingEngine.User_Interface;
 using NothingEngine.Managers;
 using System.IO;
-using Tower_Defense._3D_Objects;
-using Tower_Defense.Dungeons;
 using NothingEngine.Threading;
+using MessageBox = NothingEngine.User_Interface.MessageBox;
 #endregion
 
 namespace Tower_Defense.Scenes

@@ -3,7 +3,6 @@ using Tower_Defense;
 using NothingEngine;
 using NothingEngine.Console;
 using NothingEngine.Scripting;
-using Tower_Defense.Script_Commands;
 using Tower_Defense.State_Machine;
 using Tower_Defense.Battles;
 using Tower_Defense.Generals;

@@ -2,12 +2,9 @@ using System;
 using NothingEngine;
 using Tower_Defense.Scenes;
 using Tower_Defense.Units;
-using Tower_Defense.Buildings;
-using Tower_Defense.Weapons;
 using NothingEngine.Scenes;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Tower_Defense.Libraries.Presenters;
 
 namespace Tower_Defense.Unlockables
 {

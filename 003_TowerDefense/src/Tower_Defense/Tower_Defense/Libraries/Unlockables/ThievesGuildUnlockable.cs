@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Tower_Defense.Scenes;
 using Tower_Defense.Units;
-using Tower_Defense.Map;
 using Tower_Defense.Battles;
 using System.Diagnostics;
 

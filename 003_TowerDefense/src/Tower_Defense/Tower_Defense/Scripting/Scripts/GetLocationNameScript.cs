@@ -2,7 +2,6 @@ using NothingEngine.Scripting;
 using NothingEngine;
 using Tower_Defense.State_Machine;
 using Tower_Defense.User_Interface;
-using Tower_Defense.User_Interface.Battle_Signs;
 using Tower_Defense.Objects;
 
 namespace Tower_Defense.Scripting.Scripts

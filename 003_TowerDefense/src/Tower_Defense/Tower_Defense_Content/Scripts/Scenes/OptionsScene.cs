@@ -13,13 +13,10 @@ using NothingEngine.User_Interface;
 using Tower_Defense.Objects;
 using Tower_Defense.User_Interface;
 using Tower_Defense.Generals;
-using Tower_Defense.Managers;
 using Tower_Defense.Units;
 using Tower_Defense.Scenes;
 using Tower_Defense.State_Machine;
 using Tower_Defense.Unlockables;
-using Tower_Defense.Players;
-using Tower_Defense.Resources;
 using Point = Microsoft.Xna.Framework.Point;
 
 namespace Tower_Defense.Scenes

@@ -10,7 +10,6 @@ using NothingEngine;
 using NothingEngine.Interfaces;
 using NothingEngine.Managers;
 using NothingEngine.Objects;
-using NothingEngine.Collections;
 using NothingEngine.Scenes;
 
 using Tower_Defense.Objects;

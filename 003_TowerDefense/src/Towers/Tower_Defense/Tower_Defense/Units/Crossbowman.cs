@@ -50,7 +50,7 @@ namespace Tower_Defense.Units
             BaseSpeed = 3;
             unlocked = false;
             StandingAnimationName = "Attacking";
-            animation[Crossbowman.AttackAnimationName].millisecondsPerFrame = 20;
+            animation[this.AttackAnimationName].millisecondsPerFrame = 20;
             this.general = general;
         }
 
@@ -69,7 +69,7 @@ namespace Tower_Defense.Units
             if (bolt == null)
             {
                 this.RunAttackAnimation();
-                Component.GetService<AudioManager>().PlaySound(arrowsSoundBank, arrowFireCueName, unitAnimation, out fireCue);
+                Component.GetService<AudioManager>().PlaySound(arrowsSoundBank, arrowFireCueName, unitAnimation, ref fireCue);
                 bolt = new Bolt(this.unitAnimation.Position + new Vector3(0, (-(unitAnimation.DestinationRect.Height) * .66f), 0), target, new EventHandler(Attarget), new EventHandler(CancelBolt), this.DamageType, unitAnimation.Scale);
             }
             return 0;
@@ -83,7 +83,7 @@ namespace Tower_Defense.Units
         public void Attarget(Object sender, EventArgs e)
         {
             bolt = null;
-            Component.GetService<AudioManager>().PlaySound(arrowsSoundBank, arrowImpactCueName, unitAnimation, out impactCue);
+            Component.GetService<AudioManager>().PlaySound(arrowsSoundBank, arrowImpactCueName, unitAnimation, ref impactCue);
         }
 
         public override void Update(GameTime gameTime)

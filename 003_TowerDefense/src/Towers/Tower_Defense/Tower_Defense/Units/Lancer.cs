@@ -46,17 +46,17 @@ namespace Tower_Defense.Units
             BaseDamageType = new DamageType(new string[] { "shock" }, 3);
             BaseSpeed = 3;
             unlocked = false;
-            animation[Lancer.AttackAnimationName].millisecondsPerFrame = 20;
+            animation[this.AttackAnimationName].millisecondsPerFrame = 20;
 
             #region Origin Inits
             flippedAttackingOrigin = new Vector2(162, 159);
-            if (animation[Lancer.AttackAnimationName].origin != null)
+            if (animation[this.AttackAnimationName].origin != null)
             {
-                nonflippedAttackingOrigin = animation[Lancer.AttackAnimationName].origin.Value;
+                nonflippedAttackingOrigin = animation[this.AttackAnimationName].origin.Value;
             }
             else
             {
-                nonflippedAttackingOrigin = Sprite2D.GetOrigin(animation[Lancer.AttackAnimationName].referencePoint, animation[Lancer.AttackAnimationName].cells[0]);
+                nonflippedAttackingOrigin = Sprite2D.GetOrigin(animation[this.AttackAnimationName].referencePoint, animation[this.AttackAnimationName].cells[0]);
             }
             StandingAnimationName = "Attacking";
             StandingOrigin = flippedAttackingOrigin;
@@ -77,12 +77,12 @@ namespace Tower_Defense.Units
             if (divinelanceunlocked)
             {
                 RunAttackAnimation();
-                Component.GetService<AudioManager>().PlaySound(swordsSoundBank, swordCueName, unitAnimation, out attackCue);
+                Component.GetService<AudioManager>().PlaySound(swordsSoundBank, swordCueName, unitAnimation, ref attackCue);
                 return target.Damage(modifiedDamage, 1f, Component.GetService<StateMachine>().Player.Richard.Skills["Duty"]);
             }
             else
             {
-                Component.GetService<AudioManager>().PlaySound(swordsSoundBank, swordCueName, unitAnimation, out attackCue);
+                Component.GetService<AudioManager>().PlaySound(swordsSoundBank, swordCueName, unitAnimation, ref attackCue);
                 return base.Attack(target, Component.GetService<StateMachine>().Player.Richard.Skills["Duty"]);
             }
         }

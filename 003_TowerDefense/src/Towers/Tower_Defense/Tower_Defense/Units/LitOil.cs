@@ -114,7 +114,7 @@ namespace Tower_Defense.Units
                 MathHelper.PiOver4 / 2,
                 Vector3.Down);
 
-            Component.GetService<AudioManager>().PlaySound(trapsSoundBank, fireCueName, unitAnimation, out fireCue);
+            Component.GetService<AudioManager>().PlaySound(trapsSoundBank, fireCueName, unitAnimation, ref fireCue);
         }
 
         public override Point GridLocation

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 
 using NothingEngine;
 using NothingEngine.Console;
-using NothingEngine.Debug;
 using NothingEngine.Scenes;
 using NothingEngine.Scripting;
 

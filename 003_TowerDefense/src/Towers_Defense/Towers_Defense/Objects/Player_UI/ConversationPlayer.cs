@@ -151,7 +151,7 @@ namespace Tower_Defense.Objects
         private int lastResponseLevel;
 
 
-        public ConversationPlayer(string id, TowerDefenseConversationNode conversationNode, string fontName, string startingConversationID, int lastResponseLevel)
+        public ConversationPlayer(string id, TowerDefenseConversationNode conversationNode, string fontName, string startingConversationID = null, int lastResponseLevel = 0)
             : base(id)
         {
             conversation = conversationNode;
@@ -178,7 +178,7 @@ namespace Tower_Defense.Objects
             }
         }
 
-        public ConversationPlayer(string id, List<TowerDefenseConversationNode> conversationQueue, string fontName, string startingConversationID, int lastResponseLevel)
+        public ConversationPlayer(string id, List<TowerDefenseConversationNode> conversationQueue, string fontName, string startingConversationID, int lastResponseLevel = 0)
             : base(id)
         {
             conversation = conversationQueue.Find(p => p.ConversationID == startingConversationID);
@@ -236,7 +236,7 @@ namespace Tower_Defense.Objects
             {
                 if (n.Prefunction)
                 {
-                    if (scriptManager[n.PrefunctionName].Execute(n.PrefunctionParams).Data.ToString() == n.PreResultCondition)
+                    if (((ScriptData)scriptManager[n.PrefunctionName].Execute(n.PrefunctionParams)).Data.ToString() == n.PreResultCondition)
                     {
                         responses.Add(n);
                     }
@@ -463,7 +463,7 @@ namespace Tower_Defense.Objects
                 {
                     string[] substr = part.Substring(0, part.IndexOf('}')).Split(';');
 
-                    string s = scriptManager[substr[0]].Execute(substr[1]).Data.ToString();
+                    string s = ((ScriptData)scriptManager[substr[0]].Execute(substr[1])).Data.ToString();
                     parts[i] = part.Replace(part.Substring(0, part.IndexOf('}') + 1), s);
                 }
                 result += parts[i];
@@ -780,7 +780,7 @@ namespace Tower_Defense.Objects
                     TowerDefenseConversationNode child = node.children[0] as TowerDefenseConversationNode;
                     if (child.Prefunction)
                     {
-                        if (scriptManager[child.PrefunctionName].Execute(child.PrefunctionParams).Data.ToString() == child.PreResultCondition)
+                        if (((ScriptData)scriptManager[child.PrefunctionName].Execute(child.PrefunctionParams)).Data.ToString() == child.PreResultCondition)
                         {
                             conversationQueue.Add(child);
                         }

@@ -2,22 +2,16 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using NothingEngine.Managers;
-using r = Tower_Defense.Resources.TowerDefenseResources;
-using NothingEngine.Resources;
 using NothingEngine;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using NothingEngine.Objects;
-using NothingEngine.User_Interface.Input;
 using Microsoft.Xna.Framework.GamerServices;
 using Tower_Defense.State_Machine;
-using NothingEngine.Objects.Particles;
-using NothingEngine.Objects.Particles.Emitter.Os;
 using Tower_Defense.Battles;
 using Tower_Defense.User_Interface;
 using NothingEngine.User_Interface;
 using NothingEngine.Scenes;
-using NothingEngine.Scenes.User_Interface;
 using NothingEngine.Interfaces;
 
 namespace Tower_Defense.Scenes

@@ -3,15 +3,11 @@ using Tower_Defense.Units;
 using NothingEngine.User_Interface;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using r = Tower_Defense.Resources.TowerDefenseResources;
 using NothingEngine;
 using NothingEngine.Objects;
 using NothingEngine.Managers;
 using Microsoft.Xna.Framework.Input;
 using Tower_Defense.State_Machine;
-using NothingEngine.Objects.Particles;
-using NothingEngine.Objects.Particles.Emitter.Os.Fountain;
-using NothingEngine.Curves;
 
 namespace Tower_Defense.User_Interface
 {

@@ -1,5 +1,4 @@
 using System;
-using r = Tower_Defense.Resources.TowerDefenseResources;
 
 namespace Tower_Defense.Generals.Skills
 {

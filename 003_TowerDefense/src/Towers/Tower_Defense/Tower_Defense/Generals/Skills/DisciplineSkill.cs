@@ -30,7 +30,7 @@ namespace Tower_Defense.Generals.Skills
 
             // If the skill is not maxed out, we include an extra 
             // line that displays what it will be after its next level
-            if (this.value < Skill.MaxSkill)
+            if (this.value < this.MaxSkill)
             {
                 temp += "Next Level:\n+" + GetModifier(value + 1).ToString() + " Attack(s)\n";
             }

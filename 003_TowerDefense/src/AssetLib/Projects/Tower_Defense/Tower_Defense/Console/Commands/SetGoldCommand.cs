@@ -1,9 +1,7 @@
 using System;
 using NothingEngine.Console;
-using r = Tower_Defense.Resources.TowerDefenseResources;
 using NothingEngine.Scripting;
 using NothingEngine;
-using NothingEngine.State_Machine;
 
 namespace Tower_Defense.Console.Commands
 {

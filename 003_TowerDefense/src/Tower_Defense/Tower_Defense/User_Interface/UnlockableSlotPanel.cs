@@ -1,0 +1,66 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using NothingEngine;
+using NothingEngine.Objects;
+using NothingEngine.User_Interface;
+using Tower_Defense.Unlockables;
+
+namespace Tower_Defense.User_Interface
+{
+    /// <summary>
+    /// A button showing the unlockable held in one of a general's slots (or offered for one).
+    /// </summary>
+    public class UnlockableSlotPanel : Button
+    {
+        #region Fields
+        private const string SlotAsset = "User Interface\\UnitBorder";
+        private int slotNumber;
+        private Unlockable unlockable;
+        #endregion Fields
+
+        #region Constructors
+        public UnlockableSlotPanel(string id, Vector3 position, int slotNumber, Unlockable unlockable, Buttons clickButton, Keys clickKey)
+            : base(id, position, SlotAsset, SlotAsset, SlotAsset, clickButton, clickKey)
+        {
+            this.slotNumber = slotNumber;
+            Unlockable = unlockable;
+        }
+        #endregion Constructors
+
+        #region Properties
+        /// <summary>
+        /// The slot's number, from 1; 0 for an unlockable offered for any slot.
+        /// </summary>
+        public int SlotNumber
+        {
+            get { return slotNumber; }
+        }
+
+        /// <summary>
+        /// The unlockable shown, or null for an empty slot.
+        /// </summary>
+        public Unlockable Unlockable
+        {
+            get { return unlockable; }
+            set { unlockable = value; }
+        }
+        #endregion Properties
+
+        #region Methods
+        /// <summary>
+        /// Draws the slot and the unlockable's icon in its middle.
+        /// </summary>
+        public override void Draw(GameTime gameTime)
+        {
+            base.Draw(gameTime);
+            if (unlockable != null)
+            {
+                Sprite2D icon = unlockable.Icon;
+                icon.ReferencePoint = ReferencePoint.Center;
+                icon.Position = Position + new Vector3(ActiveImage.Size.X / 2, ActiveImage.Size.Y / 2, 0.01f);
+                icon.Draw(gameTime);
+            }
+        }
+        #endregion Methods
+    }
+}
