@@ -104,7 +104,7 @@ namespace Tower_Defense.Units
             tarpitMiddle.ZOffset = tarpitFront.ZOffset;
             tarpitMiddleRear.ZOffset = tarpitFront.ZOffset;
             tarpitRear.ZOffset = tarpitFront.ZOffset;
-            currentGrid.GetPoint(gridLocation.X, gridLocation.Y, ReferencePoint.Bottom, out basePosition);
+            currentGrid.GetPoint(gridLocation.X, gridLocation.Y, ReferencePoint.Bottom, ref basePosition);
             Position = basePosition;
             AnimationPosition = position;
             SetSize();
@@ -119,7 +119,7 @@ namespace Tower_Defense.Units
             set
             {
                 gridLocation = value;
-                currentGrid.GetPoint(gridLocation.X, gridLocation.Y, ReferencePoint.Bottom, out position);
+                currentGrid.GetPoint(gridLocation.X, gridLocation.Y, ReferencePoint.Bottom, ref position);
                 unitAnimation.Position = position;
                 SetSize();
             }
