@@ -57,11 +57,11 @@ namespace NothingEngine.Lightning
         {
             if (translateFromScreenCoords)
             {
-                startPoint.X = -20 + (startPoint.X / (Game.GraphicsDevice.Viewport.Width)) * 40;
-                startPoint.Y = 20 - (startPoint.Y / (Game.GraphicsDevice.Viewport.Height)) * 40;
+                startPoint.X = (startPoint.X - Game.GraphicsDevice.Viewport.Width / 2f) / 20;
+                startPoint.Y = (Game.GraphicsDevice.Viewport.Height / 2f - startPoint.Y) / 20;
 
-                endPoint.X = -20 + (endPoint.X / (Game.GraphicsDevice.Viewport.Width)) * 40;
-                endPoint.Y = 20 - (endPoint.Y / (Game.GraphicsDevice.Viewport.Height)) * 40;
+                endPoint.X = (endPoint.X - Game.GraphicsDevice.Viewport.Width / 2f) / 20;
+                endPoint.Y = (Game.GraphicsDevice.Viewport.Height / 2f - endPoint.Y) / 20;
 
             }
             LightningBolt bolt = new LightningBolt(startPoint, endPoint, descriptor, lightningDrawEffect, postProcessGlowEffect);
