@@ -80,7 +80,7 @@ namespace Tower_Defense.Scenes
             new ScriptManager(new Type[] { typeof(SplashScene) }, new string[] { "Tower_Defense.Scripting.Scripts" }, true);
             new ParticleEngine(null, null, GetService<ThreadManager>());
             new LightningEngine(true);
-            new ImageViewer("ImageViewer");
+            new ImageViewer("imageViewer");
             GetService<AudioManager>().AddSoundBank(BackgroundsSoundBank);
 
             stateMachine.LoadDatabases(gameTime);
