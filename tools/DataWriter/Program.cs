@@ -221,8 +221,14 @@ namespace DataWriter
                 string list = args.Length > 2 ? args[2] : System.IO.Path.Combine(AppContext.BaseDirectory, "textures.txt");
                 foreach (Node line in Parse(list, false).Children)
                 {
-                    string[] w = (line.Key + " " + line.Value).Split(' ');
-                    textures[string.Join(" ", w.Take(w.Length - 2))] = new int[] { Int(line, w[w.Length - 2]), Int(line, w[w.Length - 1]) };
+                    // "name width height [colour]": the name may hold spaces, the colour is RRGGBB hex
+                    List<string> w = (line.Key + " " + line.Value).Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
+                    int colour = 0;
+                    if (w.Count > 3 && w[w.Count - 1].Length == 6 && int.TryParse(w[w.Count - 1], NumberStyles.HexNumber, CultureInfo.InvariantCulture, out colour))
+                    {
+                        w.RemoveAt(w.Count - 1);
+                    }
+                    textures[string.Join(" ", w.Take(w.Count - 2))] = new int[] { Int(line, w[w.Count - 2]), Int(line, w[w.Count - 1]), colour };
                 }
 
                 HashSet<string> assets = new HashSet<string>();
@@ -352,23 +358,14 @@ namespace DataWriter
         }
 
         /// <summary>
-        /// A texture read inline by ReadObject&lt;Texture2D&gt; (MonoGame's Texture2DReader): format Color, one level, one flat colour.
+        /// A texture read inline by ReadObject&lt;Texture2D&gt; (MonoGame's Texture2DReader): format Color, one level,
+        /// the flat colour of its textures.txt line (grey when it has none).
         /// </summary>
         private static void Inline(Node line, string name)
         {
             int[] size = Size(line, name);
-            uint hash = 2166136261;
-            foreach (char c in name.Replace("Inactive", "").Replace("Selected", "").Replace("Active", ""))
-            {
-                hash = (hash ^ c) * 16777619;
-            }
-            int shade = name.Contains("Selected") ? 64 : name.Contains("Inactive") ? -32 : 0;
-            byte[] pixel = new byte[4];
-            for (int i = 0; i < 3; i++)
-            {
-                pixel[i] = (byte)Math.Clamp(64 + (int)((hash >> (8 * i)) & 127) + shade, 0, 255);
-            }
-            pixel[3] = 255;
+            int colour = size[2] == 0 ? 0x808080 : size[2];
+            byte[] pixel = new byte[] { (byte)(colour >> 16), (byte)(colour >> 8), (byte)colour, 255 };
 
             x.Object(Xnb.Builtin + "Texture2DReader");
             x.W.Write(0);
