@@ -223,10 +223,14 @@ namespace DataWriter
                 {
                     // "name width height [colour]": the name may hold spaces, the colour is RRGGBB hex
                     List<string> w = (line.Key + " " + line.Value).Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
-                    int colour = 0;
+                    int colour;
                     if (w.Count > 3 && w[w.Count - 1].Length == 6 && int.TryParse(w[w.Count - 1], NumberStyles.HexNumber, CultureInfo.InvariantCulture, out colour))
                     {
                         w.RemoveAt(w.Count - 1);
+                    }
+                    else
+                    {
+                        colour = 0x808080;
                     }
                     textures[string.Join(" ", w.Take(w.Count - 2))] = new int[] { Int(line, w[w.Count - 2]), Int(line, w[w.Count - 1]), colour };
                 }
@@ -364,7 +368,7 @@ namespace DataWriter
         private static void Inline(Node line, string name)
         {
             int[] size = Size(line, name);
-            int colour = size[2] == 0 ? 0x808080 : size[2];
+            int colour = size[2];
             byte[] pixel = new byte[] { (byte)(colour >> 16), (byte)(colour >> 8), (byte)colour, 255 };
 
             x.Object(Xnb.Builtin + "Texture2DReader");
