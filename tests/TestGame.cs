@@ -1,3 +1,4 @@
+using Microsoft.Xna.Framework;
 using NothingEngine;
 using Xunit;
 
@@ -6,7 +7,8 @@ using Xunit;
 namespace KnightsOfJadora.Tests
 {
     /// <summary>
-    /// The one engine game of the test run: MonoGame allows one Game per process here.
+    /// The one engine game of the test run, with its graphics device and the game's content folder: MonoGame allows one
+    /// Game per process here.
     /// </summary>
     public static class TestGame
     {
@@ -21,6 +23,9 @@ namespace KnightsOfJadora.Tests
                     System.Environment.SetEnvironmentVariable("SDL_VIDEODRIVER", "offscreen");
                     System.Environment.SetEnvironmentVariable("ALSOFT_DRIVERS", "null");
                     game = new NothingGame(false, false);
+                    new GraphicsDeviceManager(game);
+                    game.Content.RootDirectory = "Content";
+                    game.RunOneFrame();
                 }
                 Component.SetGame(game);
                 return game;
