@@ -7,8 +7,8 @@ using Xunit;
 namespace KnightsOfJadora.Tests
 {
     /// <summary>
-    /// The one engine game of the test run, with its graphics device and the game's content folder: MonoGame allows one
-    /// Game per process here.
+    /// The one engine game of the test run, with its graphics device, the game's content folder and its fonts: MonoGame
+    /// allows one Game per process here.
     /// </summary>
     public static class TestGame
     {
@@ -22,7 +22,7 @@ namespace KnightsOfJadora.Tests
                 {
                     System.Environment.SetEnvironmentVariable("SDL_VIDEODRIVER", "offscreen");
                     System.Environment.SetEnvironmentVariable("ALSOFT_DRIVERS", "null");
-                    game = new NothingGame(false, false);
+                    game = new NothingGame(true, false);
                     new GraphicsDeviceManager(game);
                     game.Content.RootDirectory = "Content";
                     game.RunOneFrame();

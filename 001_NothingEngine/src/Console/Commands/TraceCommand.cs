@@ -118,6 +118,8 @@ namespace NothingEngine.Console.Commands
 
     public void Trace(GameTime gameTime)
     {
+      Object value = this.getCommand.Execute(this.getCommand.name + " " + this.objectReference);
+      Component.GetService<ConsoleManager>().WriteLine(this.objectReference + " = " + (value == null ? "null" : value.ToString()));
     }
 
     public void StopThread()

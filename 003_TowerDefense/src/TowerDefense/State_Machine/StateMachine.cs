@@ -94,6 +94,11 @@ namespace Tower_Defense.State_Machine
             PlacingUnitCancelledEvents = new List<statechangedeventdelegate>();
             player = new Player("Player");
             Component.AddService<Player>(player);
+            NothingEngine.Console.ConsoleManager console = Component.GetService<NothingEngine.Console.ConsoleManager>();
+            if (console != null)
+            {
+                console.VisibleChanged += delegate { ConsoleUp = console.Visible; };
+            }
             DrawOrder = Int32.MaxValue;
             Microsoft.Xna.Framework.GamerServices.SignedInGamer.SignedOut += new EventHandler<Microsoft.Xna.Framework.GamerServices.SignedOutEventArgs>(
                 delegate(object s, Microsoft.Xna.Framework.GamerServices.SignedOutEventArgs e)

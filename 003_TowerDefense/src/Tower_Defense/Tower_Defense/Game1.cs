@@ -139,6 +139,7 @@ namespace Tower_Defense
 
 			//Set up the input helper if you decide to use it
 			inputHelper = new InputHelper(keyboardState, null, oldKeyboardState, null, null);
+			new ConsoleManager("console", new Type[] { typeof(Game1) });
 
             //Create the audiomanager to startup streaming audio and 3D sounds
             audiomanager = new AudioManager("audioManager", "Content\\TowerDefSounds.xgs", userInterfaceSoundBank, userInterfaceWaveBank);
