@@ -145,11 +145,9 @@ namespace NothingEngine.Particles
         {
             for (int i = 0; i < flameEffect.CurrentTechnique.Passes.Count; i++)
             {
-                flameEffect.CurrentTechnique.Passes[i].Apply();
-
                 foreach (var part in particles)
                 {
-                    part.Draw(graphics);
+                    part.Draw(flameEffect.CurrentTechnique.Passes[i], graphics);
                 }
             }
         }
@@ -164,7 +162,7 @@ namespace NothingEngine.Particles
                     Component.Game.GraphicsDevice.PresentationParameters.BackBufferHeight,
                     false,
                     SurfaceFormat.Color,
-                    DepthFormat.Depth24, 1, RenderTargetUsage.PreserveContents);
+                    DepthFormat.Depth24, 0, RenderTargetUsage.PreserveContents);
             }
             
             Component.Game.GraphicsDevice.SetRenderTarget(target);
@@ -342,11 +340,11 @@ namespace NothingEngine.Particles
                 get { return verts[index]; }
             }
 
-            public void Draw(GraphicsDevice graphics)
+            public void Draw(EffectPass pass, GraphicsDevice graphics)
             {
                 flameEffect.Parameters["Color"].SetValue(color.ToVector3());
                 flameEffect.Parameters["Life"].SetValue(currentLife);
-                
+                pass.Apply();
                 graphics.DrawUserIndexedPrimitives(PrimitiveType.TriangleStrip, verts, 0, 4, indicies, 0, 2);
             }
 

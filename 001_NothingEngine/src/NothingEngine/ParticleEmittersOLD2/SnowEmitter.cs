@@ -13,7 +13,7 @@ namespace NothingEngine.Particles
     {
         #region Fields
         private const string effectAsset = @"Shaders\Particle";
-        private const string colorTextureAsset = @"Shaders\Textures\fire";
+        private const string colorTextureAsset = @"Shaders\Textures\snow";
         private static Random random = new Random();
         private static readonly short[] indices = new short[] { 3, 0, 2, 1 };
 

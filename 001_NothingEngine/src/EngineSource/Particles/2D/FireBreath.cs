@@ -664,7 +664,7 @@ namespace NothingEngine.Particles
                     Component.Game.GraphicsDevice.PresentationParameters.BackBufferWidth,
                     Component.Game.GraphicsDevice.PresentationParameters.BackBufferHeight,
                     false, SurfaceFormat.Color, DepthFormat.Depth24,
-                    1, RenderTargetUsage.DiscardContents);
+                    0, RenderTargetUsage.DiscardContents);
 
                 // setup the particle system
                 particles = new List<RadiusParticle2D>();
