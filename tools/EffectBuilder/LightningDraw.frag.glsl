@@ -1,4 +1,4 @@
-// Shaders\LightningDraw, pixel stage: StartColor -> EndColor along the bolt, fading from the core
+// Shaders\LightningDraw, pixel stage: StartColor on the core -> EndColor at the edges, fading from the core
 // to the edges as (1 - distance from core) ^ FallOffPower; premultiplied alpha.
 // ps_uniforms_vec4[0].xyz = StartColor, [1].xyz = EndColor, [2].x = FallOffPower.
 #ifdef GL_ES
@@ -11,8 +11,8 @@ varying vec4 vTexCoord0;
 
 void main()
 {
-    vec3 color = mix(ps_uniforms_vec4[0].xyz, ps_uniforms_vec4[1].xyz, clamp(vTexCoord0.x, 0.0, 1.0));
     float core = clamp(1.0 - abs(vTexCoord0.y * 2.0 - 1.0), 0.0001, 1.0);
+    vec3 color = mix(ps_uniforms_vec4[1].xyz, ps_uniforms_vec4[0].xyz, core);
     float intensity = pow(core, max(ps_uniforms_vec4[2].x, 0.0001));
     gl_FragColor = vec4(color * intensity, intensity);
 }
