@@ -42,7 +42,11 @@ namespace Tower_Defense.User_Interface
         public Unlockable Unlockable
         {
             get { return unlockable; }
-            set { unlockable = value; }
+            set
+            {
+                unlockable = value;
+                Tag = value != null ? value.Description : string.Empty;
+            }
         }
         #endregion Properties
 

@@ -253,7 +253,7 @@ namespace Tower_Defense.Objects
         {
             if (!string.IsNullOrEmpty(leftEntityAsset)) //used only if this conversation should have a left entity.
             {
-                leftEntity = new Sprite2D("LeftEntity", leftEntityAsset, ReferencePoint.RightMiddle);
+                leftEntity = new Sprite2D("LeftEntity", leftEntityAsset, ReferencePoint.LeftMiddle);
                 leftEntity.Position = conversationScroll.Position; //give the entity the same center as the conversation scroll bar.
             }
             else //required to clear the conversationBox of the entities from a previous conversation.
@@ -263,7 +263,7 @@ namespace Tower_Defense.Objects
 
             if (!string.IsNullOrEmpty(rightEntityAsset))
             {
-                rightEntity = new Sprite2D("RightEntity", rightEntityAsset, ReferencePoint.LeftMiddle);
+                rightEntity = new Sprite2D("RightEntity", rightEntityAsset, ReferencePoint.RightMiddle);
 
                 rightEntity.Position = new Vector3(1280, conversationScroll.Position.Y, 0); //we want X to remain outside of the screen, and just force the Y to center itself with the scroll.
             }
@@ -318,7 +318,7 @@ namespace Tower_Defense.Objects
 
             if (node.LeftEntityTexture != null)
             {
-                leftEntity = new Sprite2D("LeftEntity", node.LeftEntityTexture, ReferencePoint.RightMiddle);
+                leftEntity = new Sprite2D("LeftEntity", node.LeftEntityTexture, ReferencePoint.LeftMiddle);
                 leftEntity.Position = conversationScroll.Position; //give the entity the same center as the conversation scroll bar.
             }
             else
@@ -328,7 +328,7 @@ namespace Tower_Defense.Objects
 
             if (node.RightEntityTexture != null)
             {
-                rightEntity = new Sprite2D("RightEntity", node.RightEntityTexture, ReferencePoint.LeftMiddle);
+                rightEntity = new Sprite2D("RightEntity", node.RightEntityTexture, ReferencePoint.RightMiddle);
                 
                 rightEntity.Position = new Vector3(1280, conversationScroll.Position.Y, 0); //we want X to remain outside of the screen and just force it to center itself with the scroll.
             }
@@ -337,7 +337,7 @@ namespace Tower_Defense.Objects
                 rightEntity = null;
             }
 
-            selectionArrow = new Sprite2D("SelectionArrow", selectorAsset, ReferencePoint.BottomRight);
+            selectionArrow = new Sprite2D("SelectionArrow", selectorAsset, ReferencePoint.TopRight);
             selectionArrow.Size = new Point(textFont.LineSpacing, textFont.LineSpacing);
 
             responseTextRectangle = new Rectangle(  displayTextRectangle.X + selectionArrow.Size.X, 
