@@ -8,11 +8,26 @@ using Microsoft.Xna.Framework.Input;
 using Tower_Defense;
 using Tower_Defense.State_Machine;
 using Xunit;
+using Xunit.Abstractions;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("KnightsOfJadora.Tests.GameFlow.StartFirst", "GameFlow")]
 
 namespace KnightsOfJadora.Tests.GameFlow
 {
+    /// <summary>
+    /// Runs the start of the game (StartTests) before the tests that play on from it.
+    /// </summary>
+    public class StartFirst : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+        {
+            List<ITestCollection> ordered = new List<ITestCollection>(testCollections);
+            ordered.Sort((a, b) => (b.DisplayName.Contains(nameof(StartTests)) ? 1 : 0) - (a.DisplayName.Contains(nameof(StartTests)) ? 1 : 0));
+            return ordered;
+        }
+    }
+
     /// <summary>
     /// The one real Game1 of the test run, made as Program.Main makes it but driven frame by frame from the test
     /// (Game.RunOneFrame), and played on the keyboard: keys are held in MonoGame's own list of keys down, the list its SDL
