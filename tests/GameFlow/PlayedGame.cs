@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -8,8 +9,10 @@ using Microsoft.Xna.Framework.Input;
 using Tower_Defense;
 using Tower_Defense.State_Machine;
 using Xunit;
+using Xunit.Abstractions;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("KnightsOfJadora.Tests.GameFlow.StartTestsFirst", "GameFlow")]
 
 namespace KnightsOfJadora.Tests.GameFlow
 {
@@ -118,6 +121,17 @@ namespace KnightsOfJadora.Tests.GameFlow
                 Game.SuppressDraw();
             }
             Game.RunOneFrame();
+        }
+    }
+
+    /// <summary>
+    /// Runs StartTests first, while the shared game is still at its start; the other classes after it, by name.
+    /// </summary>
+    public class StartTestsFirst : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+        {
+            return testCollections.OrderBy(c => c.DisplayName.EndsWith("." + nameof(StartTests)) ? 0 : 1).ThenBy(c => c.DisplayName);
         }
     }
 }

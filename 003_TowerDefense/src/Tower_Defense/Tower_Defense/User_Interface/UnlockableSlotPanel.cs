@@ -14,6 +14,7 @@ namespace Tower_Defense.User_Interface
     {
         #region Fields
         private const string SlotAsset = "User Interface\\UnitBorder";
+        private static readonly Point IconSize = new Point(64, 64);
         private int slotNumber;
         private Unlockable unlockable;
         #endregion Fields
@@ -22,6 +23,8 @@ namespace Tower_Defense.User_Interface
         public UnlockableSlotPanel(string id, Vector3 position, int slotNumber, Unlockable unlockable, Buttons clickButton, Keys clickKey)
             : base(id, position, SlotAsset, SlotAsset, SlotAsset, clickButton, clickKey)
         {
+            ReferencePoint = ReferencePoint.TopLeft;
+            SelectedImageColor = Color.Green;
             this.slotNumber = slotNumber;
             Unlockable = unlockable;
         }
@@ -37,18 +40,23 @@ namespace Tower_Defense.User_Interface
         }
 
         /// <summary>
-        /// The unlockable shown, or null for an empty slot.
+        /// The unlockable shown, or null for an empty slot; its name and description are the button's Tag, the text the
+        /// upgrade page shows for the selected button.
         /// </summary>
         public Unlockable Unlockable
         {
             get { return unlockable; }
-            set { unlockable = value; }
+            set
+            {
+                unlockable = value;
+                Tag = unlockable != null ? unlockable.Name + "\n" + unlockable.Description : "Empty Slot";
+            }
         }
         #endregion Properties
 
         #region Methods
         /// <summary>
-        /// Draws the slot and the unlockable's icon in its middle.
+        /// Draws the slot and the unlockable's icon in its middle, at the size the battle and map panels give it.
         /// </summary>
         public override void Draw(GameTime gameTime)
         {
@@ -57,6 +65,7 @@ namespace Tower_Defense.User_Interface
             {
                 Sprite2D icon = unlockable.Icon;
                 icon.ReferencePoint = ReferencePoint.Center;
+                icon.Size = IconSize;
                 icon.Position = Position + new Vector3(ActiveImage.Size.X / 2, ActiveImage.Size.Y / 2, 0.01f);
                 icon.Draw(gameTime);
             }
