@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -11,23 +12,10 @@ using Xunit;
 using Xunit.Abstractions;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
-[assembly: TestCollectionOrderer("KnightsOfJadora.Tests.GameFlow.StartFirst", "GameFlow")]
+[assembly: TestCollectionOrderer("KnightsOfJadora.Tests.GameFlow.StartTestsFirst", "GameFlow")]
 
 namespace KnightsOfJadora.Tests.GameFlow
 {
-    /// <summary>
-    /// Runs the start of the game (StartTests) before the tests that play on from it.
-    /// </summary>
-    public class StartFirst : ITestCollectionOrderer
-    {
-        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
-        {
-            List<ITestCollection> ordered = new List<ITestCollection>(testCollections);
-            ordered.Sort((a, b) => (b.DisplayName.Contains(nameof(StartTests)) ? 1 : 0) - (a.DisplayName.Contains(nameof(StartTests)) ? 1 : 0));
-            return ordered;
-        }
-    }
-
     /// <summary>
     /// The one real Game1 of the test run, made as Program.Main makes it but driven frame by frame from the test
     /// (Game.RunOneFrame), and played on the keyboard: keys are held in MonoGame's own list of keys down, the list its SDL
@@ -133,6 +121,17 @@ namespace KnightsOfJadora.Tests.GameFlow
                 Game.SuppressDraw();
             }
             Game.RunOneFrame();
+        }
+    }
+
+    /// <summary>
+    /// Runs StartTests first, while the shared game is still at its start; the other classes after it, by name.
+    /// </summary>
+    public class StartTestsFirst : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+        {
+            return testCollections.OrderBy(c => c.DisplayName.EndsWith("." + nameof(StartTests)) ? 0 : 1).ThenBy(c => c.DisplayName);
         }
     }
 }
