@@ -12,9 +12,9 @@ namespace Microsoft.Xna.Framework.GamerServices
     public class GamerPrivileges
     {
         /// <summary>
-        /// Whether the gamer may buy content; a local stand-in gamer may not.
+        /// Whether the gamer may buy content: the local stand-in gamer may open the Marketplace, which sells nothing here.
         /// </summary>
-        public bool AllowPurchaseContent { get { return false; } }
+        public bool AllowPurchaseContent { get { return true; } }
     }
 
     public class SignedInGamer

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -8,8 +9,10 @@ using Microsoft.Xna.Framework.Input;
 using Tower_Defense;
 using Tower_Defense.State_Machine;
 using Xunit;
+using Xunit.Abstractions;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("KnightsOfJadora.Tests.GameFlow.StartFirst", "GameFlow")]
 
 namespace KnightsOfJadora.Tests.GameFlow
 {
@@ -118,6 +121,18 @@ namespace KnightsOfJadora.Tests.GameFlow
                 Game.SuppressDraw();
             }
             Game.RunOneFrame();
+        }
+    }
+
+    /// <summary>
+    /// Runs the start's tests first, on the game as Program.Main makes it; every other test brings the shared game to the
+    /// state it needs from wherever the test before left it.
+    /// </summary>
+    public class StartFirst : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+        {
+            return testCollections.OrderBy(collection => collection.DisplayName.EndsWith(typeof(StartTests).FullName) ? 0 : 1);
         }
     }
 }
