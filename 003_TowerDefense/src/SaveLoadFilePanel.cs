@@ -99,7 +99,7 @@ namespace Tower_Defense.User_Interface
                 new Sprite2D(id + "inactiveImage", position, 0, backgroundImageAsset, ReferencePoint.TopLeft, Color.LightGray),
                 new Sprite2D(id + "activeImage", position, 0, backgroundImageAsset, ReferencePoint.TopLeft, Color.White),
                 new Sprite2D(id + "selectedImage", position, 0, backgroundImageAsset, ReferencePoint.TopLeft, Color.LightYellow) },
-                Buttons.A, Keys.Enter)
+                new Buttons[] { Buttons.A, Buttons.X }, new Keys[] { Keys.Enter, Keys.Delete })
         {
             labelFont = Component.GetService<FontManager>()["PescaderoBold"];
             textFont = Component.GetService<FontManager>()["Pescadero"];

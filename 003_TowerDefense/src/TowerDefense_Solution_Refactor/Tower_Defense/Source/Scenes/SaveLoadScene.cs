@@ -295,6 +295,8 @@ namespace Tower_Defense.Scenes
                 else
                 {
                     visiblePanels[i].FileInfo = null;
+                    visiblePanels[i].buttonEvent = null;
+                    visiblePanels[i].keyEvent = null;
                 }
 
                 j++;
