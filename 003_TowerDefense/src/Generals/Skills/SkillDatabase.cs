@@ -30,7 +30,7 @@ namespace Tower_Defense.Generals.Skills
                 if(o.GetType() == typeof(T))
                 {
 
-                    return (T)o;
+                    return (T)(object)((Skill)o).Clone();
                 }
             }
             throw new Exception("Skill Not In Database");
