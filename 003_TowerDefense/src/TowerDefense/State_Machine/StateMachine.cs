@@ -564,6 +564,7 @@ namespace Tower_Defense.State_Machine
         {
             
             this.Paused = false;
+            this.BattleRunning = false;
             player = new Player("Player");
             CreateRichard();
             CreateNjal();

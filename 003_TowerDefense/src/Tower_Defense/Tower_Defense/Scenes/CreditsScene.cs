@@ -135,7 +135,7 @@ namespace Tower_Defense.Scenes
                 fadeIn = false;
                 fadeOut = true;
             }
-            if ((inputHelper.CheckGamePadButtonState(Buttons.B, ButtonState.Pressed) || inputHelper.CheckKeyboardState(Keys.Enter, KeyState.Down)))
+            if ((inputHelper.CheckGamePadButtonState(Buttons.B, ButtonState.Pressed) || inputHelper.CheckKeyboardState(Keys.Escape, KeyState.Down)))
             {
                 Component.GetService<StateMachine>().CurrentScene = StateMachine.Scenes.Menu;
             }
