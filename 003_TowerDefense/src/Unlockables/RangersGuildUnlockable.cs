@@ -4,10 +4,12 @@ using System.Diagnostics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using NothingEngine;
+using NothingEngine.Objects;
 using NothingEngine.Scenes;
 using Tower_Defense.Battles;
 using Tower_Defense.Objects;
 using Tower_Defense.Scenes;
+using Tower_Defense.State_Machine;
 using Tower_Defense.Units;
 
 namespace Tower_Defense.Unlockables
@@ -20,6 +22,8 @@ namespace Tower_Defense.Unlockables
         #region Constants
 
         private const string assetLocation = "Unlockables\\Rangers Guild";
+        private const string rangerAnimationAsset = "Units\\Captain\\Crossbowman\\Crossbowman";
+        private const string rangerIconAsset = "Units\\Captain\\Crossbowman\\Crossbowman Icon";
         private const long StopTime = 15000;
         private const int minRangers = 5;
         private const int maxRangers = 15;
@@ -63,7 +67,9 @@ namespace Tower_Defense.Unlockables
                 }
                 usedPoints.Add(cell);
 
-                Crossbowman ranger = new Crossbowman("Ranger" + index, null, grid);
+                Crossbowman ranger = new Crossbowman("Ranger" + index,
+                    Component.Game.Content.Load<AnimationCollection>(rangerAnimationAsset).Clone(false),
+                    Component.Game.Content.Load<Texture2D>(rangerIconAsset), Component.GetService<StateMachine>().Player.Rosealia, grid);
                 Vector3 basePosition;
                 grid.GetPoint(cell, ReferencePoint.MiddleCenter, out basePosition);
                 ranger.SetBasePosition(cell, basePosition, false);
