@@ -163,6 +163,17 @@ namespace KnightsOfJadora.Tests.TowerDefense
         }
 
         [Fact]
+        public void DisposingARunBattlesCopyLeavesTheDatabasesPathInUse()
+        {
+            BattleData original = Loaded().Battles["CalM"].BattleData;
+            BattleData copy = original.Clone();
+            Assert.Equal(original.currentpath.Points, copy.currentpath.Points);
+
+            copy.Dispose();
+            Assert.False(original.currentpath.IsDisposed);
+        }
+
+        [Fact]
         public void TheImageViewerListsNamePagesThatLoad()
         {
             foreach (string list in new[] { "User Interface\\HowToPlay\\HowToPlayImageList", "User Interface\\Bestiary\\BestiaryImageList" })

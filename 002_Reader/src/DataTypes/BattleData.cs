@@ -117,7 +117,7 @@ namespace Tower_Defense.DataTypes
             copy.UnlockableId = this.UnlockableId;
             copy.Map = this.Map;
             copy.griddata = this.griddata;
-            copy.currentpath = this.currentpath;
+            copy.currentpath = this.currentpath == null ? null : new NothingEngine.Pathing.Path(this.currentpath.objectID, this.currentpath.Points.ToArray());
 
             TileData[] array = new TileData[this.tiledata.Count];
        
