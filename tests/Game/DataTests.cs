@@ -174,6 +174,30 @@ namespace KnightsOfJadora.Tests.TowerDefense
         }
 
         [Fact]
+        public void TheDictionariesCopyTheirPairsFromTheGivenIndex()
+        {
+            MonsterCollection monsters = new MonsterCollection();
+            monsters.Add("Goblin", "Monsters\\Goblin");
+            monsters.Add("Orc", "Monsters\\Orc");
+            ConversationDatabase conversations = new ConversationDatabase();
+            conversations.Add("Caldonia", "Conversations\\Caldonia");
+
+            AssertCopiesFromIndex(TestGame.Game.Content.Load<KeyWords>("Data\\KeyWords"));
+            AssertCopiesFromIndex(monsters);
+            AssertCopiesFromIndex(conversations);
+        }
+
+        /// <summary>
+        /// Copies the pairs into an array one longer at each end and checks they land between the ends in order.
+        /// </summary>
+        private static void AssertCopiesFromIndex<TValue>(ICollection<KeyValuePair<string, TValue>> pairs)
+        {
+            KeyValuePair<string, TValue>[] array = new KeyValuePair<string, TValue>[pairs.Count + 2];
+            pairs.CopyTo(array, 1);
+            Assert.Equal(new KeyValuePair<string, TValue>[1].Concat(pairs.Select(pair => pair)).Append(default), array);
+        }
+
+        [Fact]
         public void TheImageViewerListsNamePagesThatLoad()
         {
             foreach (string list in new[] { "User Interface\\HowToPlay\\HowToPlayImageList", "User Interface\\Bestiary\\BestiaryImageList" })

@@ -148,11 +148,11 @@ namespace Tower_Defense.DataTypes
         /// </summary>
         public void CopyTo(KeyValuePair<string, int>[] array, int arrayIndex)
         {
-            int index = 0;
+            int index = arrayIndex;
 
             KeyValuePair<string, int>[] list = this.KeywordsList.ToArray();
 
-            for (int i = arrayIndex; i < (arrayIndex + array.Count()); ++i)
+            for (int i = 0; i < list.Length; ++i)
             {
                 array[index++] = list[i];
             }

@@ -177,11 +177,11 @@ namespace Tower_Defense.DataTypes
         /// <param name="arrayIndex">The zero-based index in array at which copying begins.</param>
         public void CopyTo(KeyValuePair<string, string>[] array, int arrayIndex)
         {
-            int index = 0;
+            int index = arrayIndex;
 
             KeyValuePair<string, string>[] list = this.MonsterList.ToArray();
 
-            for (int i = arrayIndex; i < (arrayIndex + array.Count()); ++i)
+            for (int i = 0; i < list.Length; ++i)
             {
                 array[index++] = list[i];
             }
