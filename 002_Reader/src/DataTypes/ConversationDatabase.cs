@@ -197,7 +197,7 @@ namespace Tower_Defense.DataTypes
         /// </returns>
         public bool Remove(KeyValuePair<string, string> item)
         {
-            return this.ConversationList.Remove(item.Key);
+            return ((ICollection<KeyValuePair<string, string>>)this.ConversationList).Remove(item);
         }
 
         /// <summary>

@@ -175,11 +175,11 @@ namespace Tower_Defense.DataTypes
         }
 
         /// <summary>
-        /// Removes the pair with the key of the given item.
+        /// Removes the given pair, if the collection holds it.
         /// </summary>
         public bool Remove(KeyValuePair<string, int> item)
         {
-            return this.KeywordsList.Remove(item.Key);
+            return ((ICollection<KeyValuePair<string, int>>)this.KeywordsList).Remove(item);
         }
 
         /// <summary>

@@ -96,7 +96,7 @@ namespace Tower_Defense.DataTypes
 
         public bool Remove(KeyValuePair<string, string> item)
         {
-            return BattleList.Remove(item.Key);
+            return ((ICollection<KeyValuePair<string, string>>)BattleList).Remove(item);
         }
 
         public int Count
