@@ -49,7 +49,7 @@ namespace Tower_Defense.DataTypes
             
 
             this.SetupTexture(game, size);
-            
+            this.position = position;
             this.positionParameter = positionParameter;
 
             
