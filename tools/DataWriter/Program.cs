@@ -742,6 +742,10 @@ namespace DataWriter
                     x.Vector(value, value.Value);
                     break;
                 case "color":
+                    if (v.Length != 4 || v.Any(part => (uint)Int(value, part) > 255))
+                    {
+                        throw value.Fail("expected 4 numbers from 0 to 255, found '" + value.Value + "'");
+                    }
                     x.Object(Xnb.Builtin + "ColorReader");
                     foreach (string part in v)
                     {
