@@ -189,6 +189,12 @@ namespace NothingEngine.Managers
                     nextbackgroundcue = cuename;
                     background.Stop(stopoptions);
                 }
+                else if (background.IsStopped)
+                {
+                    // the cue has finished: play it again from the start
+                    nextbackgroundsoundbank = soundbankname;
+                    nextbackgroundcue = cuename;
+                }
             }
             else
             {
@@ -349,7 +355,7 @@ namespace NothingEngine.Managers
         {
             audioengine.GetCategory(catagory).Stop(options);
             if (emitters != null)
-                emitterstoremove.AddRange(emitters);
+                emitterstoremove.AddRange(emitters.Where(e => !e.cue.IsPlaying));
         }
 
         /// <summary>
@@ -360,6 +366,7 @@ namespace NothingEngine.Managers
         {
             if (background != null && background.IsStopped && nextbackgroundcue != null)
             {
+                background.Dispose();
                 background = soundbank[nextbackgroundsoundbank].GetCue(nextbackgroundcue);
                 nextbackgroundsoundbank = null;
                 nextbackgroundcue = null;
