@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using NothingEngine;
 using NothingEngine.Lightning;
@@ -85,6 +86,19 @@ namespace KnightsOfJadora.Tests.Engine
             }
             flames.Dispose();
             breath.Dispose();
+        }
+
+        [Fact]
+        public void AnEmitterThatCannotBeMadeFailsWhereItIsMadeNotLater()
+        {
+            Assert.Throws<ArgumentOutOfRangeException>(() => new FireBreath(Component.Game, "DragonBreath",
+                new Vector3(600, 240, 0), 320, 80, new Vector3(1250, 170, 0)));
+            Assert.Throws<ContentLoadException>(() => new CustomExplosion(Component.Game, "explosion", "Units\\nocannonball",
+                Vector3.Zero, true, 1.0f, "Addition", 10, 24, 50, 50, Vector3.Zero, Color.White,
+                Color.White, 0, MathHelper.TwoPi, new Vector3(0, -2, 0)));
+            Assert.ThrowsAny<Exception>(() => new FlameEmitter2ColorNoChaos(Component.Game, "FlameEmitter", new Vector3(400, 240, 1),
+                true, 1f, "NoSuchTechnique", 75, 48, 20, 50, new Vector3(20, 30, 0), Color.Orange, Color.Red,
+                MathHelper.PiOver2 / 8, MathHelper.PiOver4 / 2, Vector3.Down));
         }
 
         [Fact]

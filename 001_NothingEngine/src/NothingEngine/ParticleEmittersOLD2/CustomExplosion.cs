@@ -98,7 +98,7 @@ namespace NothingEngine.Particles
             }
             catch (Exception)
             {
-                
+                throw;
             }
         }
 

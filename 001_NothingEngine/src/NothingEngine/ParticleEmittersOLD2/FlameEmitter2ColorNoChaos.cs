@@ -97,7 +97,7 @@ namespace NothingEngine.Particles
             }
             catch (Exception)
             {
-                
+                throw;
             }
         }
 

@@ -693,6 +693,7 @@ namespace NothingEngine.Particles
             }
             catch (Exception)
             {
+                throw;
             }
         }
         #endregion Constructors and Destructor
@@ -701,6 +702,8 @@ namespace NothingEngine.Particles
         {
             if (target != null)
                 target.Dispose();
+            if (flameEffect != null)
+                flameEffect.Dispose();
 
             base.Dispose();
         }
