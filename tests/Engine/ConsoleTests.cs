@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using NothingEngine.Console;
+using NothingEngine.Console.Commands;
 using NothingEngine.Threading;
 using Xunit;
 
@@ -43,6 +44,17 @@ namespace KnightsOfJadora.Tests.Engine
 
             Assert.Equal("2", Reply("get console.Position.Y"));
             Assert.Equal(typeof(ConsoleManager).FullName + ".Nothing was null", Reply("get console.Nothing"));
+        }
+
+        [Fact]
+        public void SetValueParsesTheTextIntoNumericFieldsAndProperties()
+        {
+            Tracer tracer = new Tracer("console.Position.X", 0, null);
+
+            Assert.Equal("Set " + tracer + ".runningThread=5 Successfully", ConsoleCommand.SetValue(tracer, "runningThread", "5"));
+            Assert.Equal(5, tracer.runningThread);
+            Assert.Equal("Set " + console + ".UpdateOrder=7 Successfully", ConsoleCommand.SetValue(console, "UpdateOrder", "7"));
+            Assert.Equal(7, console.UpdateOrder);
         }
 
         [Fact]

@@ -82,7 +82,7 @@ namespace NothingEngine.Console
         {
             if (field != null)
             {
-                MethodInfo tryParse = field.FieldType.GetMethod("Parse");
+                MethodInfo tryParse = field.FieldType.GetMethod("Parse", new Type[] { typeof(string) });
 
                 try
                 {
@@ -112,7 +112,7 @@ namespace NothingEngine.Console
         {
             if (property != null)
             {
-                MethodInfo tryParse = property.PropertyType.GetMethod("Parse");
+                MethodInfo tryParse = property.PropertyType.GetMethod("Parse", new Type[] { typeof(string) });
 
                 try
                 {
@@ -184,6 +184,12 @@ namespace NothingEngine.Console
 
         public virtual string[] ParseArguments(string args)
         {
+            // set every operator apart, so that a word holding several is split at each of them
+            foreach (string symbol in operatorString)
+            {
+                args = args.Replace(symbol, " " + symbol + " ");
+            }
+
             string[] arguments = args.Split(' ');
             List<string> argsList = arguments.ToList();
 
