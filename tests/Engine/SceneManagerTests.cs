@@ -21,6 +21,11 @@ namespace KnightsOfJadora.Tests.Engine
             public override void Dispose() { calls.Add("Dispose"); base.Dispose(); }
         }
 
+        private class LayerScene : Scene
+        {
+            public LayerScene(string id) : base(id) { }
+        }
+
         [Fact]
         public void AddedSceneIsLoadedAndOnlyTheCurrentSceneIsUpdated()
         {
@@ -61,6 +66,22 @@ namespace KnightsOfJadora.Tests.Engine
             Assert.Equal(new[] { "Initialize", "LoadContent", "UnloadContent", "Dispose" }, options.calls);
             Assert.Same(options, manager.LastScene);
             Assert.Same(menu, manager.CurrentScene);
+        }
+
+        [Fact]
+        public void RemovingAnObjectFindsItInsideAChildSceneOfAnyKind()
+        {
+            Scene battle = new Scene("Battle");
+            LayerScene layer = new LayerScene("Layer");
+            battle.AddObject(layer);
+            layer.AddObject(new NothingEngine.GameBase("sleepTimer"));
+            battle.Update(new GameTime());
+            Assert.True(layer.ContainsObject("sleepTimer"));
+
+            battle.RemoveObject("sleepTimer");
+            battle.Update(new GameTime());
+
+            Assert.False(layer.ContainsObject("sleepTimer"));
         }
 
         public SceneManagerTests()

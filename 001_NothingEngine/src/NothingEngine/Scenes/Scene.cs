@@ -122,7 +122,7 @@ namespace NothingEngine.Scenes
                     this.ChildrenToRemove.Add(gameBase);
                     return;
                 }
-                if (gameBase.GetType() == typeof(Scene))
+                if (gameBase is Scene)
                 {
                     ((Scene)gameBase).RemoveObject(id);
                 }
