@@ -98,6 +98,14 @@ namespace NothingEngine.Threading
             }
             foreach (KeyValuePair<int, GameWork> pair in due)
             {
+                lock (threads)
+                {
+                    // work killed by work that ran before it in this update does not run
+                    if (!threads.ContainsKey(pair.Key))
+                    {
+                        continue;
+                    }
+                }
                 if (pair.Value.runOnce)
                 {
                     KillThread(pair.Key);

@@ -301,7 +301,7 @@ namespace NothingEngine.Particles
                 {
                     particle.BasePosition = startingPosition;
                     particle.NegativeAngle = negativeAngle;
-                    particle.PositiveAngle = positiveAngle;
+                    particle.PositiveAngle = negativeAngle + positiveAngle;
                     particle.SetRandomHeight(fireHeight / 4, fireHeight);
                     particle.Size = particleSize;
                     particle.Direction = direction;

@@ -95,7 +95,7 @@ namespace NothingEngine.Particles.Objects
         {
             if (soundCue != null)
             {
-                if (!soundCue.IsStopped || !soundCue.IsStopping)
+                if (!soundCue.IsStopped && !soundCue.IsStopping)
                     soundCue.Stop(AudioStopOptions.Immediate);
                 soundCue.Dispose();
                 soundCue = null;
