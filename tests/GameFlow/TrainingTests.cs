@@ -158,6 +158,27 @@ namespace KnightsOfJadora.Tests.GameFlow
         }
 
         [Fact]
+        public void UpgradingAUnitsStatWithJustItsCostTakesThatCost()
+        {
+            ToMap();
+            int goldBefore = Player.Gold;
+            Unit spearman = Player.Richard.Units["Spearman"];
+            int damage = spearman.BaseDamage;
+            Console("setgold " + spearman.UpgradeCost);
+            try
+            {
+                Player player = Player;
+                Assert.Equal(damage + 1, spearman.UpgadeUnit(ref player, Stats.Damage));
+                Assert.Equal(0, Player.Gold);
+            }
+            finally
+            {
+                spearman.BaseDamage = damage;
+                Console("setgold " + goldBefore);
+            }
+        }
+
+        [Fact]
         public void TrainingFromPauseUpgradesAndUnlocksUnitsPayingGoldWarnsOnLowGoldAndNoUndoesIt()
         {
             ToMap();

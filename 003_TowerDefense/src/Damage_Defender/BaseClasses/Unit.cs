@@ -643,32 +643,32 @@ namespace Tower_Defense.Units
                     case Stats.AttackRadius:
                         if (attackRadius + attackRadiusPointsPerUpgrade <= maxAttackRadius)
                         {
-                            BaseAttackRadius += attackRadiusPointsPerUpgrade;
                             player.Gold -= UpgradeCost;
+                            BaseAttackRadius += attackRadiusPointsPerUpgrade;
                             return attackRadius;
                         }
                         else return -2;
                     case Stats.AttackSpeed:
                         if (attackSpeed + attackSpeedPointsPerUpgrade <= maxAttackSpeed)
                         {
-                            BaseAttackSpeed += attackSpeedPointsPerUpgrade;
                             player.Gold -= UpgradeCost;
+                            BaseAttackSpeed += attackSpeedPointsPerUpgrade;
                             return attackSpeed;
                         }
                         else return -2;
                     case Stats.Damage:
                         if (damage.damage + damagePointsPerUpgrade <= maxDamage)
                         {
-                            BaseDamage += damagePointsPerUpgrade;
                             player.Gold -= UpgradeCost;
+                            BaseDamage += damagePointsPerUpgrade;
                             return damage.damage;
                         }
                         else return -2;
                     case Stats.Speed:
                         if ((speed + speedPointsPerUpgrade) <= maxSpeed)
                         {
-                            BaseSpeed += speedPointsPerUpgrade;
                             player.Gold -= UpgradeCost;
+                            BaseSpeed += speedPointsPerUpgrade;
                             return speed;
                         }
                         else return -2;
