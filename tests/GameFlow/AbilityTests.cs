@@ -233,6 +233,21 @@ namespace KnightsOfJadora.Tests.GameFlow
             }
             Assert.True(Hit(Placed(player.Richard, "Spearman"), monster) > lanceHits[0]);
             Assert.True(Hit(Placed(player.Richard, "Halberdier"), monster) > lanceHits[1]);
+
+            // the equipment taken off again, the units lose what it gave them
+            foreach (General general in new[] { player.Njal, player.Richard, player.Rosealia })
+            {
+                general.Slot1 = null;
+                general.Slot2 = null;
+            }
+            Assert.Equal(radius[1], units[1].AttackRadius);
+            Assert.Equal(damage[4], units[4].DamageType.damage);
+            Assert.Equal(damage[5], units[5].DamageType.damage);
+            for (int i = 6; i <= 7; i++)
+            {
+                Assert.Equal(radius[i], units[i].AttackRadius);
+                Assert.Equal(speed[i], units[i].AttackSpeed);
+            }
             ToMenu();
         }
 

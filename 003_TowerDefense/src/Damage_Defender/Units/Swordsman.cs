@@ -64,6 +64,10 @@ namespace Tower_Defense.Units
                 {
                     damageModifier = SwordOfMightDamage;
                 }
+                else
+                {
+                    damageModifier = 0;
+                }
                 return base.Damage + (int)damageModifier;
             }
         }

@@ -83,6 +83,8 @@ namespace Tower_Defense.Units
                 if (general.Slot1 != null && general.Slot1 == Component.GetService<StateMachine>().GetUnlockable("SwordOfMightUnlockable") ||
                     general.Slot2 != null && general.Slot2 == Component.GetService<StateMachine>().GetUnlockable("SwordOfMightUnlockable"))
                     damageModifier = 2;
+                else
+                    damageModifier = 0;
 
                 return base.Damage + (int)damageModifier;
             }

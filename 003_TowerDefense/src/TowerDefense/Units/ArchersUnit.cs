@@ -43,6 +43,10 @@ namespace Tower_Defense.Units
                 {
                     attackSpeedModifier = QuiverOfSpeedModifier;
                 }
+                else
+                {
+                    attackSpeedModifier = 0;
+                }
                 return base.AttackSpeed + attackSpeedModifier;
             }
         }
@@ -79,6 +83,10 @@ namespace Tower_Defense.Units
                 if ((general.Slot1 != null && general.Slot1 == Component.GetService<State_Machine.StateMachine>().GetUnlockable("FangBowUnlockable")) || (general.Slot2 != null && general.Slot2 == Component.GetService<State_Machine.StateMachine>().GetUnlockable("FangBowUnlockable")))
                 {
                     radiusModifier = FangBowDamage;
+                }
+                else
+                {
+                    radiusModifier = 0;
                 }
                 return base.AttackRadius + radiusModifier;
             }

@@ -75,6 +75,8 @@ namespace Tower_Defense.Units
                 if ((general.Slot1 != null && general.Slot1 == Component.GetService<StateMachine>().GetUnlockable("WandOfTheUnblinkableEyeUnlockable")) ||
                     (general.Slot2 != null && general.Slot2 == Component.GetService<StateMachine>().GetUnlockable("WandOfTheUnblinkableEyeUnlockable")))
                     damageModifier = EberonsRobeDamage;
+                else
+                    damageModifier = 0;
 
                 return base.Damage + (int)damageModifier;
             }

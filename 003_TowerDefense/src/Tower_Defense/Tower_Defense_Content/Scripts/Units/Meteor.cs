@@ -105,6 +105,10 @@ namespace Tower_Defense.Units
             {
                 radiusModifier = 1;
             }
+            else
+            {
+                radiusModifier = 0;
+            }
             return base.AttackRadius + radiusModifier;
         }
     }
