@@ -195,6 +195,68 @@ namespace KnightsOfJadora.Tests.GameFlow
         }
 
         [Fact]
+        public void AMeteorStrikesTheMonstersOnItsTargetCellOnceAFall()
+        {
+            ConsoleManager console = Component.GetService<ConsoleManager>();
+            FieldInfo random = typeof(Meteor).GetField("random", BindingFlags.NonPublic | BindingFlags.Static);
+            object meteorRandom = random.GetValue(null);
+            console.Execute("setbscale CalM 20");
+            random.SetValue(null, new UpAndLeft());
+            try
+            {
+                GameScene battle = StartCaldonia("Meteor");
+                Pick(battle, Keys.Right, "Barricade");
+                foreach (Keys key in new[] { Keys.Right, Keys.Right, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter, Keys.Escape })
+                {
+                    PlayedGame.Press(key);
+                }
+                Pick(battle, Keys.Up, "Meteor");
+                foreach (Keys key in new[] { Keys.Right, Keys.Down, Keys.Enter, Keys.Escape })
+                {
+                    PlayedGame.Press(key);
+                }
+                Assert.Equal(new[] { "Barricade (2, 5)", "Meteor (3, 6)" },
+                    BattleUnits().Select(u => u.Name + " (" + u.GridLocation.X + ", " + u.GridLocation.Y + ")").OrderBy(s => s));
+
+                // The meteors fall on the road up and left of the tower, where the barricade holds the wolves: a wolf struck
+                // there loses one meteor's damage, then nothing until the next meteor falls.
+                List<Monster> monsters = Field<List<Monster>>(Component.GetService<MonsterManager>(), "activeMonsters");
+                Dictionary<Monster, int> hitPoints = new Dictionary<Monster, int>();
+                Monster struck = null;
+                for (DateTime end = DateTime.Now.AddSeconds(60); DateTime.Now < end && struck == null;)
+                {
+                    foreach (Monster monster in monsters)
+                    {
+                        hitPoints[monster] = monster.CurrentHitpoints;
+                    }
+                    PlayedGame.RunFrames(5);
+                    struck = monsters.FirstOrDefault(m => hitPoints.ContainsKey(m) && m.CurrentHitpoints < hitPoints[m]);
+                }
+                Assert.NotNull(struck);
+                Assert.Equal(new Point(2, 5), struck.CurrentGridTile);
+                int hitPointsLeft = struck.CurrentHitpoints;
+                PlayedGame.RunFrames(30);
+                Assert.Equal(hitPointsLeft, struck.CurrentHitpoints);
+            }
+            finally
+            {
+                random.SetValue(null, meteorRandom);
+                console.Execute("setbscale CalM 1");
+            }
+
+            PlayedGame.Press(Keys.Escape);
+            Assert.True(PlayedGame.RunUntil(StateMachine.Scenes.Pause));
+            Scene pause = Current;
+            for (int i = 0; i < 6 && !((Button)pause.FindObject("QuitButton")).isSelected; i++)
+            {
+                PlayedGame.Press(Keys.Up);
+            }
+            PlayedGame.Press(Keys.Enter);
+            PlayedGame.Press(Keys.Enter);
+            Assert.True(PlayedGame.RunUntil(StateMachine.Scenes.Map));
+        }
+
+        [Fact]
         public void RemovingZulgothPlaysTheFinaleThenTheCreditsThenTheMenu()
         {
             NewGameOnTheMap();
@@ -345,12 +407,16 @@ namespace KnightsOfJadora.Tests.GameFlow
         }
 
         /// <summary>
-        /// A new game from the Menu, whatever the game shows, and Caldonia's battle started by the conversation the Map
-        /// plays for it.
+        /// A new game from the Menu, whatever the game shows, Njal's units named unlocked, and Caldonia's battle started by
+        /// the conversation the Map plays for it.
         /// </summary>
-        private static GameScene StartCaldonia()
+        private static GameScene StartCaldonia(params string[] njalUnits)
         {
             NewGameOnTheMap();
+            foreach (string unit in njalUnits)
+            {
+                Machine.Player.Njal.Units[unit].Unlocked = true;
+            }
             for (int i = 0; i < 20 && PlayedGame.CurrentScene == StateMachine.Scenes.Map; i++)
             {
                 PlayedGame.Press(Keys.Enter);
@@ -399,6 +465,17 @@ namespace KnightsOfJadora.Tests.GameFlow
                 PlayedGame.Press(Keys.Enter);
             }
             Assert.True(PlayedGame.RunUntil(StateMachine.Scenes.Map));
+        }
+
+        /// <summary>
+        /// Picks, for every cell a meteor falls on, the cell one up and one left of its tower; otherwise as Random does.
+        /// </summary>
+        private class UpAndLeft : Random
+        {
+            public override int Next(int minValue, int maxValue)
+            {
+                return minValue < 0 ? -1 : base.Next(minValue, maxValue);
+            }
         }
     }
 }

@@ -154,8 +154,8 @@ namespace Tower_Defense.Units
             meteor.Position = spot;
             meteor.Scale = new Vector2((float)(meteorMinScale + (random.NextDouble() * (meteorMaxScale- meteorMinScale))));
             int area = (int)AttackRadius;
-            int x = (int)MathHelper.Clamp(gridLocation.X + random.Next(-area, area), 0, CurrentGrid.GridWidth - 1);
-            int y = (int)MathHelper.Clamp(gridLocation.Y + random.Next(-area, area), 0, CurrentGrid.GridHeight - 1);
+            int x = (int)MathHelper.Clamp(gridLocation.X + random.Next(-area, area + 1), 0, CurrentGrid.GridWidth - 1);
+            int y = (int)MathHelper.Clamp(gridLocation.Y + random.Next(-area, area + 1), 0, CurrentGrid.GridHeight - 1);
             targetGridLocation = new Point(x, y);
             Vector3 targetLocation = Vector3.Zero;
             currentGrid.GetPoint(x, y, ReferencePoint.MiddleCenter, ref targetLocation);
@@ -229,12 +229,13 @@ namespace Tower_Defense.Units
 
       if(path.Points.Count > 0)
       {
+        bool landed = meteor.Position == path[1];
         meteor.Position = path.GetLocation(meteor.Position, fireballSpeed, gameTime.ElapsedGameTime.TotalMilliseconds, 1);
         if (fireball != null)
         {
             fireball.Update(gameTime);
         }
-        if (meteor.Position == path[1])
+        if (meteor.Position == path[1] && !landed)
         {
           //point reached
           Attarget();
