@@ -55,13 +55,16 @@ namespace Tower_Defense.Objects
             set 
             { 
                 data = value; 
+                base.Data = value;
             }
         }
         
         public ParticleTile Clone()
         {
             ParticleTile clone = (ParticleTile)this.MemberwiseClone();
-            clone.data = this.data.Clone();
+            clone.Data = this.data.Clone();
+            clone.data.parameters = (object[])this.data.parameters.Clone();
+            clone.label = new Label(label.Font, data.EmitterName, position, ReferencePoint.MiddleCenter, Color.Magenta);
             return clone;
         }
     }
