@@ -11,6 +11,7 @@ using NothingEngine;
 using NothingEngine.Lightning;
 using NothingEngine.Particles;
 using NothingEngine.Scenes;
+using NothingEngine.Scripting;
 using NothingEngine.User_Interface;
 using Tower_Defense.Battles;
 using Tower_Defense.Generals;
@@ -127,6 +128,47 @@ namespace KnightsOfJadora.Tests.GameFlow
             Assert.Equal(2, Emitters().Count(e => e is SnowEmitter));
             RunFor(0.5);
             Assert.False(wizards.Executable);
+            ToMenu();
+        }
+
+        [Fact]
+        public void LightningStrikesOnlyInTheBattleItIsCastInAndOnlyOnThatBattlesRoad()
+        {
+            StartCaldoniaBattle("AncientThunderStrikeUnlockable");
+            Unlockable lightning = Machine.GetUnlockable("AncientThunderStrikeUnlockable");
+
+            // cast, and the battle paused before the lightning's next update: it stops there, striking nothing
+            AncientThunderStrikeUnlockable cast = new AncientThunderStrikeUnlockable();
+            cast.Execute();
+            PlayedGame.Press(Keys.Escape);
+            Assert.True(PlayedGame.RunUntil(StateMachine.Scenes.Pause));
+            int bolts = Bolts();
+            cast.Update(new GameTime());
+            Assert.Equal(bolts, Bolts());
+            PlayedGame.Press(Keys.Escape);
+            Assert.True(PlayedGame.RunUntil(StateMachine.Scenes.Game));
+
+            // cast at Caldonia, the battle left, then cast at Tira: its bolts strike Tira's road
+            PlayedGame.Press(Keys.Enter);
+            Assert.False(lightning.Executable);
+            RunUntil(() => Bolts() > 0, 5, 1);
+            PlayedGame.Press(Keys.Escape);
+            Assert.True(PlayedGame.RunUntil(StateMachine.Scenes.Pause));
+            Choose(Current, "QuitButton");
+            PlayedGame.Press(Keys.Enter);
+            Assert.True(PlayedGame.RunUntil(StateMachine.Scenes.Map));
+            if (((MapScene)Current).player != null)
+            {
+                PlayedGame.Press(Keys.Escape);
+            }
+            RunUntil(() => Bolts() == 0, 5);
+            Component.GetService<ScriptManager>()["RunBattle"].Execute("TirM");
+            Assert.True(PlayedGame.RunUntil(StateMachine.Scenes.Game));
+            PlayedGame.Press(Keys.Enter);
+            Assert.False(lightning.Executable);
+            RunUntil(() => Bolts() > 0, 5, 1);
+            List<Point> road = ((GameScene)Current).PathMask;
+            Assert.All(Field<List<Point>>(lightning, "pathpoints"), cell => Assert.Contains(cell, road));
             ToMenu();
         }
 

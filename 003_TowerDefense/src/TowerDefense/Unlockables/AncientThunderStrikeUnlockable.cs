@@ -106,6 +106,7 @@ namespace Tower_Defense.Unlockables
         public override void ResetCooldown()
         {
             runTimeTimer.Reset();
+            pathpoints.Clear();
             if (lightningStrike != null)
             {
                 lightningStrike.Stop(AudioStopOptions.Immediate);
@@ -132,7 +133,7 @@ namespace Tower_Defense.Unlockables
                     Component.GetService<AudioManager>().PlaySound(unlockablesSoundBankName, lightningCueName, null, ref lightningStrike);
                 }
 
-                if (millsSinceLastStrike >= millsTillNextStrike)
+                if (millsSinceLastStrike >= millsTillNextStrike && Component.GetService<SceneManager>().CurrentScene.GetType() == typeof(GameScene))
                 {
                     int bolts = random.Next(minBolts, maxBolts);
                     for(int i = 0; i < bolts; i++)
