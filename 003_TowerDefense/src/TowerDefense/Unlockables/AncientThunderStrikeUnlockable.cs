@@ -83,7 +83,7 @@ namespace Tower_Defense.Unlockables
             Vector3 vectorTarget;
             Component.GetService<MonsterManager>().CurrentGrid.GetPoint(target, ReferencePoint.Center, out vectorTarget);
             Vector3 source = new Vector3(vectorTarget.X + random.Next(destinationXReduction, destinationXIncrease), 0, 0);
-            lightningEngine.AddBolt((float)(minMillsBetweenStrikes + (random.NextDouble() * maxMillsBetweenStrikes - minMillsBetweenStrikes)), displayRect, true, source, SourceRandom, vectorTarget,DestinationRandom, shape);
+            lightningEngine.AddBolt((float)(MinRunTime + random.NextDouble() * (MaxRunTime - MinRunTime)), displayRect, true, source, SourceRandom, vectorTarget,DestinationRandom, shape);
             List<Monster> monsters = Component.GetService<MonsterManager>().FindAllMonstersOnTile(target);
             foreach (Monster monster in monsters)
             {
@@ -141,7 +141,7 @@ namespace Tower_Defense.Unlockables
                         CreateStrike();
                     }
                     millsSinceLastStrike = 0;
-                    millsTillNextStrike = minMillsBetweenStrikes + (random.NextDouble() * maxMillsBetweenStrikes - minMillsBetweenStrikes);
+                    millsTillNextStrike = minMillsBetweenStrikes + random.NextDouble() * (maxMillsBetweenStrikes - minMillsBetweenStrikes);
                 }
                 else
                 {
