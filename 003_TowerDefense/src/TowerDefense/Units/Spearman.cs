@@ -97,7 +97,7 @@ namespace Tower_Defense.Units
 
         public override Unit Clone(bool cloneIcon, bool resetAnimation)
         {
-            Spearman clone = (Spearman)base.Clone(cloneIcon, true);
+            Spearman clone = (Spearman)base.Clone(cloneIcon, resetAnimation);
             
             clone.divinelanceunlocked = (general.Slot1 != null && general.Slot1.objectID == "DivineLanceUnlockable") || (general.Slot2 != null && general.Slot2.objectID == "DivineLanceUnlockable");
             

@@ -223,7 +223,7 @@ namespace Tower_Defense.Units
 
         public override Unit Clone(bool cloneIcon, bool resetAnimation)
         {
-            Cannon rosealia = (Cannon)base.Clone(cloneIcon, true);
+            Cannon rosealia = (Cannon)base.Clone(cloneIcon, resetAnimation);
 
             rosealia.explosion = new CustomExplosion(Component.Game, "explosion", explosionTextureAsset, Vector3.Zero,
                 true, 1.0f, "Addition", 10, 24, 50, 50, Vector3.Zero, Color.White,

@@ -105,7 +105,7 @@ namespace Tower_Defense.Units
 
         public override Unit Clone(bool cloneIcon, bool resetAnimation)
         {
-            Unit clone = base.Clone(cloneIcon, true);
+            Unit clone = base.Clone(cloneIcon, resetAnimation);
             ((Lancer)clone).divinelanceunlocked = (general.Slot1 != null && general.Slot1.objectID == "DivineLanceUnlockable") || (general.Slot2 != null && general.Slot2.objectID == "DivineLanceUnlockable");
             ((Lancer)clone).modifiedDamage = DamageType.Clone();
             ((Lancer)clone).modifiedDamage.damage += 2;
