@@ -66,9 +66,9 @@ namespace Tower_Defense.User_Interface
             }
             set
             {
-                modified = (value == baseValue) ? false : true;
-
                 skill.Value = (int)MathHelper.Clamp((float)value, (float)SkillInfoPanel.minSkill, (float)SkillInfoPanel.maxSkill);
+
+                modified = (skill.Value == baseValue) ? false : true;
 
                 costLabel.Text = CreateCostString();
 
