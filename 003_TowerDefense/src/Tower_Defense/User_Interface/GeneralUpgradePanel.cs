@@ -106,6 +106,10 @@ namespace Tower_Defense.User_Interface
             CurrentGeneral = general;
 
             slot1ImageBorder.Position = new Vector3(position.X, slot1ImageBorder.Position.Y, slot1ImageBorder.Position.Z);
+            if (slot1Image != null)
+            {
+                slot1Image.Position = slot1ImageBorder.Position + slotImageOffset;
+            }
             slot1Label.Position = new Vector3(slot1ImageBorder.Position.X + slot1ImageBorder.Size.X / 2, slot1Label.Position.Y, slot1Label.Position.Z);
 
             Vector3 slot2Pos = new Vector3(position.X + generalImageSize.X, slot1Label.Position.Y, position.Z);
