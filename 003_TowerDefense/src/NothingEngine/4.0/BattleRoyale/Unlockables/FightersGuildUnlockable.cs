@@ -85,6 +85,7 @@ namespace Tower_Defense.Unlockables
                         ((GameScene)Component.GetService<SceneManager>().CurrentScene).RemoveUnit(warrior);
                     }
                 }
+                warriors.Clear();
             }
 
             if (Component.GetService<SceneManager>().CurrentScene.GetType() != typeof(GameScene))
