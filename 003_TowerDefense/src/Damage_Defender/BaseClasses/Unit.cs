@@ -935,6 +935,7 @@ namespace Tower_Defense.Units
         {
             Unit newUnit = (Unit)this.MemberwiseClone();
             newUnit.damage = damage.Clone();
+            newUnit.attackRangeCells = new List<PositionedPoint>(attackRangeCells);
             if (cloneIcon)
             {
                 newUnit.unitIcon = unitIcon.Clone();

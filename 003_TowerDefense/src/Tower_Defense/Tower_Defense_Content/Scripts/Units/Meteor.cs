@@ -322,6 +322,7 @@ namespace Tower_Defense.Units
         result.meteor.Position = new Vector3(-100, -100, 0);
       result.path = new Path(projectectilePathID);
       result.attackSphere = this.attackSphere;
+      result.attackRangeCells = new List<PositionedPoint>(attackRangeCells);
       return result;
     }
   }
