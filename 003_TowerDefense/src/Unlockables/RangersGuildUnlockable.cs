@@ -60,10 +60,10 @@ namespace Tower_Defense.Unlockables
 
             for (int index = 0; index < numRangers; index++)
             {
-                Point cell = new Point(random.Next(0, grid.GridWidth - 1), random.Next(0, grid.GridHeight - 1));
+                Point cell = new Point(random.Next(0, grid.GridWidth), random.Next(0, grid.GridHeight));
                 while (usedPoints.Contains(cell) || grid.CheckMask(cell.X, cell.Y))
                 {
-                    cell = new Point(random.Next(0, grid.GridWidth - 1), random.Next(0, grid.GridHeight - 1));
+                    cell = new Point(random.Next(0, grid.GridWidth), random.Next(0, grid.GridHeight));
                 }
                 usedPoints.Add(cell);
 

@@ -60,10 +60,10 @@ namespace Tower_Defense.Units
 
             #region Select random starting position in tower grid
 
-            Point gridLocation = new Point(random.Next(0, grid.GridWidth - 1), random.Next(0, grid.GridHeight - 1));
+            Point gridLocation = new Point(random.Next(0, grid.GridWidth), random.Next(0, grid.GridHeight));
             while (usedPoints.Contains(gridLocation) || grid.CheckMask(gridLocation.X, gridLocation.Y))
             {
-                gridLocation = new Point(random.Next(0, grid.GridWidth - 1), random.Next(0, grid.GridHeight - 1));
+                gridLocation = new Point(random.Next(0, grid.GridWidth), random.Next(0, grid.GridHeight));
             }
 
             usedPoints.Add(gridLocation);

@@ -56,11 +56,11 @@ namespace Tower_Defense.Units
 
             unlocked = true;
 
-            Point position = new Point(random.Next(0, grid.GridWidth - 1), random.Next(0, grid.GridHeight - 1));
+            Point position = new Point(random.Next(0, grid.GridWidth), random.Next(0, grid.GridHeight));
 
             while (usedPoints.Contains(position) || grid.CheckMask(position.X, position.Y))
             {
-                position = new Point(random.Next(0, grid.GridWidth - 1), random.Next(0, grid.GridHeight - 1));
+                position = new Point(random.Next(0, grid.GridWidth), random.Next(0, grid.GridHeight));
             }
 
             usedPoints.Add(position);
