@@ -64,6 +64,10 @@ namespace Tower_Defense.Units
                 {
                     damageModifier = SwordOfMightDamage;
                 }
+                else
+                {
+                    damageModifier = 0;
+                }
                 return base.Damage + (int)damageModifier;
             }
         }
@@ -92,7 +96,7 @@ namespace Tower_Defense.Units
 
         public override Unit Clone(bool cloneIcon, bool resetAnimation)
         {
-            Unit newSwordsman = base.Clone(cloneIcon, true);
+            Unit newSwordsman = base.Clone(cloneIcon, resetAnimation);
             return newSwordsman;
         }
 

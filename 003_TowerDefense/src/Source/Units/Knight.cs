@@ -83,6 +83,8 @@ namespace Tower_Defense.Units
                 if (general.Slot1 != null && general.Slot1 == Component.GetService<StateMachine>().GetUnlockable("SwordOfMightUnlockable") ||
                     general.Slot2 != null && general.Slot2 == Component.GetService<StateMachine>().GetUnlockable("SwordOfMightUnlockable"))
                     damageModifier = 2;
+                else
+                    damageModifier = 0;
 
                 return base.Damage + (int)damageModifier;
             }
@@ -150,7 +152,7 @@ namespace Tower_Defense.Units
 
         public override Unit Clone(bool cloneIcon, bool resetAnimation)
         {
-            Unit unit = base.Clone(cloneIcon, true);
+            Unit unit = base.Clone(cloneIcon, resetAnimation);
 
             return unit;
         }

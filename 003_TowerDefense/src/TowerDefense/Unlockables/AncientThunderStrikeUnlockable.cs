@@ -83,7 +83,7 @@ namespace Tower_Defense.Unlockables
             Vector3 vectorTarget;
             Component.GetService<MonsterManager>().CurrentGrid.GetPoint(target, ReferencePoint.Center, out vectorTarget);
             Vector3 source = new Vector3(vectorTarget.X + random.Next(destinationXReduction, destinationXIncrease), 0, 0);
-            lightningEngine.AddBolt((float)(minMillsBetweenStrikes + (random.NextDouble() * maxMillsBetweenStrikes - minMillsBetweenStrikes)), displayRect, true, source, SourceRandom, vectorTarget,DestinationRandom, shape);
+            lightningEngine.AddBolt((float)(MinRunTime + random.NextDouble() * (MaxRunTime - MinRunTime)), displayRect, true, source, SourceRandom, vectorTarget,DestinationRandom, shape);
             List<Monster> monsters = Component.GetService<MonsterManager>().FindAllMonstersOnTile(target);
             foreach (Monster monster in monsters)
             {
@@ -106,6 +106,7 @@ namespace Tower_Defense.Unlockables
         public override void ResetCooldown()
         {
             runTimeTimer.Reset();
+            pathpoints.Clear();
             if (lightningStrike != null)
             {
                 lightningStrike.Stop(AudioStopOptions.Immediate);
@@ -132,7 +133,7 @@ namespace Tower_Defense.Unlockables
                     Component.GetService<AudioManager>().PlaySound(unlockablesSoundBankName, lightningCueName, null, ref lightningStrike);
                 }
 
-                if (millsSinceLastStrike >= millsTillNextStrike)
+                if (millsSinceLastStrike >= millsTillNextStrike && Component.GetService<SceneManager>().CurrentScene.GetType() == typeof(GameScene))
                 {
                     int bolts = random.Next(minBolts, maxBolts);
                     for(int i = 0; i < bolts; i++)
@@ -140,7 +141,7 @@ namespace Tower_Defense.Unlockables
                         CreateStrike();
                     }
                     millsSinceLastStrike = 0;
-                    millsTillNextStrike = minMillsBetweenStrikes + (random.NextDouble() * maxMillsBetweenStrikes - minMillsBetweenStrikes);
+                    millsTillNextStrike = minMillsBetweenStrikes + random.NextDouble() * (maxMillsBetweenStrikes - minMillsBetweenStrikes);
                 }
                 else
                 {
