@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Xml.Linq;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
@@ -145,6 +146,14 @@ namespace KnightsOfJadora.Tests.GameFlow
                 Assert.NotNull(viewer.CurrentImage);
 
                 PlayedGame.Press(Keys.Escape);
+                Assert.True(Reach(Scenes.HelpAndOptions));
+                Assert.False(viewer.Visible || viewer.Enabled);
+
+                // The pad's B button returns as well.
+                Choose(help, page.Key);
+                PlayedGame.Press(Keys.Enter);
+                Assert.True(Reach(page.Value));
+                PlayedGame.Press(new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Buttons.B));
                 Assert.True(Reach(Scenes.HelpAndOptions));
                 Assert.False(viewer.Visible || viewer.Enabled);
             }

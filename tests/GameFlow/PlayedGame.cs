@@ -5,7 +5,9 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using NothingEngine;
 using Tower_Defense;
 using Tower_Defense.State_Machine;
 using Xunit;
@@ -27,6 +29,7 @@ namespace KnightsOfJadora.Tests.GameFlow
     {
         private static Game1 game;
         private static List<Keys> keysDown;
+        private static GamePadState? padHeld;
 
         /// <summary>
         /// SDL and OpenAL read the process environment, which Environment.SetEnvironmentVariable leaves unchanged here.
@@ -58,6 +61,7 @@ namespace KnightsOfJadora.Tests.GameFlow
                     game = new Game1();
                     FieldInfo keys = typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static);
                     keysDown = (List<Keys>)keys.GetValue(null);
+                    game.Components.Add(new PadHolder(game));
                     game.RunOneFrame();
                 }
                 return game;
@@ -110,6 +114,18 @@ namespace KnightsOfJadora.Tests.GameFlow
         }
 
         /// <summary>
+        /// Holds the first player's pad in the state for a frame, then lets it go for a frame.
+        /// </summary>
+        public static void Press(GamePadState pad)
+        {
+            _ = Game;
+            padHeld = pad;
+            Frame(false);
+            padHeld = null;
+            Frame(true);
+        }
+
+        /// <summary>
         /// One update, and a draw if asked, a millisecond or more after the last frame. Few frames are drawn: MonoGame waits
         /// for the renderer at each texture it loads, and the software renderer would then draw every frame of a fade.
         /// </summary>
@@ -121,6 +137,28 @@ namespace KnightsOfJadora.Tests.GameFlow
                 Game.SuppressDraw();
             }
             Game.RunOneFrame();
+        }
+
+        /// <summary>
+        /// No pad is plugged in here: while a test holds one, this component, updated before the scenes, puts its state
+        /// where the game's InputHelper has just read the first player's pad, so the scenes see it as that pad's input.
+        /// </summary>
+        private class PadHolder : GameComponent
+        {
+            private static readonly FieldInfo gamePads = typeof(InputHelper).GetField("gamePads", BindingFlags.Instance | BindingFlags.NonPublic);
+
+            public PadHolder(Game game) : base(game)
+            {
+                UpdateOrder = int.MinValue;
+            }
+
+            public override void Update(GameTime gameTime)
+            {
+                if (padHeld.HasValue && Component.GetService<InputHelper>() != null)
+                {
+                    ((GamePadData)gamePads.GetValue(Component.GetService<InputHelper>()))[PlayerIndex.One] = padHeld.Value;
+                }
+            }
         }
     }
 
