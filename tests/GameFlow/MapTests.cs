@@ -9,6 +9,7 @@ using NothingEngine;
 using NothingEngine.Objects;
 using NothingEngine.Scenes;
 using NothingEngine.User_Interface;
+using Tower_Defense.DataTypes;
 using Tower_Defense.Objects;
 using Tower_Defense.Scenes;
 using Tower_Defense.State_Machine;
@@ -61,6 +62,13 @@ namespace KnightsOfJadora.Tests.GameFlow
             Assert.Equal("Myoria", stateMachine.Player.LastTownName);
 
             PlayedGame.Press(Keys.Down);
+            Assert.Equal("Caldonia", stateMachine.Player.LastTownName);
+
+            // The left stick goes the way of the nearest of the four directions: mostly up (and a little right) to Myoria,
+            // mostly down (and a little right) back to Caldonia.
+            PlayedGame.Press(LeftStick(80));
+            Assert.Equal("Myoria", stateMachine.Player.LastTownName);
+            PlayedGame.Press(LeftStick(-80));
             Assert.Equal("Caldonia", stateMachine.Player.LastTownName);
 
             PlayedGame.Press(Keys.X);
@@ -165,6 +173,41 @@ namespace KnightsOfJadora.Tests.GameFlow
             Assert.Contains("Myo1", stateMachine.Player.Hooksread);
         }
 
+        [Fact]
+        public void ABattleWithNoHookConversationAndNoUnlockableIsMarkedReadAndListedBelowTheSpecialAbilityLine()
+        {
+            ConversationCollection conversations = Component.GetService<ConversationCollection>();
+            ConversationCollectionRecord hook = conversations.collection["Myo1"];
+            BattleData myorianFields = Component.GetService<BattleCollection>().Battles["Myo1"].BattleData;
+            string unlockable = myorianFields.UnlockableId;
+            try
+            {
+                // Caldonia won: Myoria's battle opens, with no conversation to bring its news and no reward.
+                NewGameOnTheMap(stateMachine =>
+                {
+                    stateMachine.Player.MissionsCompleted.Add("CalM");
+                    conversations.collection.Remove("Myo1");
+                    myorianFields.UnlockableId = "";
+                });
+                MapScene map = CurrentMap();
+                Assert.Null(map.player);
+                Assert.Contains("Myo1", Component.GetService<StateMachine>().Player.Hooksread);
+
+                PlayedGame.Press(Keys.Up);
+                InfoPanel panel = Field<InfoPanel>(map, "infoPanel");
+                Assert.Equal("Myoria", Text(panel, "nameLabel"));
+                Label ability = Field<Label>(panel, "unlockableLabel");
+                Assert.Equal("Special Ability:", Text(panel, "unlockableLabel"));
+                Assert.True(Field<Label>(panel, "missionLabel").Position.Y >= ability.Position.Y + ability.Size.Y);
+                Assert.Equal(new[] { "The Myorian Fields: Available" }, Missions(panel));
+            }
+            finally
+            {
+                conversations.collection["Myo1"] = hook;
+                myorianFields.UnlockableId = unlockable;
+            }
+        }
+
         /// <summary>
         /// From wherever the game was left, to the menu, New Game, through the intro pages (running duringIntro while they
         /// show) to the map, where the hook of the first battle plays.
@@ -234,6 +277,17 @@ namespace KnightsOfJadora.Tests.GameFlow
                 }
             }
             Assert.True(PlayedGame.RunUntil(StateMachine.Scenes.Menu));
+        }
+
+        /// <summary>
+        /// The first player's pad with the left stick pushed all the way at the angle, in degrees from the right, counter
+        /// clockwise.
+        /// </summary>
+        private static GamePadState LeftStick(double degrees)
+        {
+            double radians = degrees * Math.PI / 180;
+            return new GamePadState(new GamePadThumbSticks(new Vector2((float)Math.Cos(radians), (float)Math.Sin(radians)), Vector2.Zero),
+                new GamePadTriggers(), new GamePadButtons(), new GamePadDPad());
         }
 
         private static MapLocation Town(KingdomMap kingdom, string name)

@@ -211,13 +211,16 @@ namespace Tower_Defense.Scenes
 					else
 						stateMachine.Player.Hooksread.Add(hookName);
 				}
-				stateMachine.CancelEnabled = false;
-				player = new ConversationPlayer("ConversationPlayer", nodes, ConversationPlayerFont, nodes[0].ConversationID);
+				if (nodes.Count > 0)
+				{
+					stateMachine.CancelEnabled = false;
+					player = new ConversationPlayer("ConversationPlayer", nodes, ConversationPlayerFont, nodes[0].ConversationID);
 
-				player.ConversationDone += player_ConversationDone;
-				player.ConversationCancelled += player_ConversationCancelled;
-				infoPanel.Visible = false;
-				base.Update(new GameTime());
+					player.ConversationDone += player_ConversationDone;
+					player.ConversationCancelled += player_ConversationCancelled;
+					infoPanel.Visible = false;
+					base.Update(new GameTime());
+				}
 			}
 			UpdateInfoPanel();
 			infoPanel.Visible = true;
@@ -482,7 +485,7 @@ namespace Tower_Defense.Scenes
 				if (stickCentered)
 				{
 					float angle = Helpers.GetAngle(Vector2.Zero, inputHelper.CurrentPlayerState.ThumbSticks.Left);
-					int converted = (int)(angle / radiansPerSector);
+					int converted = ((int)Math.Round(angle / radiansPerSector) + numSectors) % numSectors;
 					angle = converted * radiansPerSector;
 
 					if (angle == 0)

@@ -292,7 +292,7 @@ namespace Tower_Defense.User_Interface
 			}
 			else
 			{
-				nextPosition = unlockableLabel.Position + new Vector3(0, padding, 0);
+				nextPosition = unlockableLabel.Position + new Vector3(0, unlockableLabel.Font.LineSpacing + padding, 0);
 			}
 
 			missionLabel.Position = nextPosition;
