@@ -195,6 +195,47 @@ namespace KnightsOfJadora.Tests.GameFlow
         }
 
         [Fact]
+        public void AMonsterThroughAWonBattleCostsItsShareOfTheGoldLessWhatDiplomacySaves()
+        {
+            ConsoleManager console = Component.GetService<ConsoleManager>();
+            console.Execute("setbscale CalM 0.1");
+            int gold;
+            GameScene battle;
+            try
+            {
+                battle = StartCaldonia();
+                Pick(battle, Keys.Up, "Novices");
+                foreach (Keys key in new[] { Keys.Down, Keys.Right, Keys.Enter, Keys.Right, Keys.Right, Keys.Enter, Keys.Down, Keys.Enter,
+                    Keys.Left, Keys.Left, Keys.Enter, Keys.Down, Keys.Enter, Keys.Right, Keys.Right, Keys.Enter, Keys.Escape })
+                {
+                    PlayedGame.Press(key);
+                }
+                gold = Machine.Player.Gold;
+
+                // The first monster on the field gets through (the call its walk makes at the road's end); the novices take
+                // the rest.
+                List<Monster> monsters = Field<List<Monster>>(Component.GetService<MonsterManager>(), "activeMonsters");
+                RunUntil(() => monsters.Count > 0);
+                Component.GetService<MonsterManager>().RemoveMonster(monsters[0]);
+                RunUntil(() => Field<object>(battle, "battleWonResults") != null);
+            }
+            finally
+            {
+                console.Execute("setbscale CalM 1");
+            }
+
+            // Four monsters through lose the battle, so one costs a quarter of the gold, less the 5% of it Richard's first
+            // level of Diplomacy saves: 750 * (1 - 0.95 / 4).
+            Assert.Equal(1, Machine.Player.Richard.Skills["Diplomacy"].Value);
+            string result = Field<Label>(Field<Sprite2D>(battle, "battleWonResults"), "result").Text;
+            Assert.StartsWith("Gold Earned: 571/750\n", result);
+            Assert.EndsWith("Monsters Killed: 23/24", result);
+            Assert.Equal(gold + 571, Machine.Player.Gold);
+            PlayedGame.Press(Keys.Enter);
+            Assert.True(PlayedGame.RunUntil(StateMachine.Scenes.Map));
+        }
+
+        [Fact]
         public void RemovingZulgothPlaysTheFinaleThenTheCreditsThenTheMenu()
         {
             NewGameOnTheMap();

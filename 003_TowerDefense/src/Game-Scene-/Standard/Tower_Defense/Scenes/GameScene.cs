@@ -441,7 +441,7 @@ namespace Tower_Defense.Scenes
                 stateMachine.Player.MissionsCompleted.Add(currentBattle.BattleData.MissionId);
             }            
             stateMachine.Player.LastBattleName = currentBattle.BattleData.MissionName;
-            currentGoldReward = (int)(currentBattle.TotalGold * MathHelper.Clamp(1f - (monstersSurvived*stateMachine.Player.Richard.Skills["Diplomacy"].GetModifier()) / (float)currentBattle.LostBattleMark, 0.2f, 1f));
+            currentGoldReward = (int)(currentBattle.TotalGold * MathHelper.Clamp(1f - (monstersSurvived*(1f - stateMachine.Player.Richard.Skills["Diplomacy"].GetModifier())) / (float)currentBattle.LostBattleMark, 0.2f, 1f));
             stateMachine.Player.Gold +=  currentGoldReward;
             stateMachine.Player.LocationReports[stateMachine.Player.LastTownName].UpdateGoldEarned(currentBattle.BattleData.MissionId, currentGoldReward);
             if (currentBattle.EarnedExp - stateMachine.Player.LocationReports[stateMachine.Player.LastTownName].MissionsCompleteStatus[currentBattle.BattleData.MissionId].ExpEarned > 0)
