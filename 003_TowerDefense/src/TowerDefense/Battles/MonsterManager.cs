@@ -451,7 +451,10 @@ namespace Tower_Defense.Battles
 
         public override void Dispose()
         {
-            currentBattle.Dispose();
+            if (currentBattle != null)
+            {
+                currentBattle.Dispose();
+            }
             for (int i = activeMonsters.Count - 1; i >= 0; i--)
             {
                 activeMonsters[i].Dispose();
