@@ -63,7 +63,7 @@ namespace Tower_Defense.Scripting.Scripts
 
 			foreach(Match match in matches)
 			{
-				arguments.Add(match.Value.Trim(new char[] { '\"' }));
+				arguments.Add(match.Value.Trim(new char[] { '\"', '\'' }));
 			}
 
 			return arguments.ToArray();

@@ -19,7 +19,7 @@ namespace Tower_Defense.Scripting.Scripts
         public override object Execute(string args)
         {
             ScriptData scriptData = new ScriptData();
-            scriptData.ReturnType = typeof(bool);
+            scriptData.ReturnType = typeof(string);
             StateMachine machine = Component.GetService<StateMachine>();
             MapLocation mapLocation = machine.LookUpMapLocationByBattleID(args);
             scriptData.Data = mapLocation.LocationName;
