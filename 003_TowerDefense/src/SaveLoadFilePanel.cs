@@ -137,7 +137,7 @@ namespace Tower_Defense.User_Interface
                     Position + new Vector3(StartingX + ColumnWidth, VerticalPadding + 3 * labelFont.LineSpacing, 0), ReferencePoint.TopRight, Color.Black);
 
                 PlayTimeText = new Label(textFont, 
-                    fileInfo.TotalTimePlayed.Hour.ToString("D2") + "hrs " + 
+                    (fileInfo.TotalTimePlayed.Ticks / TimeSpan.TicksPerHour).ToString("D2") + "hrs " + 
                     fileInfo.TotalTimePlayed.Minute.ToString("D2") + "min " + 
                     fileInfo.TotalTimePlayed.Second.ToString("D2") + "sec",
                     PlayTimeLabel.Position, ReferencePoint.TopLeft, Color.Black);

@@ -27,10 +27,16 @@ namespace Tower_Defense.State_Machine
                 {
                     Stream stream = container.OpenFile(
                         location, FileMode.Create);
-                    System.Xml.Serialization.XmlSerializer serializer =
-                        new System.Xml.Serialization.XmlSerializer(typeof(OptionsData), new Type[] { typeof(float) });
-                    serializer.Serialize(stream, this);
-                    stream.Close();
+                    try
+                    {
+                        System.Xml.Serialization.XmlSerializer serializer =
+                            new System.Xml.Serialization.XmlSerializer(typeof(OptionsData), new Type[] { typeof(float) });
+                        serializer.Serialize(stream, this);
+                    }
+                    finally
+                    {
+                        stream.Close();
+                    }
                 }
                 catch (System.Exception)
                 {

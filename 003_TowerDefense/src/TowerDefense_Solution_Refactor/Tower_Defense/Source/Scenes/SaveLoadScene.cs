@@ -547,9 +547,11 @@ namespace Tower_Defense.Scenes
             if (e != null)
             {
                 // They are ready for the storage device, let's try to save
-                SaveGame(errorFileName);
-                fileList = RebuildSaveFileList();
-                SaveFileInfoList(fileList);
+                if (SaveGame(errorFileName))
+                {
+                    fileList = RebuildSaveFileList();
+                    SaveFileInfoList(fileList);
+                }
             }
             SortPanelsByTime();
 
@@ -639,9 +641,11 @@ namespace Tower_Defense.Scenes
             if (e != null)
             {
                 // They are ready for the storage device, let's try to save
-                SaveGame(errorFileName);
-                fileList.Add(SaveGamePanel.FileInfo);
-                SaveFileInfoList(fileList);
+                if (SaveGame(errorFileName))
+                {
+                    fileList.Add(SaveGamePanel.FileInfo);
+                    SaveFileInfoList(fileList);
+                }
             }
             LayoutPanels(true);
 
