@@ -72,7 +72,10 @@ namespace Tower_Defense.Objects
             {
                 foreach (MapLocation mapLocation in mapLocations)
                 {
-                    mapLocation.KingdomMapPosition = kingdomMap.Position;
+                    if (kingdomMap != null)
+                    {
+                        mapLocation.KingdomMapPosition = kingdomMap.Position;
+                    }
                     mapLocation.LocationClickedButtonEvent = new NothingEngine.buttoneventdelegate(this.MapLocationButtonClicked);
                     mapLocation.LocationClickedKeyEvent = new NothingEngine.keyeventdelegate(this.MapLocationKeyClicked);
                 }

@@ -63,7 +63,7 @@ namespace Tower_Defense
             graphics = new GraphicsDeviceManager(this);
             graphics.PreferredBackBufferWidth = 1280;
             graphics.PreferredBackBufferHeight = 720;
-            Content.RootDirectory = "C:\\game code\\Tower Defense Content Project\\bin\\x86\\Debug\\Content";
+            Content.RootDirectory = "Content";
 
             if (useGamerServices)
                 Components.Add(new GamerServicesComponent(this));
