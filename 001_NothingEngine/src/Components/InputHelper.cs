@@ -129,7 +129,8 @@ namespace NothingEngine
 						KeyConvert.Add ("OemOpenBrackets", "[");
 						KeyConvert.Add ("OemCloseBrackets", "]");
 			
-						KeyConvert.Add ("OemQuotes", "\"");
+						KeyConvert.Add ("OemQuotes", "'");
+						KeyConvert.Add ("SOemQuotes", "\"");
 						KeyConvert.Add ("OemMinus", "-");
 						KeyConvert.Add ("SOemMinus", "_");
 						KeyConvert.Add ("OemSemicolon", ";");
@@ -212,7 +213,7 @@ namespace NothingEngine
 				/// <param name="theState">The State.</param>
 				public bool CheckButton (Buttons button, ButtonState theState)
 				{
-						if (!InTypingMode) {
+						if (!InTypingMode && currentPlayer.HasValue) {
 								switch (theState) {
 								case ButtonState.Pressed:
 										{
