@@ -149,7 +149,7 @@ namespace NothingEngine.User_Interface
         public Point ShadowOffset
         {
             get { return shadowOffset; }
-            set { shadowOffset = value; }
+            set { shadowOffset = value; BuildProgressBar(borderRect); }
         }
         public int BorderSize
         {

@@ -199,7 +199,7 @@ namespace NothingEngine.User_Interface
                     }
 
 
-                    for (int i = minValue; i <= value; ++i)
+                    for (int i = minValue; i <= value && i <= maxValue; ++i)
                     {
                         sprites[i - minValue].Draw(gameTime);
                     }
