@@ -14,7 +14,11 @@ namespace NothingEngine.Objects
         /// 
         /// This constructor was made to facilitate the deserialization of
         /// a sprite. </summary>
-        public Sprite2D() : this(string.Empty, string.Empty) { }
+        public Sprite2D() : base(string.Empty, Vector3.Zero, new Vector3())
+        {
+            referencepoint = ReferencePoint.Center;
+            color = Color.White;
+        }
 
         /// <summary>
         /// Creates a default sprite using asset file string as its image.</summary>
@@ -231,6 +235,7 @@ namespace NothingEngine.Objects
             this.effect = effect;
             CreateOrigin(referencepoint);
             destinationrectangle = new Rectangle((int)position.X, (int)position.Y, size.X, size.Y);
+            scale = Helpers.GetScale(this.sourcerectangle, destinationrectangle);
             UpdateMatrix();
         }
 
@@ -353,7 +358,7 @@ namespace NothingEngine.Objects
             set
             {
                 scale = value;
-                Size = new Point((int)(image.Width * value.X), (int)(image.Height * value.Y));
+                Size = new Point((int)(sourcerectangle.Width * value.X), (int)(sourcerectangle.Height * value.Y));
             }
         }
 
@@ -514,6 +519,7 @@ namespace NothingEngine.Objects
                 size = value;
                 UpdateDestinationRectangle();
                 scale = Helpers.GetScale(sourcerectangle, destinationrectangle);
+                UpdateMatrix();
             }
         }
 

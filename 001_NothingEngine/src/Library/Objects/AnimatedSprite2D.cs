@@ -414,6 +414,7 @@ namespace NothingEngine.Objects
 			this.runAnimationOnce = true;
             this.runAndHold = false;
 			this.Paused = false;
+            this.goHome = false;
             this.lastAnimation = this.CurrentAnimationName;
 			this.CurrentAnimationName = animation;
 		}
@@ -533,8 +534,8 @@ namespace NothingEngine.Objects
 			set 
 			{
 				this.size = new Point((int)(this.OriginalSize.X * value.X), (int)(this.OriginalSize.Y * value.Y));
-				this.UpdateDestinationRectangle(); 
 				scale = value; 
+				this.UpdateDestinationRectangle(); 
 			}
 		}
 

@@ -29,7 +29,7 @@ namespace NothingEngine.Objects
         {
             this.fps = fps;
             this.referencePoint = referencePoint;
-            millisecondsPerFrame = 1000 / fps;
+            millisecondsPerFrame = 1000.0 / fps;
             this.origin = origin;
         }
 
@@ -38,7 +38,7 @@ namespace NothingEngine.Objects
             this.cells = cells;
             this.fps = fps;
             this.referencePoint = referencePoint;
-            millisecondsPerFrame = (1000 / fps);
+            millisecondsPerFrame = (1000.0 / fps);
             this.origin = origin;
         }
 
@@ -47,7 +47,7 @@ namespace NothingEngine.Objects
         {
             this.fps = fps;
             this.referencePoint = referencePoint;
-            millisecondsPerFrame = (int)(1000 / fps);
+            millisecondsPerFrame = 1000.0 / fps;
             createcells(startingpoint, cellsize, imagesize, numofcells);
             this.origin = origin;
         }
