@@ -123,12 +123,13 @@ namespace NothingEngine
                 remainingPeek = returnValue.ToString(lastPositionInsert, position - lastPositionInsert + 1);
 
                 font.MeasureString(remainingPeek);
-                if (font.MeasureString(remainingPeek).X < bounds.Width)
+                //a word wider than the bounds with no break before it on its line is kept whole.
+                if (font.MeasureString(remainingPeek).X < bounds.Width || positionInsert <= lastPositionInsert)
                 {
                     //well string is smaller then bounds so we store position.
                     positionInsert = position;
                     //find the next break character.
-                    position = remaining.IndexOfAny(breakableCharacters, position + 1);
+                    position = returnValue.ToString().IndexOfAny(breakableCharacters, position + 1);
                 }
                 else
                 {
@@ -139,6 +140,8 @@ namespace NothingEngine
                     returnValue.Replace("\n ", "\n");
                     //start the loop over again.
                     lastPositionInsert = positionInsert + 2;
+                    //the break character being looked at has moved with the inserted line.
+                    position = returnValue.ToString().IndexOfAny(breakableCharacters, lastPositionInsert);
                 }
             }
 
@@ -219,12 +222,12 @@ namespace NothingEngine
                     {
                         case RealZProjection.Line1:
                             distSlope1B = Vector2.Distance(new Vector2(point1.X, point1.Y), new Vector2(x, y));
-                            slope1 = Vector3.Distance(point1, point2);
+                            slope1 = Vector2.Distance(new Vector2(point1.X, point1.Y), new Vector2(point2.X, point2.Y));
                             z = Vector3.Lerp(point1, point2, distSlope1B / slope1).Z;
                             break;
                         case RealZProjection.Line2:
                             distSlope2B = Vector2.Distance(new Vector2(point3.X, point3.Y), new Vector2(x, y));
-                            slope2 = Vector3.Distance(point3, point4);
+                            slope2 = Vector2.Distance(new Vector2(point3.X, point3.Y), new Vector2(point4.X, point4.Y));
                             z = Vector3.Lerp(point3, point4, distSlope2B / slope2).Z;
                             break;
                     }
