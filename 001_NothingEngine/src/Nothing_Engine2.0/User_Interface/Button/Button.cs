@@ -131,6 +131,7 @@ namespace NothingEngine.User_Interface
             clickButtonList = clickButtons;
             useMultiButton = true;
             this.clickKey = clickKey;
+            clickKeyList = new Keys[] { clickKey };
 
             inputHelper = Component.GetService<InputHelper>();
 
@@ -201,9 +202,16 @@ namespace NothingEngine.User_Interface
             if (Component.Game != null)
             {
                 inputHelper = Component.GetService<InputHelper>();
-                inactiveImage.SetGame();
-                activeImage.SetGame();
-                selectedImage.SetGame();
+                if (isAnimated)
+                {
+                    buttonImages.SetGame();
+                }
+                else
+                {
+                    inactiveImage.SetGame();
+                    activeImage.SetGame();
+                    selectedImage.SetGame();
+                }
             }
         }
 
@@ -427,7 +435,7 @@ namespace NothingEngine.User_Interface
         public string Text
         {
             get { return text; }
-            set { text = value; }
+            set { text = value; textPosition = GetTextLocation(textReferencePoint, font, text); }
         }
 
         public override Vector3 Position
@@ -492,7 +500,7 @@ namespace NothingEngine.User_Interface
 
             }
 
-            if (text != null && text != string.Empty)
+            if (text != null && text != string.Empty && font != null)
             {
                 SpriteBatch spriteBatch = Component.GetService<SpriteBatch>();
                 spriteBatch.DrawString( font, text, textPosition, textColor);
@@ -529,7 +537,10 @@ namespace NothingEngine.User_Interface
             {
                 isClicked = true;
                 playClickAudio();
-                buttonEvent.Invoke(this, button);
+                if (buttonEvent != null)
+                {
+                    buttonEvent.Invoke(this, button);
+                }
             }
         }
         public void Click( Buttons button)
