@@ -33,7 +33,7 @@ namespace NothingEngine.User_Interface
 
 
             this.Position = new Vector3(Component.Game.GraphicsDevice.Viewport.Width / 2, Component.Game.GraphicsDevice.Viewport.Height / 2, 0);
-            message = new Label(Component.GetService<FontManager>()["HeaderFont"], text, new Vector3(texture.Width / 2, this.Rect.Y + padding, 0), ReferencePoint.TopCenter, textcolor);
+            message = new Label(Component.GetService<FontManager>()["HeaderFont"], text, new Vector3(this.Rect.X + texture.Width / 2, this.Rect.Y + padding, 0), ReferencePoint.TopCenter, textcolor);
 
             
             int count = 0;
@@ -68,7 +68,7 @@ namespace NothingEngine.User_Interface
             this.padding = padding;
 
             this.Position = new Vector3(Component.Game.GraphicsDevice.Viewport.Width / 2, Component.Game.GraphicsDevice.Viewport.Height / 2, 0);
-            message = new Label(Component.GetService<FontManager>()["HeaderFont"], text, new Vector3(texture.Width / 2, this.Rect.Y+padding, 0), ReferencePoint.TopCenter, textcolor);
+            message = new Label(Component.GetService<FontManager>()["HeaderFont"], text, new Vector3(this.Rect.X + texture.Width / 2, this.Rect.Y+padding, 0), ReferencePoint.TopCenter, textcolor);
 
 
             int count = 0;
@@ -117,7 +117,7 @@ namespace NothingEngine.User_Interface
                 buttonHeight = (int)buttons[i].ImageSize.Y + padding;
                 buttonWidth = (int)buttons[i].ImageSize.X;
 
-                if (buttons[i - 1].Position.X + padding + buttons[i].ImageSize.X <= this.Size.X)
+                if (buttons[i - 1].Position.X + buttons[i - 1].ImageSize.X + padding + buttons[i].ImageSize.X <= this.Rect.Right)
                 {
                     buttons[i].Position = new Vector3(buttons[i - 1].Position.X + buttons[i - 1].ImageSize.X + padding, buttons[i - 1].Position.Y, 0);
                     currentRow.Add(buttons[i]);
@@ -242,7 +242,7 @@ namespace NothingEngine.User_Interface
 
             foreach (Button b in buttons)
             {
-                if (b.Position.Y > current.Position.Y)
+                if (b.Position.Y < current.Position.Y)
                 {
                     //if it is get the distance between it and the current button
                     distance = Vector3.Distance(b.Position, current.Position);
@@ -267,7 +267,7 @@ namespace NothingEngine.User_Interface
 
             foreach (Button b in buttons)
             {
-                if (b.Position.Y < current.Position.Y)
+                if (b.Position.Y > current.Position.Y)
                 {
                     //if it is get the distance between it and the current button
                     distance = Vector3.Distance(b.Position, current.Position);
