@@ -24,6 +24,7 @@ namespace NothingEngine.Objects
         double timeInMills;
         double elapsedTime;
         EventHandler timerDone;
+        bool timerFired;
 
         Sprite2D clockHand;
         Vector3 clockHandOffset;
@@ -77,9 +78,10 @@ namespace NothingEngine.Objects
             clockHand.Rotation = RotationPerSecond * (float)elapsedTime / 1000.0f;
 
             // timer is done ... invoke what the caller defined
-            if (elapsedTime >= timeInMills)
+            if (elapsedTime >= timeInMills && !timerFired)
             {
                 // invoke the event
+                timerFired = true;
                 timerDone.Invoke(this, new EventArgs());
             }
         }
