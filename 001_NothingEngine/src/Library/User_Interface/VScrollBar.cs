@@ -123,7 +123,7 @@ namespace NothingEngine.User_Interface
 
         private void UpdateIndicator()
         {
-            Single percentage = (this.currentValue - this.minValue) / (this.maxValue - this.minValue);
+            Single percentage = this.maxValue > this.minValue ? (this.currentValue - this.minValue) / (this.maxValue - this.minValue) : 0;
 
             this.indicator.Position = new Vector3(this.indicator.Position.X,
                                             this.innerRectangle.Y + this.innerRectangle.Height * percentage,
