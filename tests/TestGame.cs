@@ -1,4 +1,6 @@
+using System;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using NothingEngine;
 using Xunit;
 
@@ -29,6 +31,27 @@ namespace KnightsOfJadora.Tests
                 }
                 Component.SetGame(game);
                 return game;
+            }
+        }
+
+        /// <summary>
+        /// The picture of the size that the draw makes on a transparent ground, through the SpriteBatch service.
+        /// </summary>
+        public static Color[] Drawn(int width, int height, Action<GameTime> draw)
+        {
+            GraphicsDevice device = Game.GraphicsDevice;
+            SpriteBatch spriteBatch = Component.GetService<SpriteBatch>();
+            using (RenderTarget2D target = new RenderTarget2D(device, width, height))
+            {
+                device.SetRenderTarget(target);
+                device.Clear(Color.Transparent);
+                spriteBatch.Begin();
+                draw(new GameTime());
+                spriteBatch.End();
+                device.SetRenderTarget(null);
+                Color[] drawn = new Color[width * height];
+                target.GetData(drawn);
+                return drawn;
             }
         }
     }

@@ -14,14 +14,12 @@ namespace KnightsOfJadora.Tests.Engine
     public class ButtonTests : IDisposable
     {
         private GraphicsDevice device;
-        private SpriteBatch spriteBatch;
         private Texture2D blank;
 
         public ButtonTests()
         {
             device = TestGame.Game.GraphicsDevice;
-            spriteBatch = new SpriteBatch(device);
-            Component.AddService<SpriteBatch>(spriteBatch);
+            Component.AddService<SpriteBatch>(new SpriteBatch(device));
             blank = new Texture2D(device, 200, 40);
             Press(Keys.None);
         }
@@ -79,18 +77,8 @@ namespace KnightsOfJadora.Tests.Engine
         /// </summary>
         private int[] DrawnColumns(Button button)
         {
-            using (RenderTarget2D target = new RenderTarget2D(device, 400, 100))
-            {
-                device.SetRenderTarget(target);
-                device.Clear(Color.Transparent);
-                spriteBatch.Begin();
-                button.Draw(new GameTime());
-                spriteBatch.End();
-                device.SetRenderTarget(null);
-                Color[] drawn = new Color[target.Width * target.Height];
-                target.GetData(drawn);
-                return Enumerable.Range(0, drawn.Length).Where(i => drawn[i].A > 0).Select(i => i % target.Width).ToArray();
-            }
+            Color[] drawn = TestGame.Drawn(400, 100, button.Draw);
+            return Enumerable.Range(0, drawn.Length).Where(i => drawn[i].A > 0).Select(i => i % 400).ToArray();
         }
 
         private Sprite2D[] Images()

@@ -17,15 +17,13 @@ namespace KnightsOfJadora.Tests.Engine
     public class MessageBoxTests : IDisposable
     {
         private GraphicsDevice device;
-        private SpriteBatch spriteBatch;
         private Texture2D background, buttonImage;
         private Sprite2D[] buttons;
 
         public MessageBoxTests()
         {
             device = TestGame.Game.GraphicsDevice;
-            spriteBatch = new SpriteBatch(device);
-            Component.AddService<SpriteBatch>(spriteBatch);
+            Component.AddService<SpriteBatch>(new SpriteBatch(device));
             background = new Texture2D(device, 300, 200);
             buttonImage = new Texture2D(device, 100, 40);
         }
@@ -57,19 +55,9 @@ namespace KnightsOfJadora.Tests.Engine
         {
             MessageBox box = Open(Keys.None);
             buttons[0].SetGame();
-            using (RenderTarget2D target = new RenderTarget2D(device, device.Viewport.Width, device.Viewport.Height))
-            {
-                device.SetRenderTarget(target);
-                device.Clear(Color.Transparent);
-                spriteBatch.Begin();
-                box.Draw(new GameTime());
-                spriteBatch.End();
-                device.SetRenderTarget(null);
-                Color[] drawn = new Color[target.Width * target.Height];
-                target.GetData(drawn);
-                int[] columns = Enumerable.Range(0, drawn.Length).Where(i => drawn[i].A > 0).Select(i => i % target.Width).ToArray();
-                Assert.InRange((columns.Min() + columns.Max()) / 2f, box.Position.X - 4, box.Position.X + 4);
-            }
+            Color[] drawn = TestGame.Drawn(device.Viewport.Width, device.Viewport.Height, box.Draw);
+            int[] columns = Enumerable.Range(0, drawn.Length).Where(i => drawn[i].A > 0).Select(i => i % device.Viewport.Width).ToArray();
+            Assert.InRange((columns.Min() + columns.Max()) / 2f, box.Position.X - 4, box.Position.X + 4);
         }
 
         /// <summary>

@@ -14,23 +14,18 @@ namespace KnightsOfJadora.Tests.Engine
     public class ProgressBarTests : IDisposable
     {
         private GraphicsDevice device;
-        private SpriteBatch spriteBatch;
-        private RenderTarget2D target;
         private Texture2D pixel;
 
         public ProgressBarTests()
         {
             device = TestGame.Game.GraphicsDevice;
-            spriteBatch = new SpriteBatch(device);
-            Component.AddService<SpriteBatch>(spriteBatch);
-            target = new RenderTarget2D(device, 40, 10);
+            Component.AddService<SpriteBatch>(new SpriteBatch(device));
             pixel = new Texture2D(device, 1, 1);
             pixel.SetData(new[] { Color.White });
         }
 
         public void Dispose()
         {
-            target.Dispose();
             pixel.Dispose();
         }
 
@@ -54,20 +49,12 @@ namespace KnightsOfJadora.Tests.Engine
             bar.Value = 5;
 
             Color[] drawn = Draw(bar.Draw);
-            Assert.Equal(Color.Green, drawn[5 * target.Width + 34]);
+            Assert.Equal(Color.Green, drawn[5 * 40 + 34]);
         }
 
         private Color[] Draw(Action<GameTime> draw)
         {
-            device.SetRenderTarget(target);
-            device.Clear(Color.Transparent);
-            spriteBatch.Begin();
-            draw(new GameTime());
-            spriteBatch.End();
-            device.SetRenderTarget(null);
-            Color[] drawn = new Color[target.Width * target.Height];
-            target.GetData(drawn);
-            return drawn;
+            return TestGame.Drawn(40, 10, draw);
         }
     }
 }
