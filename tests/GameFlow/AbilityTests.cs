@@ -336,7 +336,7 @@ namespace KnightsOfJadora.Tests.GameFlow
         /// <summary>
         /// Up through the scene's buttons to the one named, then Enter.
         /// </summary>
-        private static void Choose(Scene scene, string button)
+        internal static void Choose(Scene scene, string button)
         {
             for (int i = 0; i < 6 && !((Button)scene.FindObject(button)).isSelected; i++)
             {

@@ -246,12 +246,7 @@ namespace KnightsOfJadora.Tests.GameFlow
 
             PlayedGame.Press(Keys.Escape);
             Assert.True(PlayedGame.RunUntil(StateMachine.Scenes.Pause));
-            Scene pause = Current;
-            for (int i = 0; i < 6 && !((Button)pause.FindObject("QuitButton")).isSelected; i++)
-            {
-                PlayedGame.Press(Keys.Up);
-            }
-            PlayedGame.Press(Keys.Enter);
+            AbilityTests.Choose(Current, "QuitButton");
             PlayedGame.Press(Keys.Enter);
             Assert.True(PlayedGame.RunUntil(StateMachine.Scenes.Map));
         }
@@ -485,21 +480,11 @@ namespace KnightsOfJadora.Tests.GameFlow
                 }
                 PlayedGame.Press(Keys.Escape);
                 Assert.True(PlayedGame.RunUntil(StateMachine.Scenes.Pause));
-                Scene pause = Current;
-                for (int i = 0; i < 6 && !((Button)pause.FindObject("ExitGameButton")).isSelected; i++)
-                {
-                    PlayedGame.Press(Keys.Up);
-                }
-                PlayedGame.Press(Keys.Enter);
+                AbilityTests.Choose(Current, "ExitGameButton");
                 PlayedGame.Press(Keys.Enter);
             }
             Assert.True(PlayedGame.RunUntil(StateMachine.Scenes.Menu));
-            Scene menu = Current;
-            for (int i = 0; i < 6 && !((Button)menu.FindObject("NewGameButton")).isSelected; i++)
-            {
-                PlayedGame.Press(Keys.Up);
-            }
-            PlayedGame.Press(Keys.Enter);
+            AbilityTests.Choose(Current, "NewGameButton");
             Assert.True(PlayedGame.RunUntil(StateMachine.Scenes.Intro));
             for (int i = 0; i < 4; i++)
             {
