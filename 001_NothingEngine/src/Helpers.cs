@@ -47,7 +47,7 @@ namespace NothingEngine
             switch (aspectRatioMajorDirection)
             {
                 case MajorDirection.Width:
-                    returnScale = Helpers.GetScale(sourceRect, new Rectangle(destinationRect.X, destinationRect.Y, destinationRect.Width, (int)((float)destinationRect.Width / aspectRatioD)));
+                    returnScale = Helpers.GetScale(sourceRect, new Rectangle(destinationRect.X, destinationRect.Y, destinationRect.Width, (int)(destinationRect.Width / aspectRatioD)));
                     break;
                 case MajorDirection.Height:
                     returnScale = Helpers.GetScale(sourceRect, new Rectangle(destinationRect.X, destinationRect.Y, (int)(aspectRatioD * destinationRect.Height), destinationRect.Height));
@@ -55,7 +55,7 @@ namespace NothingEngine
                 case MajorDirection.SourceRectSmallest:
                     if (sourceRect.Width < sourceRect.Height)
                     {
-                        returnScale = Helpers.GetScale(sourceRect, new Rectangle(destinationRect.X, destinationRect.Y, destinationRect.Width, (int)((float)destinationRect.Width / aspectRatioD)));
+                        returnScale = Helpers.GetScale(sourceRect, new Rectangle(destinationRect.X, destinationRect.Y, destinationRect.Width, (int)(destinationRect.Width / aspectRatioD)));
                     }
                     else
                     {
@@ -65,7 +65,7 @@ namespace NothingEngine
                 case MajorDirection.SourceRectLargest:
                     if (sourceRect.Width > sourceRect.Height)
                     {
-                        returnScale = Helpers.GetScale(sourceRect, new Rectangle(destinationRect.X, destinationRect.Y, destinationRect.Width, (int)((float)destinationRect.Width / aspectRatioD)));
+                        returnScale = Helpers.GetScale(sourceRect, new Rectangle(destinationRect.X, destinationRect.Y, destinationRect.Width, (int)(destinationRect.Width / aspectRatioD)));
                     }
                     else
                     {

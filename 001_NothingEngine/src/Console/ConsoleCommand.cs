@@ -59,11 +59,11 @@ namespace NothingEngine.Console
 
         public static object GetMember(object gameObject, string name)
         {
-            object res = (object)GetField(gameObject, name);
+            object res = GetField(gameObject, name);
 
             if (res == null)
             {
-                res = (object)GetProperty(gameObject, name);
+                res = GetProperty(gameObject, name);
             }
 
             return res;

@@ -360,7 +360,7 @@ namespace NothingEngine.Objects
             }
             set
             {
-				this.currentAnimation = (AnimationData)this.animationCollection[value];
+				this.currentAnimation = this.animationCollection[value];
 				this.currentFrame = 0;
 				this.framesInUpdate = 0;
 				this.sourcerectangle = this.currentAnimation.cells[this.currentFrame];

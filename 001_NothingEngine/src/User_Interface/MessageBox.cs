@@ -155,7 +155,7 @@ namespace NothingEngine.User_Interface
 
         private void bottomalignbuttons(int height, List<Button> currentrow, int numrows)
         {
-            int rowSize = (int)numrows * (height+padding);
+            int rowSize = numrows * (height+padding);
             int Adjust = this.Size.Y - rowSize;
             foreach (Button b in currentrow)
             {
