@@ -77,12 +77,11 @@ namespace NothingEngine
         }
         public static Vector2 GetScale(Rectangle sourceRect, Rectangle destinationRect)
         {
-            Vector2 returnRect = new Vector2()
+            return new Vector2()
             {
                 X = (float)destinationRect.Width / (float)sourceRect.Width,
                 Y = (float)destinationRect.Height / (float)sourceRect.Height
             };
-            return returnRect;
         }
 
         protected static char[] breakableCharacters = new char[] { ' ', '-', '\t', '\\', '/', '.' };

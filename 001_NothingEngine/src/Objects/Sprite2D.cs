@@ -637,8 +637,7 @@ namespace NothingEngine.Objects
 
         public Sprite2D Clone()
         {
-            Sprite2D newobj = (Sprite2D)this.MemberwiseClone();
-            return newobj;
+            return (Sprite2D)this.MemberwiseClone();
         }
 
         /// <summary>

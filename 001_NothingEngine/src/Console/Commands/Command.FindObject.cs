@@ -14,11 +14,6 @@ namespace NothingEngine.Console.Commands
         public override object Execute(string args)
         {
             string[] n = ParseArguments(args);
-            string a = "";
-            foreach(string g in n)
-            {
-                a += g + "\n";
-            }
             if (n.Count() > 0)
             {
                return this.FindObject(n[0]);
