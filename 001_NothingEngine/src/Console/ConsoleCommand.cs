@@ -196,18 +196,18 @@ namespace NothingEngine.Console
             argsList.Remove(name);
 
 
-            List<string> d = new List<string>();
-            foreach (string i in argsList)
+            List<string> parsed = new List<string>();
+            foreach (string argument in argsList)
             {
                 List<string> word = new List<string>();
                 foreach (string symbol in operatorString)
                 {
-                    if (i.Contains(symbol))
+                    if (argument.Contains(symbol))
                     {
-                        string[] splitstrings = i.Split(symbol.ToCharArray());
-                        foreach (string c in splitstrings)
+                        string[] splitstrings = argument.Split(symbol.ToCharArray());
+                        foreach (string part in splitstrings)
                         {
-                            word.Add(c.Trim());
+                            word.Add(part.Trim());
                             word.Add(symbol.ToString());
                         }
                         word.RemoveAt(word.Count - 1);
@@ -217,17 +217,17 @@ namespace NothingEngine.Console
 
                 if (word.Count == 0)
                 {
-                    d.Add(i.Trim());
+                    parsed.Add(argument.Trim());
                 }
                 else
                 {
-                    d.AddRange(word);
+                    parsed.AddRange(word);
                 }
 
-                d.RemoveAll((p) => string.IsNullOrEmpty(p));
+                parsed.RemoveAll((p) => string.IsNullOrEmpty(p));
             }
 
-            return d.ToArray();
+            return parsed.ToArray();
         }
 
         public static void SeperateHands(string[] args, string seperationOperator, out string[] leftHand, out string[] rightHand)

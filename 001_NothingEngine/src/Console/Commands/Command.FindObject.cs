@@ -13,10 +13,10 @@ namespace NothingEngine.Console.Commands
 
         public override object Execute(string args)
         {
-            string[] n = ParseArguments(args);
-            if (n.Count() > 0)
+            string[] arguments = ParseArguments(args);
+            if (arguments.Count() > 0)
             {
-               return this.FindObject(n[0]);
+               return this.FindObject(arguments[0]);
             }
             else
             {
