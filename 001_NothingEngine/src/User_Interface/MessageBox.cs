@@ -153,11 +153,11 @@ namespace NothingEngine.User_Interface
             }
         }
 
-        private void bottomalignbuttons(int height, List<Button> currentrow, int numrows)
+        private void bottomalignbuttons(int height, List<Button> allbuttons, int numrows)
         {
             int rowSize = numrows * (height+padding);
             int Adjust = this.Size.Y - rowSize;
-            foreach (Button b in currentrow)
+            foreach (Button b in allbuttons)
             {
                 b.Position = new Vector3(b.Position.X, b.Position.Y + Adjust, 0);
 
