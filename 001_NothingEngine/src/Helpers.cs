@@ -47,7 +47,7 @@ namespace NothingEngine
             switch (aspectRatioMajorDirection)
             {
                 case MajorDirection.Width:
-                    returnScale = Helpers.GetScale(sourceRect, new Rectangle(destinationRect.X, destinationRect.Y, destinationRect.Width, (int)((float)destinationRect.Width / aspectRatioD)));
+                    returnScale = Helpers.GetScale(sourceRect, new Rectangle(destinationRect.X, destinationRect.Y, destinationRect.Width, (int)(destinationRect.Width / aspectRatioD)));
                     break;
                 case MajorDirection.Height:
                     returnScale = Helpers.GetScale(sourceRect, new Rectangle(destinationRect.X, destinationRect.Y, (int)(aspectRatioD * destinationRect.Height), destinationRect.Height));
@@ -55,7 +55,7 @@ namespace NothingEngine
                 case MajorDirection.SourceRectSmallest:
                     if (sourceRect.Width < sourceRect.Height)
                     {
-                        returnScale = Helpers.GetScale(sourceRect, new Rectangle(destinationRect.X, destinationRect.Y, destinationRect.Width, (int)((float)destinationRect.Width / aspectRatioD)));
+                        returnScale = Helpers.GetScale(sourceRect, new Rectangle(destinationRect.X, destinationRect.Y, destinationRect.Width, (int)(destinationRect.Width / aspectRatioD)));
                     }
                     else
                     {
@@ -65,7 +65,7 @@ namespace NothingEngine
                 case MajorDirection.SourceRectLargest:
                     if (sourceRect.Width > sourceRect.Height)
                     {
-                        returnScale = Helpers.GetScale(sourceRect, new Rectangle(destinationRect.X, destinationRect.Y, destinationRect.Width, (int)((float)destinationRect.Width / aspectRatioD)));
+                        returnScale = Helpers.GetScale(sourceRect, new Rectangle(destinationRect.X, destinationRect.Y, destinationRect.Width, (int)(destinationRect.Width / aspectRatioD)));
                     }
                     else
                     {
@@ -77,12 +77,11 @@ namespace NothingEngine
         }
         public static Vector2 GetScale(Rectangle sourceRect, Rectangle destinationRect)
         {
-            Vector2 returnRect = new Vector2()
+            return new Vector2()
             {
                 X = (float)destinationRect.Width / (float)sourceRect.Width,
                 Y = (float)destinationRect.Height / (float)sourceRect.Height
             };
-            return returnRect;
         }
 
         protected static char[] breakableCharacters = new char[] { ' ', '-', '\t', '\\', '/', '.' };

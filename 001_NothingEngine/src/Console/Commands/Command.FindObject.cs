@@ -13,15 +13,10 @@ namespace NothingEngine.Console.Commands
 
         public override object Execute(string args)
         {
-            string[] n = ParseArguments(args);
-            string a = "";
-            foreach(string g in n)
+            string[] arguments = ParseArguments(args);
+            if (arguments.Count() > 0)
             {
-                a += g + "\n";
-            }
-            if (n.Count() > 0)
-            {
-               return this.FindObject(n[0]);
+               return this.FindObject(arguments[0]);
             }
             else
             {
