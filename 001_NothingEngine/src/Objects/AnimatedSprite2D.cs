@@ -540,7 +540,7 @@ namespace NothingEngine.Objects
 		}
 
 		double currentMilliseconds;
-		double millsSinceLanceUpdate;
+		double millsSinceLastUpdate;
 		double framesInUpdate;
 
 		/// <summary>
@@ -553,18 +553,18 @@ namespace NothingEngine.Objects
 		{
 			// Figure out the current and old time
 			this.currentMilliseconds = gametime.TotalGameTime.TotalMilliseconds;
-			this.millsSinceLanceUpdate = this.currentMilliseconds - this.oldMilliseconds;
+			this.millsSinceLastUpdate = this.currentMilliseconds - this.oldMilliseconds;
 
 			// Check to see if we've waited long enough since the last frame change
 			// to advance our animation frame
 
-			if (millsSinceLanceUpdate >= this.currentAnimation.millisecondsPerFrame)
+			if (millsSinceLastUpdate >= this.currentAnimation.millisecondsPerFrame)
 			{
 				// check to see if the animation is paused
 				if (!this.isPaused)
 				{       
 					// advance the frame
-					this.framesInUpdate += this.millsSinceLanceUpdate / this.currentAnimation.millisecondsPerFrame;
+					this.framesInUpdate += this.millsSinceLastUpdate / this.currentAnimation.millisecondsPerFrame;
 
 					if (!this.runAndHold)
 						this.currentFrame = (Int32)this.framesInUpdate;
