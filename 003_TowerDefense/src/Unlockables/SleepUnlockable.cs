@@ -115,9 +115,9 @@ namespace Tower_Defense.Unlockables
                 if (Component.GetService<SceneManager>().CurrentScene.ContainsObject(sleepIDS) == true)
                 {
                     disabledSourceRect = icon.SourceRectangle;
-                    disabledSourceRect.Height = (int) (icon.SourceRectangle.Height); 
+                    disabledSourceRect.Height = icon.SourceRectangle.Height; 
                     disabledDestinationRect = icon.DestinationRect;
-                    disabledDestinationRect.Height = (int)(icon.DestinationRect.Height);
+                    disabledDestinationRect.Height = icon.DestinationRect.Height;
                     executable = false;
                     
                     return;

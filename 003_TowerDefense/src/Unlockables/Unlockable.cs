@@ -60,12 +60,12 @@ namespace Tower_Defense.Unlockables
 
             if (disabledTexture == null)
             {
-                disabledTexture = new Texture2D(((Game)Component.Game).GraphicsDevice, 1, 1);
+                disabledTexture = new Texture2D(Component.Game.GraphicsDevice, 1, 1);
                 disabledTexture.SetData<Color>(new Color[] { Color.White });
             }
             if (spriteBatch == null)
             {
-                spriteBatch = new SpriteBatch(((Game)Component.Game).GraphicsDevice);
+                spriteBatch = new SpriteBatch(Component.Game.GraphicsDevice);
             }
         }
 

@@ -20,7 +20,7 @@ namespace Tower_Defense.Unlockables
         /// Ctor
         /// </summary>
         public WandOfTheUnblinkableEyeUnlockable() : base("WandOfTheUnblinkableEyeUnlockable", "Wand Of The Unblinkable Eye",
-            "Increases damage of the Novice", 1, ((Game)Component.Game).Content.Load<Texture2D>(assetLocation), TypeEquipment)
+            "Increases damage of the Novice", 1, Component.Game.Content.Load<Texture2D>(assetLocation), TypeEquipment)
         {
 
         }

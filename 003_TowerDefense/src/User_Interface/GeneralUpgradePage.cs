@@ -104,7 +104,7 @@ namespace Tower_Defense.User_Interface
             int centerX = Component.Game.GraphicsDevice.Viewport.Width / 2;
             int centerY = Component.Game.GraphicsDevice.Viewport.Height / 2;
 
-            pageTitleLabel = new Label(headerFont, "Upgrade Generals", new Vector3(centerX, (float)(Component.GetService<TitleSafeArea>().SafeArea.Y / 2), 0), ReferencePoint.AlignCenter, pageTitleColor);
+            pageTitleLabel = new Label(headerFont, "Upgrade Generals", new Vector3(centerX, Component.GetService<TitleSafeArea>().SafeArea.Y / 2, 0), ReferencePoint.AlignCenter, pageTitleColor);
 
             unlockableSelection = new SelectUnlockableDialog(new Vector3(centerX, centerY, 0), new EventHandler(UnlockableSelected), new EventHandler(UnlockabaleSelectionCancelled));
 

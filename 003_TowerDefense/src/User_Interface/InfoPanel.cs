@@ -69,7 +69,7 @@ namespace Tower_Defense.User_Interface
 		/// <summary>
 		/// Constructor
 		/// </summary>
-		public InfoPanel() : base("InfoPanel", ((Game)Component.Game).Content.Load<Texture2D>("Kingdom Map\\info panel"))
+		public InfoPanel() : base("InfoPanel", Component.Game.Content.Load<Texture2D>("Kingdom Map\\info panel"))
 		{
 			Size = new Point(375, 500);
 			Color = backgroundColor;

@@ -64,7 +64,7 @@ namespace Tower_Defense.User_Interface
             unitBorder = new Sprite2D(id + "UnitBorder", position + unitBorderOffset, Component.Game.Content.Load<Texture2D>(UnitBorderAsset));
             unitBorder.ReferencePoint = ReferencePoint.TopLeft;
 
-            unitIcon = (Sprite2D)unit.Icon.Clone();
+            unitIcon = unit.Icon.Clone();
             unitIcon.Position = unitBorder.Position + new Vector3(unitBorder.Size.X / 2, unitBorder.Size.Y/ 2, 0);
             unitIcon.Scale = Helpers.GetScaleMaintainAspect(unitIcon.Rect, new Rectangle(0, 0, unitIconSize.X, unitIconSize.Y), MajorDirection.Horizontal);
             unitIcon.ReferencePoint = ReferencePoint.Center;
