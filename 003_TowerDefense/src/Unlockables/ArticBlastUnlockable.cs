@@ -15,7 +15,7 @@ namespace Tower_Defense.Unlockables
     public class ArticBlastUnlockable : Unlockable
     {
         private Stopwatch runTimeTimer = new Stopwatch();
-        private long StopTime = 6000;
+        private long StopTime = NormalStopTime;
         private const long NormalStopTime = 6000;
         private const long WizardsGuildStopTime = 5000;
         private const string assetLocation = "Unlockables\\Artic Blast";

@@ -46,7 +46,7 @@ namespace Tower_Defense.Unlockables
 
         public override void Execute()
         {
-            int numWarriors = random.Next(5, 15);
+            int numWarriors = random.Next(minWarriors, maxWarriors);
             Warrior.usedPoints = new List<Point>();
 
             for (int index = 0; index < numWarriors; index++)

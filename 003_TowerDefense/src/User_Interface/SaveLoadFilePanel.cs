@@ -114,7 +114,7 @@ namespace Tower_Defense.User_Interface
             {
 
                 GoldLabel = new Label(labelFont, "Gold:", 
-                    Position + new Vector3(StartingX, VerticalPadding + 2*labelFont.LineSpacing, 0), ReferencePoint.TopRight, Color.Black);
+                    Position + new Vector3(StartingX, VerticalPadding + GoldLineNumber*labelFont.LineSpacing, 0), ReferencePoint.TopRight, Color.Black);
 
                 GoldText = new Label(textFont, fileInfo.CurrentGold.ToString(), GoldLabel.Position, ReferencePoint.TopLeft, Color.Black);
 
@@ -129,12 +129,12 @@ namespace Tower_Defense.User_Interface
                 LastBattleText = new Label(textFont, fileInfo.LastBattle, LastBattleLabel.Position, ReferencePoint.TopLeft, Color.Black);
 
                 LastTownLabel = new Label(labelFont, "Last Town:",
-                    Position + new Vector3(StartingX + ColumnWidth, VerticalPadding + 2*labelFont.LineSpacing, 0), ReferencePoint.TopRight, Color.Black);
+                    Position + new Vector3(StartingX + ColumnWidth, VerticalPadding + LastTownLineNumber*labelFont.LineSpacing, 0), ReferencePoint.TopRight, Color.Black);
 
                 LastTownText = new Label(textFont, fileInfo.LastTown, LastTownLabel.Position, ReferencePoint.TopLeft, Color.Black);
 
                 PlayTimeLabel = new Label(labelFont, "Time Played:",
-                    Position + new Vector3(StartingX + ColumnWidth, VerticalPadding + 3 * labelFont.LineSpacing, 0), ReferencePoint.TopRight, Color.Black);
+                    Position + new Vector3(StartingX + ColumnWidth, VerticalPadding + PlayTimeLineNumber * labelFont.LineSpacing, 0), ReferencePoint.TopRight, Color.Black);
 
                 PlayTimeText = new Label(textFont, 
                     (fileInfo.TotalTimePlayed.Ticks / TimeSpan.TicksPerHour).ToString("D2") + "hrs " + 

@@ -82,7 +82,7 @@ namespace Tower_Defense.User_Interface
         {
             get
             {
-                return 10;
+                return maxSkill;
             }
         }
         /// <summary>
@@ -104,7 +104,7 @@ namespace Tower_Defense.User_Interface
         private string CreateCostString()
         {
             string s;
-            if (skill.Value < 10)
+            if (skill.Value < maxSkill)
                 s = CalculateCost().ToString();
             else
                 s = ("--");
@@ -160,8 +160,8 @@ namespace Tower_Defense.User_Interface
                                 progressBarSpacing,
                                 progressBarBaseWidth,
                                 progressBarWidthPerStep,
-                                1,
-                                10,
+                                minSkill,
+                                maxSkill,
                                 skill.Value,
                                 progressBarBorderColor,
                                 progressBarCellColor,
