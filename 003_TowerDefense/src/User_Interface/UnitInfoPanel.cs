@@ -58,8 +58,8 @@ namespace Tower_Defense.User_Interface
 
             stateMachine = Component.GetService<StateMachine>();
 
-            SpriteFont name = Component.GetService<FontManager>()["KootneyBold22"];
-            nameLabel = new Label(name, unit.Name, position + nameOffset, ReferencePoint.TopCenter, nameColor);
+            SpriteFont font = Component.GetService<FontManager>()["KootneyBold22"];
+            nameLabel = new Label(font, unit.Name, position + nameOffset, ReferencePoint.TopCenter, nameColor);
 
             unitBorder = new Sprite2D(id + "UnitBorder", position + unitBorderOffset, Component.Game.Content.Load<Texture2D>(UnitBorderAsset));
             unitBorder.ReferencePoint = ReferencePoint.TopLeft;
@@ -69,23 +69,23 @@ namespace Tower_Defense.User_Interface
             unitIcon.Scale = Helpers.GetScaleMaintainAspect(unitIcon.Rect, new Rectangle(0, 0, unitIconSize.X, unitIconSize.Y), MajorDirection.Horizontal);
             unitIcon.ReferencePoint = ReferencePoint.Center;
 
-            Vector3 pos = unitBorder.Position + new Vector3(unitBorder.Size.X / 2, (unitBorder.Size.Y + padding), 0);
-            costNameLabel = new Label(name, "Cost (Gold)", pos, ReferencePoint.TopCenter, costNameColor);
+            Vector3 costNamePosition = unitBorder.Position + new Vector3(unitBorder.Size.X / 2, (unitBorder.Size.Y + padding), 0);
+            costNameLabel = new Label(font, "Cost (Gold)", costNamePosition, ReferencePoint.TopCenter, costNameColor);
 
-            Vector3 pos2 = pos + new Vector3(0, costNameLabel.Size.Y + padding, 0);
-            costValueLabel = new Label(name, unit.UpgradeCost.ToString(), pos2, ReferencePoint.TopCenter, costValueColor);
+            Vector3 costValuePosition = costNamePosition + new Vector3(0, costNameLabel.Size.Y + padding, 0);
+            costValueLabel = new Label(font, unit.UpgradeCost.ToString(), costValuePosition, ReferencePoint.TopCenter, costValueColor);
 
             
 
-            Vector3 pos3 = unitBorder.Position + new Vector3(unitBorder.Size.X+4, 0, 0) + infoPanelOffset;
+            Vector3 statPanelPosition = unitBorder.Position + new Vector3(unitBorder.Size.X+4, 0, 0) + infoPanelOffset;
             int level = 1;
             if (unit.Name == "Meteor")
                 level = 12;
-            damageInfoPanel = new StatInfoPanel("DamagePanel", pos3, "Damage", level, (int)unit.MaxDamage, unit.BaseDamage);
+            damageInfoPanel = new StatInfoPanel("DamagePanel", statPanelPosition, "Damage", level, (int)unit.MaxDamage, unit.BaseDamage);
             damageInfoPanel.buttonEvent = ButtonEvent;
             damageInfoPanel.keyEvent = KeyEvent;
 
-            lockedButton = new Button("LockedButton", pos3 + new Vector3(4, unitBorder.Size.Y/2, 0), lockedIconAsset, lockedIconAsset, lockedIconAsset, Buttons.A, Keys.Enter);
+            lockedButton = new Button("LockedButton", statPanelPosition + new Vector3(4, unitBorder.Size.Y/2, 0), lockedIconAsset, lockedIconAsset, lockedIconAsset, Buttons.A, Keys.Enter);
             lockedButton.ReferencePoint = ReferencePoint.CenterLeft;
             lockedButton.SetText(Component.GetService<FontManager>()["KootneyBold18"], "Unlock", Color.White, ReferencePoint.Center);
             lockedButton.SelectedImageColor = Color.Green;
@@ -93,21 +93,21 @@ namespace Tower_Defense.User_Interface
             lockedButton.keyEvent = KeyEvent;
             lockedButton.LeftMouseButton = Buttons.A;
             
-            pos3.Y += damageInfoPanel.SelectedImage.Size.Y;
+            statPanelPosition.Y += damageInfoPanel.SelectedImage.Size.Y;
 
-            attackSpeedInfoPanel = new StatInfoPanel("AttackSpeedPanel", pos3, "Attack Speed", 1, (int)unit.MaxAttackSpeed, (int)unit.BaseAttackSpeed);
+            attackSpeedInfoPanel = new StatInfoPanel("AttackSpeedPanel", statPanelPosition, "Attack Speed", 1, (int)unit.MaxAttackSpeed, (int)unit.BaseAttackSpeed);
             attackSpeedInfoPanel.buttonEvent = ButtonEvent;
             attackSpeedInfoPanel.keyEvent = KeyEvent;
 
-            pos3.Y += attackSpeedInfoPanel.SelectedImage.Size.Y;
+            statPanelPosition.Y += attackSpeedInfoPanel.SelectedImage.Size.Y;
 
-            attackRadiusInfoPanel = new StatInfoPanel("AttackRadiusPanel", pos3, "Attack Radius", 1, (int)unit.MaxAttackRadius, (int)unit.BaseAttackRadius);
+            attackRadiusInfoPanel = new StatInfoPanel("AttackRadiusPanel", statPanelPosition, "Attack Radius", 1, (int)unit.MaxAttackRadius, (int)unit.BaseAttackRadius);
             attackRadiusInfoPanel.buttonEvent = ButtonEvent;
             attackRadiusInfoPanel.keyEvent = KeyEvent;
 
-            pos3.Y += attackRadiusInfoPanel.SelectedImage.Size.Y;
+            statPanelPosition.Y += attackRadiusInfoPanel.SelectedImage.Size.Y;
 
-            damageTypesDisplay = new DamageTypesDisplay("DamageTypesDisplay", pos3, unit.BaseDamageType);
+            damageTypesDisplay = new DamageTypesDisplay("DamageTypesDisplay", statPanelPosition, unit.BaseDamageType);
             wasLocked = !unit.Unlocked;
 
             this.HandleUnlockEvent = HandleUnlockEvent;
