@@ -102,14 +102,14 @@ namespace Tower_Defense.Objects
 
             MapLocations = new List<MapLocation>();
 
-            NothingEngine.buttoneventdelegate events = new NothingEngine.buttoneventdelegate(this.MapLocationButtonClicked);
-            NothingEngine.keyeventdelegate keys = new NothingEngine.keyeventdelegate(this.MapLocationKeyClicked);
+            NothingEngine.buttoneventdelegate buttonEvent = new NothingEngine.buttoneventdelegate(this.MapLocationButtonClicked);
+            NothingEngine.keyeventdelegate keyEvent = new NothingEngine.keyeventdelegate(this.MapLocationKeyClicked);
 
-            MapLocation data;
+            MapLocation mapLocation;
 
             foreach (MapLocationData location in theData.mapLocations)
             {
-                data = new MapLocation(id + location.locationname,
+                mapLocation = new MapLocation(id + location.locationname,
                     location.leadername,
                     location.locationname,
                     location.battleconditions,
@@ -119,12 +119,12 @@ namespace Tower_Defense.Objects
                     location.LocationButton.activeImage,
                     location.LocationButton.selectedImage);
 
-                data.LocationButtonPosition = location.position;
-                data.KingdomMapPosition = kingdomMap.Position;
-                data.LocationClickedButtonEvent = events;
-                data.LocationClickedKeyEvent = keys;
+                mapLocation.LocationButtonPosition = location.position;
+                mapLocation.KingdomMapPosition = kingdomMap.Position;
+                mapLocation.LocationClickedButtonEvent = buttonEvent;
+                mapLocation.LocationClickedKeyEvent = keyEvent;
 
-                MapLocations.Add(data);
+                MapLocations.Add(mapLocation);
             }
             kingdomMap.ReferencePoint = ReferencePoint.TopLeft;
         }
