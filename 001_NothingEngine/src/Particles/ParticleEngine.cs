@@ -124,7 +124,7 @@ namespace NothingEngine.Particles
             Object returnObject = cInfo.Invoke(constructorParams);
 
             if (threadManager != null)
-                ((BaseEmitter)returnObject).thread = threadManager.AddThread(((BaseEmitter)returnObject).Update, 0, 4, false);
+                ((BaseEmitter)returnObject).thread = threadManager.AddThread(((BaseEmitter)returnObject).Update, 0, processorAffinity, false);
             emitters.Add((BaseEmitter)returnObject);
             return ((BaseEmitter)returnObject);
         }
@@ -146,7 +146,7 @@ namespace NothingEngine.Particles
         public void AddEmitter(BaseEmitter emitter)
         {
             if (threadManager != null)
-                emitter.thread = threadManager.AddThread(emitter.Update, 0, 4, false);
+                emitter.thread = threadManager.AddThread(emitter.Update, 0, processorAffinity, false);
             emitters.Add(emitter);
         }
 
