@@ -194,7 +194,7 @@ namespace NothingEngine.Particles
                 flameEffect.Parameters["Color"].SetValue(color.ToVector3());
                 flameEffect.Parameters["Life"].SetValue(currentLife);
                 pass.Apply();
-                graphics.DrawUserIndexedPrimitives<VertexPositionColorTexture>(PrimitiveType.TriangleStrip, verts, 0, 4,
+                graphics.DrawUserIndexedPrimitives<VertexPositionColorTexture>(PrimitiveType.TriangleStrip, verts, 0, NumPoints,
                     indicies, 0, 2);
             }
             public void Update(GameTime gameTime)

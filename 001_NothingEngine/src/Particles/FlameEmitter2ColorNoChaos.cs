@@ -345,7 +345,7 @@ namespace NothingEngine.Particles
                 flameEffect.Parameters["Color"].SetValue(color.ToVector3());
                 flameEffect.Parameters["Life"].SetValue(currentLife);
                 pass.Apply();
-                graphics.DrawUserIndexedPrimitives(PrimitiveType.TriangleStrip, verts, 0, 4, indicies, 0, 2);
+                graphics.DrawUserIndexedPrimitives(PrimitiveType.TriangleStrip, verts, 0, NumPoints, indicies, 0, 2);
             }
 
             public void Update(GameTime gameTime)
