@@ -293,7 +293,7 @@ namespace NothingEngine.Particles
 
                 Position = Vector3.Lerp(position, end, random.Next(0,100)/100f);
                 float distance = Vector3.Distance(position, basePosition);
-                currentLife = (1f - (float)(distance / life)) * brightness;
+                currentLife = (1f - distance / life) * brightness;
             }
 
             private void ShiftPosition(Vector3 shiftAmount)
@@ -384,7 +384,7 @@ namespace NothingEngine.Particles
             public void Update(GameTime gameTime)
             {
                 float distance = Vector3.Distance(position, basePosition);
-                currentLife = (1f - (float)(distance / life)) * brightness;
+                currentLife = (1f - distance / life) * brightness;
                 if (distance >= life)
                 {
                     Dead = true;

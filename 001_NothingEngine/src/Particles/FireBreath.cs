@@ -600,7 +600,7 @@ namespace NothingEngine.Particles
         /// </summary>
         public Color ColorParameter
         {
-            get { return new Color((Vector3)colorParameter.GetValueVector3()); }
+            get { return new Color(colorParameter.GetValueVector3()); }
             set { colorParameter.SetValue(value.ToVector3()); }
         }
 

@@ -121,12 +121,12 @@ namespace NothingEngine.Particles
             }
 
             ConstructorInfo cInfo = emitterDatabase[emitterName].GetConstructor(constructorTypes);
-            Object returnObject = cInfo.Invoke(constructorParams);
+            BaseEmitter returnObject = (BaseEmitter)cInfo.Invoke(constructorParams);
 
             if (threadManager != null)
-                ((BaseEmitter)returnObject).thread = threadManager.AddThread(((BaseEmitter)returnObject).Update, 0, processorAffinity, false);
-            emitters.Add((BaseEmitter)returnObject);
-            return ((BaseEmitter)returnObject);
+                returnObject.thread = threadManager.AddThread(returnObject.Update, 0, processorAffinity, false);
+            emitters.Add(returnObject);
+            return returnObject;
         }
 
         public BaseEmitter SpawnEmitter(string emitterName, double duration, object[] constructorParams)
