@@ -33,7 +33,7 @@ namespace NothingEngine.Particles
         private EffectParameter wvpParameter;
 
         private RenderTarget2D target;
-        private bool tempDead;
+        private bool allDead;
 
         //fire colour
         private Color fireColor1 = Color.Orange;
@@ -196,14 +196,14 @@ namespace NothingEngine.Particles
         {
             if (Dead == false)
             {
-                tempDead = true;
+                allDead = true;
                 for (int i = 0; i < numParticles; i++)
                 {
                     particles[i].Update(gameTime);
                     if (particles[i].Dead == false)
-                        tempDead = false;
+                        allDead = false;
                 }
-                Dead = tempDead;
+                Dead = allDead;
             }
             base.Update(gameTime);
         }

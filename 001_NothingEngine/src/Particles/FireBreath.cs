@@ -653,10 +653,10 @@ namespace NothingEngine.Particles
                 // the objects particle values
                 numParticles = numberOfParticles;
 
-                Path p = new Path("BreathPath", new Vector3[] { breathStartingPosition, position });
+                Path breathPath = new Path("BreathPath", new Vector3[] { breathStartingPosition, position });
                 Vector3 direction = Vector3.Up;
-                Matrix breathMatrix = Matrix.CreateScale(8) * Matrix.CreateRotationZ(p.GetAngle(1));
-                float sizeOfBreath = (p[0] - p[1]).Length();
+                Matrix breathMatrix = Matrix.CreateScale(8) * Matrix.CreateRotationZ(breathPath.GetAngle(1));
+                float sizeOfBreath = (breathPath[0] - breathPath[1]).Length();
                 direction = Vector3.Transform(Vector3.Right, breathMatrix);
 
                 // setup a new render target
@@ -679,16 +679,16 @@ namespace NothingEngine.Particles
                         c = fireColor2;
 
                     // create and add the particle
-                    RadiusParticle2D p1 = new RadiusParticle2D(position, c, 
+                    RadiusParticle2D radiusParticle = new RadiusParticle2D(position, c, 
                         RadiusParticleSize, RadiusBaseSpread, RadiusMinHeight, RadiusMaxHeight, 1f, RadiusNegativeAngle, RadiusPositiveAngle, RadiusDirection, flameEffect);
 
-                    particles.Add(p1);
+                    particles.Add(radiusParticle);
 
                     // create and add the breath particle
-                    BreathParticle2D p2 = new BreathParticle2D(breathStartingPosition, c,
+                    BreathParticle2D breathParticle = new BreathParticle2D(breathStartingPosition, c,
                         BreathParticleSize, BreathBaseSpread, (int)sizeOfBreath, (int)sizeOfBreath, 1f, BreathNegativeAngle, BreathPositiveAngle, direction, flameEffect);
 
-                    breathParticles.Add(p2);
+                    breathParticles.Add(breathParticle);
                 }
             }
             catch (Exception)

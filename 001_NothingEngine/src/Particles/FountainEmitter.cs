@@ -104,7 +104,7 @@ namespace NothingEngine.Particles
 
                 Vector3 bonnetElipsePosition = bonnetElipse.GetPoint(timeStamp);
 
-                Particle2D tmp = new Particle2D(
+                Particle2D particle = new Particle2D(
                     position,
                     elipsePosition,
                     bonnetElipsePosition,
@@ -115,7 +115,7 @@ namespace NothingEngine.Particles
                     minArcSpeed,
                     maxArcSpeed);
 
-                particles.Add(tmp);
+                particles.Add(particle);
             }
         }
 
