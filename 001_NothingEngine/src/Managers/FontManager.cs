@@ -22,12 +22,12 @@ namespace NothingEngine.Managers
             System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(System.IO.Path.Combine(AppContext.BaseDirectory, Component.Game.Content.RootDirectory, "Fonts"));
             if (dir.Exists)
             {
-                System.IO.FileInfo[] fonts = dir.GetFiles("*.xnb");
+                System.IO.FileInfo[] fontFiles = dir.GetFiles("*.xnb");
 
                 //a slightly crufty way to get the relative sprite font root:
-                for (int i = 0; i < fonts.Length; i++)
+                for (int i = 0; i < fontFiles.Length; i++)
                 {
-                    AddFont(fonts[i].FullName.Substring(fonts[i].FullName.IndexOf("Fonts")).Split('.')[0]);
+                    AddFont(fontFiles[i].FullName.Substring(fontFiles[i].FullName.IndexOf("Fonts")).Split('.')[0]);
                 }
             }
 
