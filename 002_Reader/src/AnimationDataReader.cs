@@ -22,15 +22,15 @@ namespace Tower_Defense_Content_Readers
 
             string name = input.ReadString();
 
-            Vector2? indivueDim = null;
+            Vector2? origin = null;
             ReferencePoint refPoint = ReferencePoint.Center;
 
             if (input.ReadBoolean())
-                indivueDim = new Vector2(input.ReadSingle(), input.ReadSingle());
+                origin = new Vector2(input.ReadSingle(), input.ReadSingle());
             else
                 refPoint = input.ReadObject<ReferencePoint>();
 
-            AnimationData result = new AnimationData(rect, speed, refPoint, indivueDim);
+            AnimationData result = new AnimationData(rect, speed, refPoint, origin);
 
             result.name = name;
 

@@ -14,14 +14,14 @@ namespace Tower_Defense_Content_Readers
 
             for (int i = 0; i < count; i++)
             {
-                BattleCollectionRecord temp = new BattleCollectionRecord();
-                temp.BattleID = input.ReadString();
+                BattleCollectionRecord record = new BattleCollectionRecord();
+                record.BattleID = input.ReadString();
 
-                temp.AssetID = input.ReadString();
+                record.AssetID = input.ReadString();
 
-                temp.BattleData = input.ReadExternalReference<BattleData>();
+                record.BattleData = input.ReadExternalReference<BattleData>();
 
-                existingInstance.Battles.Add(temp.BattleID, temp);
+                existingInstance.Battles.Add(record.BattleID, record);
             }
 
             return existingInstance;

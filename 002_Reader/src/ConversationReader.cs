@@ -16,14 +16,14 @@ namespace Tower_Defense_Content_Readers
 
             for (int i = 0; i < count; i++)
             {
-                ConversationCollectionRecord temp = new ConversationCollectionRecord();
-                temp.ConversationId = input.ReadString();
+                ConversationCollectionRecord record = new ConversationCollectionRecord();
+                record.ConversationId = input.ReadString();
 
-                temp.AssetId = input.ReadString();
+                record.AssetId = input.ReadString();
 
-                temp.Conversation = input.ReadExternalReference<TowerDefenseConversationNode>();
+                record.Conversation = input.ReadExternalReference<TowerDefenseConversationNode>();
 
-                existingInstance.collection.Add(temp.ConversationId, temp);
+                existingInstance.collection.Add(record.ConversationId, record);
 
             }
 

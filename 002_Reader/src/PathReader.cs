@@ -9,16 +9,16 @@ namespace Tower_Defense_Content_Readers
     {
         protected override Path Read(ContentReader input, Path existingInstance)
         {
-            int i = input.ReadInt32();
+            int count = input.ReadInt32();
 
-            Vector3[] pnts = new Vector3[i];
+            Vector3[] points = new Vector3[count];
 
-            for (int j = 0; j < i; j++)
+            for (int i = 0; i < count; i++)
             {
-                pnts[j] = new Vector3(input.ReadSingle(), input.ReadSingle(), input.ReadSingle());
+                points[i] = new Vector3(input.ReadSingle(), input.ReadSingle(), input.ReadSingle());
             }
 
-            return new Path("path", pnts);
+            return new Path("path", points);
         }
     }
 }

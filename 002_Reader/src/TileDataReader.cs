@@ -22,13 +22,13 @@ namespace Tower_Defense_Content_Readers
             existingInstance.EmitterName = input.ReadString();
 
             int numParams = input.ReadInt32();
-            List<object> temp = new List<object>();
+            List<object> parameters = new List<object>();
 
             for (int i = 0; i < numParams; i++)
             {
-                temp.Add(input.ReadObject<object>());
+                parameters.Add(input.ReadObject<object>());
             }
-            existingInstance.parameters = temp.ToArray();
+            existingInstance.parameters = parameters.ToArray();
 
             return existingInstance;
         }

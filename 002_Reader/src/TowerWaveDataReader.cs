@@ -17,8 +17,8 @@ namespace Tower_Defense_Content_Readers
             
             
 
-            int numTowers = input.ReadInt32();
-            for (int i = 0; i < numTowers; i++)
+            int numHordes = input.ReadInt32();
+            for (int i = 0; i < numHordes; i++)
             {
                 existingInstance.AddHorde(input.ReadObject<MonsterHorde>());
             }
