@@ -15,9 +15,7 @@ namespace Tower_Defense_Content_Readers
             MonsterEmitter emitter = input.ReadObject<MonsterEmitter>();
             int releaseInterval = input.ReadInt32();
 
-            MonsterHorde result = new MonsterHorde(id, quantity, duration, releaseInterval, emitter);
-
-            return result;
+            return new MonsterHorde(id, quantity, duration, releaseInterval, emitter);
         }
     }
 }
