@@ -119,14 +119,14 @@ namespace Tower_Defense.DataTypes
             copy.griddata = this.griddata;
             copy.currentpath = this.currentpath == null ? null : new NothingEngine.Pathing.Path(this.currentpath.objectID, this.currentpath.Points.ToArray());
 
-            TileData[] array = new TileData[this.tiledata.Count];
+            TileData[] tiles = new TileData[this.tiledata.Count];
        
-            this.tiledata.CopyTo(array);
-            copy.tiledata = new List<TileData>(array);
+            this.tiledata.CopyTo(tiles);
+            copy.tiledata = new List<TileData>(tiles);
 
-            ParticleTileData[] array2 = new ParticleTileData[this.particledata.Count];
-            this.particledata.CopyTo(array2);
-            copy.particledata = new List<ParticleTileData>(array2);
+            ParticleTileData[] particles = new ParticleTileData[this.particledata.Count];
+            this.particledata.CopyTo(particles);
+            copy.particledata = new List<ParticleTileData>(particles);
            
            
             foreach (MonsterWave wave in this.Monsters)

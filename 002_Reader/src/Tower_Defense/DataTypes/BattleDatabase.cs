@@ -87,10 +87,10 @@ namespace Tower_Defense.DataTypes
 
         public void CopyTo(KeyValuePair<string, string>[] array, int arrayIndex)
         {
-            var temp = BattleList.ToArray();
-            for (int i = 0; i < temp.Length; i++)
+            var list = BattleList.ToArray();
+            for (int i = 0; i < list.Length; i++)
             {
-                array[arrayIndex + i] = temp[i];
+                array[arrayIndex + i] = list[i];
             }
         }
 
