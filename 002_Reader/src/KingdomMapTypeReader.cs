@@ -10,13 +10,13 @@ namespace Tower_Defense_Content_Readers
     {
         protected override KingdomMapData Read(ContentReader input, KingdomMapData existingInstance)
         {
-            int MapCount = input.ReadInt32();
+            int locationCount = input.ReadInt32();
 
             KingdomMapData mapdata = new KingdomMapData();
             mapdata.ID = input.ReadString();
             mapdata.mapBackground = input.ReadObject<Texture2D>();
 
-            for(int i=0;i<MapCount;i++ )
+            for(int i=0;i<locationCount;i++ )
             {
                 Texture2D inactiveImage = input.ReadObject<Texture2D>();
                 Texture2D activeImage = input.ReadObject<Texture2D>();
