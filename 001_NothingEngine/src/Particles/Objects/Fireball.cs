@@ -12,7 +12,7 @@ namespace NothingEngine.Particles.Objects
 
         private FireballEmitter emitter;
 
-        private string soundcue, soundbank;
+        private string cuename, soundbankname;
 
         private int index;
         private float speed;
@@ -35,8 +35,8 @@ namespace NothingEngine.Particles.Objects
             this.speed = speed;
             this.explodedEvent = explodedEvent;
 
-            this.soundcue = soundcue;
-            this.soundbank = soundbank;
+            this.cuename = soundcue;
+            this.soundbankname = soundbank;
 
             this.useDistanceToImpact = useDistanceToImpact;
 
@@ -54,8 +54,8 @@ namespace NothingEngine.Particles.Objects
             emitter.Start(startingPosition, endingPosition);
             readyToDie = false;
 
-            if (!string.IsNullOrEmpty(soundcue) && !string.IsNullOrEmpty(soundbank))
-                Component.GetService<AudioManager>().PlaySound(soundbank, soundcue, emitter, ref soundCue);
+            if (!string.IsNullOrEmpty(cuename) && !string.IsNullOrEmpty(soundbankname))
+                Component.GetService<AudioManager>().PlaySound(soundbankname, cuename, emitter, ref soundCue);
         }
 
         private void AtTarget(object sender, System.EventArgs e)
