@@ -234,21 +234,21 @@ namespace NothingEngine.Managers
         /// <param name="source">Emmitting source in game.</param>
         public Cue PlaySound(String soundbankname, String cuename, IGameBase source = null)
         {
-            Cue tempcue = soundbank[soundbankname].GetCue(cuename);
+            Cue cue = soundbank[soundbankname].GetCue(cuename);
 
             if (listner != null && source != null)
             {
                 AudioEmitter emit = new AudioEmitter();
                 emit.Position = source.Position;
 
-                emitters.Add(new Audio3D(source, emit, tempcue));
+                emitters.Add(new Audio3D(source, emit, cue));
             }
             else
             {
-                tempcue.Play();
+                cue.Play();
             }
 
-            return tempcue;
+            return cue;
         }       
 
         /// <summary>
