@@ -33,7 +33,7 @@ namespace NothingEngine.Particles
         private EffectParameter wvpParameter;
 
         private RenderTarget2D target;
-        private bool tempDead;
+        private bool allDead;
 
         //fire colour
         private Color fireColor1 = Color.Orange;
@@ -196,14 +196,14 @@ namespace NothingEngine.Particles
         {
             if (Dead == false)
             {
-                tempDead = true;
+                allDead = true;
                 for (int i = 0; i < numParticles; i++)
                 {
                     particles[i].Update(gameTime);
                     if (particles[i].Dead == false)
-                        tempDead = false;
+                        allDead = false;
                 }
-                Dead = tempDead;
+                Dead = allDead;
             }
             base.Update(gameTime);
         }
@@ -293,7 +293,7 @@ namespace NothingEngine.Particles
 
                 Position = Vector3.Lerp(position, end, random.Next(0,100)/100f);
                 float distance = Vector3.Distance(position, basePosition);
-                currentLife = (1f - (float)(distance / life)) * brightness;
+                currentLife = (1f - distance / life) * brightness;
             }
 
             private void ShiftPosition(Vector3 shiftAmount)
@@ -378,13 +378,13 @@ namespace NothingEngine.Particles
                 flameEffect.Parameters["Life"].SetValue(currentLife);
 
                 pass.Apply();
-                graphics.DrawUserIndexedPrimitives(PrimitiveType.TriangleStrip, verts, 0, 4, indicies, 0, 2);
+                graphics.DrawUserIndexedPrimitives(PrimitiveType.TriangleStrip, verts, 0, NumPoints, indicies, 0, 2);
             }
 
             public void Update(GameTime gameTime)
             {
                 float distance = Vector3.Distance(position, basePosition);
-                currentLife = (1f - (float)(distance / life)) * brightness;
+                currentLife = (1f - distance / life) * brightness;
                 if (distance >= life)
                 {
                     Dead = true;

@@ -261,7 +261,7 @@ namespace NothingEngine.Particles
 
                 Position = Vector3.Lerp(position, end, random.Next(0,100)/100f);
                 float distance = Vector3.Distance(position, basePosition);
-                currentLife = (1f - (float)(distance / life)) * brightness;
+                currentLife = (1f - distance / life) * brightness;
             }
 
             private void ShiftPosition(Vector3 shiftAmount)
@@ -345,13 +345,13 @@ namespace NothingEngine.Particles
                 flameEffect.Parameters["Color"].SetValue(color.ToVector3());
                 flameEffect.Parameters["Life"].SetValue(currentLife);
                 pass.Apply();
-                graphics.DrawUserIndexedPrimitives(PrimitiveType.TriangleStrip, verts, 0, 4, indicies, 0, 2);
+                graphics.DrawUserIndexedPrimitives(PrimitiveType.TriangleStrip, verts, 0, NumPoints, indicies, 0, 2);
             }
 
             public void Update(GameTime gameTime)
             {
                 float distance = Vector3.Distance(position, basePosition);
-                currentLife = (1f - (float)(distance / life)) * brightness;
+                currentLife = (1f - distance / life) * brightness;
                 if (distance >= life)
                 {
                     Position = basePosition;
