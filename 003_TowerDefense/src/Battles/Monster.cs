@@ -141,7 +141,7 @@ namespace Tower_Defense.Battles
 		
 		public void ScaleHP(float scale)
 		{
-			maxHP = (int)((float)maxHP*scale);
+			maxHP = (int)(maxHP*scale);
 			currentHP = maxHP;
 			
 			if (hitpointBar != null)
@@ -153,7 +153,7 @@ namespace Tower_Defense.Battles
 
         public Vector3 GetPoint(double time)
         {
-            return path.GetLocation(this.position, ((float)speed / 57) * speedmodifier, time, currentWaypoint);
+            return path.GetLocation(this.position, (speed / 57) * speedmodifier, time, currentWaypoint);
         }
 
 
@@ -384,7 +384,7 @@ namespace Tower_Defense.Battles
 				{
 					currentWaypointTarget--;
 				}
-                Position = path.GetLocation(this.position, (((float)this.speed / 57) * speedmodifier), gameTime.ElapsedGameTime.TotalMilliseconds, currentWaypointTarget);
+                Position = path.GetLocation(this.position, ((this.speed / 57) * speedmodifier), gameTime.ElapsedGameTime.TotalMilliseconds, currentWaypointTarget);
 				this.animation.Position += positionOffset;
                 float angle = path.GetAngle(currentWaypoint);
                 if (angle < Math.PI / 2 && angle > -Math.PI / 2)

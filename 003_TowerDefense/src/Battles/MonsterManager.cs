@@ -370,7 +370,7 @@ namespace Tower_Defense.Battles
                 {
                     continue;
                 }
-                testsphere.Center = new Vector3((float)monster.CurrentGridTile.X,(float)monster.CurrentGridTile.Y, 0);
+                testsphere.Center = new Vector3(monster.CurrentGridTile.X,monster.CurrentGridTile.Y, 0);
                 newNumberOfNeighbors = 0;
                 neighbors = new List<Monster>();
                 foreach (Monster neighbor in activeMonsters)
