@@ -98,7 +98,7 @@ namespace Tower_Defense.Scenes
             sb.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
             
             base.Draw(gameTime);
-            sb.Draw(pages[currentPage], new Vector2(0, 0), new Color(255, 255, 255, (int)alphaValue));
+            sb.Draw(pages[currentPage], new Vector2(0, 0), new Color(255, 255, 255, alphaValue));
             
             
             sb.End();

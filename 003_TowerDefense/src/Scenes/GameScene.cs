@@ -413,10 +413,10 @@ namespace Tower_Defense.Scenes
             ParticleEngine engine = Component.GetService<ParticleEngine>();
             foreach (ParticleTileData p in currentBattle.BattleData.particledata)
             {
-                ((object[])p.parameters)[4] = 0.1f;
-                ((object[])p.parameters)[6] = 250;
-                ((object[])p.parameters)[7] = 10;
-                engine.SpawnEmitter(p.EmitterName,(object[])p.parameters);
+                p.parameters[4] = 0.1f;
+                p.parameters[6] = 250;
+                p.parameters[7] = 10;
+                engine.SpawnEmitter(p.EmitterName,p.parameters);
             }
             Tile wall = currentBattle.Tiles.SingleOrDefault(p => p.Data.texturefile == TamMWallFile);
             if (wall != null)
@@ -441,7 +441,7 @@ namespace Tower_Defense.Scenes
                 stateMachine.Player.MissionsCompleted.Add(currentBattle.BattleData.MissionId);
             }            
             stateMachine.Player.LastBattleName = currentBattle.BattleData.MissionName;
-            currentGoldReward = (int)(currentBattle.TotalGold * MathHelper.Clamp(1f - (monstersSurvived*(1f - stateMachine.Player.Richard.Skills["Diplomacy"].GetModifier())) / (float)currentBattle.LostBattleMark, 0.2f, 1f));
+            currentGoldReward = (int)(currentBattle.TotalGold * MathHelper.Clamp(1f - (monstersSurvived*(1f - stateMachine.Player.Richard.Skills["Diplomacy"].GetModifier())) / currentBattle.LostBattleMark, 0.2f, 1f));
             stateMachine.Player.Gold +=  currentGoldReward;
             stateMachine.Player.LocationReports[stateMachine.Player.LastTownName].UpdateGoldEarned(currentBattle.BattleData.MissionId, currentGoldReward);
             if (currentBattle.EarnedExp - stateMachine.Player.LocationReports[stateMachine.Player.LastTownName].MissionsCompleteStatus[currentBattle.BattleData.MissionId].ExpEarned > 0)
@@ -748,7 +748,7 @@ namespace Tower_Defense.Scenes
                         }
                         UpdateActiveUnits(gameTime);
                         RemoveUnits();                        
-                        rewardBar.Value = 1 - ((float)monstersSurvived / (float)currentBattle.LostBattleMark);
+                        rewardBar.Value = 1 - ((float)monstersSurvived / currentBattle.LostBattleMark);
                         rewardBar.Update(gameTime);
                         base.Update(gameTime);
                     }

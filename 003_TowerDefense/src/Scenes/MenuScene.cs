@@ -455,8 +455,8 @@ namespace Tower_Defense.Scenes
 
                 if (lastSelectedButton != selectedButton)
                 {
-                    buttons[(int)lastSelectedButton].isSelected = false;
-                    buttons[(int)selectedButton].isSelected = true;
+                    buttons[lastSelectedButton].isSelected = false;
+                    buttons[selectedButton].isSelected = true;
                     lastSelectedButton = selectedButton;
                 }
 

@@ -91,7 +91,7 @@ namespace Tower_Defense.Scenes
                                                               new Sprite2D("noSelected", NoSelectedAsset),
                                                               new Sprite2D("cancelSelected", CancelSelectedAsset)
                                                             };
-            messageBox = new MessageBox(((Game)NothingEngine.Component.Game).Content.Load<Texture2D>(messageBoxBackgroundAsset), buttondata,buttondatapressed, 
+            messageBox = new MessageBox(NothingEngine.Component.Game.Content.Load<Texture2D>(messageBoxBackgroundAsset), buttondata,buttondatapressed, 
                                        saveStatsMessageUnsavedPart + saveStatsMessageAreYouSurePart, SaveStatsButtonsPressed, Color.White, Color.Black, MessageBoxButtonPadding);
 			messageBox.SelectedButtonIndex = 2;
 			

@@ -1459,7 +1459,7 @@ namespace Tower_Defense.State_Machine
                 spriteBatch.Begin(
                     SpriteSortMode.Deferred,
                     BlendState.NonPremultiplied);
-                spriteBatch.Draw(this.blackTexture, new Vector2(0, 0), new Color(255, 255, 255, (int)alphaValue));
+                spriteBatch.Draw(this.blackTexture, new Vector2(0, 0), new Color(255, 255, 255, alphaValue));
 
                 spriteBatch.End();
             }
