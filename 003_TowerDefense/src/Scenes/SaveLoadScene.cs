@@ -206,7 +206,7 @@ namespace Tower_Defense.Scenes
 
             visiblePanels = new SaveLoadFilePanel[NumberOfPanels];
 
-            Vector3 position = new Vector3(10, textPosition.Y + textSize.Y + padding, 0.01f);
+            Vector3 position = new Vector3(LeftMargin, textPosition.Y + textSize.Y + padding, 0.01f);
 
             for (int i = 0; i < visiblePanels.Count(); i++)
             {
@@ -382,7 +382,7 @@ namespace Tower_Defense.Scenes
 
         private void DeleteButtonPressed(Object sender, int button)
         {
-            if (button == 0)
+            if (button == (int)MessageBoxButtons.Yes)
             {
                 DeleteFile(messageBoxButton);
             }
@@ -443,7 +443,7 @@ namespace Tower_Defense.Scenes
         }
         private void SelectFilePressed(Object sender, int button)
         {
-            if (button == 0)
+            if (button == (int)MessageBoxButtons.Yes)
             {
                 if (isSave)
                 {
