@@ -154,10 +154,10 @@ namespace Tower_Defense.Scenes
 				x = 0;
 			if (y < 0)
 				y = 0;
-			if (x >= 4)
-				x = 3;
-			if (y >= 5)
-				y = 4;
+			if (x >= StateMachine.MapDomainWidth)
+				x = StateMachine.MapDomainWidth - 1;
+			if (y >= StateMachine.MapDomainHeight)
+				y = StateMachine.MapDomainHeight - 1;
 			if (stateMachine.KingdomMapDomain[x][y] == "U")
 			{		// Right side of image city
 				location.X = x;
@@ -356,9 +356,9 @@ namespace Tower_Defense.Scenes
 		}
 		private Point FindCityCoords(string locationName)
 		{
-			for (int y = 0; y < 5; ++y)
+			for (int y = 0; y < StateMachine.MapDomainHeight; ++y)
 			{
-				for (int x = 0; x < 4; ++x)
+				for (int x = 0; x < StateMachine.MapDomainWidth; ++x)
 				{
 					if (stateMachine.KingdomMapDomain[x][y] == locationName)
 						return new Point(x, y);
@@ -532,11 +532,11 @@ namespace Tower_Defense.Scenes
 			}
 			#endregion
 			#region Find closest right city
-			if (newLocation == null && selectedCityCoords.X + 1 < 4)
+			if (newLocation == null && selectedCityCoords.X + 1 < StateMachine.MapDomainWidth)
 			{ // test to the right of the selected node if we don't have a match
 				Point closestCity = new Point(-1, -1);
 				float closestDistance = float.MaxValue;
-				for (int x = selectedCityCoords.X + 1; x < 4; ++x)
+				for (int x = selectedCityCoords.X + 1; x < StateMachine.MapDomainWidth; ++x)
 				{
 					for (int y = selectedCityCoords.Y - 4; y < selectedCityCoords.Y + 4; ++y)
 					{
@@ -667,11 +667,11 @@ namespace Tower_Defense.Scenes
 			}
 			#endregion
 			#region Find closest down city
-			if (newLocation == null && selectedCityCoords.Y + 1 < 5)
+			if (newLocation == null && selectedCityCoords.Y + 1 < StateMachine.MapDomainHeight)
 			{ // test below the selected node if we don't have a match
 				Point closestCity = new Point(-1, -1);
 				float closestDistance = float.MaxValue;
-				for (int y = selectedCityCoords.Y + 1; y < 5; ++y)
+				for (int y = selectedCityCoords.Y + 1; y < StateMachine.MapDomainHeight; ++y)
 				{
 					for (int x = selectedCityCoords.X - 3; x < selectedCityCoords.X + 3; ++x)
 					{
