@@ -181,15 +181,15 @@ namespace Tower_Defense.Scenes
 
             stateMachine = Component.GetService<StateMachine>();
 
-            int ss = (int)(720f * Component.Game.GraphicsDevice.Viewport.AspectRatio);
+            int width = (int)(720f * Component.Game.GraphicsDevice.Viewport.AspectRatio);
 
             saveLoadPanel = new Sprite2D("saveLoadPanel",
                                           new Vector3(Component.Game.GraphicsDevice.Viewport.Width / 2,
                                                       Component.Game.GraphicsDevice.Viewport.Height / 2, 1.0f),
                                           new Point(Component.Game.GraphicsDevice.Viewport.Width, Component.Game.GraphicsDevice.Viewport.Height),
-                                          new Rectangle(1280 - ss, 
+                                          new Rectangle(1280 - width, 
                                                         0, 
-                                                        ss, 
+                                                        width, 
                                                         720),
                                           0f, 
                                           SpriteEffects.None, 
@@ -334,7 +334,7 @@ namespace Tower_Defense.Scenes
             }
         }
 
-        private void NewGameKeyClick(Object sender, Keys button)
+        private void NewGameKeyClick(Object sender, Keys key)
         {
             NewSaveFile((SaveLoadFilePanel)sender);
         }
