@@ -51,8 +51,8 @@ namespace Tower_Defense.Scenes
         private const string NoButtonInactiveAsset = @"User Interface\Menu Buttons\No Inactive";
         private const string NoButtonActiveAsset = @"User Interface\Menu Buttons\No Selected";
 
-        private const string BestiaryInactiveAsset = @"User Interface\Menu Buttons\HelpAndOptions Inactive";
-        private const string BestiarySelectedAsset = @"User Interface\Menu Buttons\HelpAndOptions Selected";
+        private const string HelpAndOptionsInactiveAsset = @"User Interface\Menu Buttons\HelpAndOptions Inactive";
+        private const string HelpAndOptionsSelectedAsset = @"User Interface\Menu Buttons\HelpAndOptions Selected";
 
         private const string messageBoxBackgroundAsset = @"Backgrounds\SavePanelBackground";
         private const string messageBoxText = "All Unsaved Data Will Be Lost\nAre You Sure?";
@@ -137,7 +137,7 @@ namespace Tower_Defense.Scenes
             buttons[3].LeftMouseButton = Buttons.A;
             //Help and Options
             helpAndOptionsButtonPosition = buttons[3].Position + new Vector3(0, buttons[3].ImageSize.Y + buttonOffset.Y, 0);
-            buttons[4] = new Button("HelpAndOptions", helpAndOptionsButtonPosition, BestiaryInactiveAsset, BestiarySelectedAsset, BestiarySelectedAsset, Buttons.A, Keys.Enter);
+            buttons[4] = new Button("HelpAndOptions", helpAndOptionsButtonPosition, HelpAndOptionsInactiveAsset, HelpAndOptionsSelectedAsset, HelpAndOptionsSelectedAsset, Buttons.A, Keys.Enter);
             buttons[4].Scale = helpAndOptionsScale;
             buttons[4].buttonEvent += new buttoneventdelegate(ButtonPressed);
             buttons[4].keyEvent += new keyeventdelegate(KeyPressed);
