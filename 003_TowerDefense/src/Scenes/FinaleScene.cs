@@ -19,9 +19,9 @@ namespace Tower_Defense.Scenes
     public class FinaleScene : Scene
     {
         private InputHelper inputHelper;
-        private const string IntroPanel = "User Interface\\Outro Page";
+        private const string OutroPanel = "User Interface\\Outro Page";
         
-        private Sprite2D introPanel;
+        private Sprite2D outroPanel;
         private bool isStarting = true;
 
         public FinaleScene(String id)
@@ -39,14 +39,14 @@ namespace Tower_Defense.Scenes
             inputHelper = Component.GetService<InputHelper>();
 
             int PanelSize = (int)(720f * Game.GraphicsDevice.Viewport.AspectRatio);
-            introPanel = new Sprite2D("gameOverPanel",
+            outroPanel = new Sprite2D("gameOverPanel",
                 new Vector3(Game.GraphicsDevice.Viewport.Width / 2, Game.GraphicsDevice.Viewport.Height / 2, 0),
                 new Point(Game.GraphicsDevice.Viewport.Width, Game.GraphicsDevice.Viewport.Height),
                 new Rectangle(1280 - PanelSize, 0, PanelSize, 720),
-                0f, SpriteEffects.None, IntroPanel, ReferencePoint.MiddleCenter, Color.White
+                0f, SpriteEffects.None, OutroPanel, ReferencePoint.MiddleCenter, Color.White
                 );
 
-            ChildObjects.Add(introPanel);
+            ChildObjects.Add(outroPanel);
         }
 
         public override void Draw(GameTime gameTime)
