@@ -399,7 +399,7 @@ namespace Tower_Defense.Battles
 
                 if (this.animation != null)
                 {
-                    animation.UniformScale(minScale + scaleRange * ((1f - animation.Position.Z) * 1));
+                    animation.UniformScale(minScale + scaleRange * ((1f - animation.Position.Z) * scaleFactor));
                 }
 
                 if (Position == path[currentWaypoint])
