@@ -129,8 +129,8 @@ namespace Tower_Defense.Scenes
             if ((inputHelper.CheckGamePadButtonState(Buttons.A, ButtonState.Pressed) || inputHelper.CheckKeyboardState(Keys.Enter, KeyState.Down)))
             {
                 alphaValue = 255;
-                fadeIncrement = -5;
-                fadeDelay = 5;
+                fadeIncrement = -startingFadeIncrement;
+                fadeDelay = startingFadeDelayFadeIn;
                 SwitchPanels();
                 fadeIn = false;
                 fadeOut = true;
@@ -150,15 +150,15 @@ namespace Tower_Defense.Scenes
                     if (alphaValue >= 255)
                     {
                         alphaValue = 255;
-                        fadeIncrement = -5;
-                        fadeDelay = 5;
+                        fadeIncrement = -startingFadeIncrement;
+                        fadeDelay = startingFadeDelayFadeIn;
                         fadeOut = false;
                         fadeIn = true;
                     }
                     if (alphaValue <= 0)
                     {
                         alphaValue = 0;
-                        fadeIncrement = 5;
+                        fadeIncrement = startingFadeIncrement;
                         SwitchPanels();
                         fadeIn = false;
                         fadeOut = true;
