@@ -42,7 +42,7 @@ namespace Tower_Defense.Scenes
         const string dpadLegendAsset = @"User Interface\dpad legend";
         const string GameObjectsWaveBank = @"Content\GameObjects.xwb";
         const string GoldText = "Current Gold: ";
-        const string ExpText = "Ability Cost: ";
+        const string CostText = "Ability Cost: ";
 
         const string LoadButtonInactiveAsset = @"User Interface\Menu Buttons\Load Inactive";
         const string LoadButtonSelectedAsset = @"User Interface\Menu Buttons\Load Selected";
@@ -82,7 +82,7 @@ namespace Tower_Defense.Scenes
         List<Unit> activeUnits;
         List<Unit> unitstoremove;
         Vector2 GoldPosition;
-        Vector2 ExpLocation;
+        Vector2 CostLocation;
         int currentGoldReward;
         string rewardText = "Town Defenses";
         Unlockable selectedUnlockable;
@@ -94,7 +94,7 @@ namespace Tower_Defense.Scenes
         Vector2 rewardTextPosition;        
 
         Color goldColor = Color.Yellow;
-        Color expColor = Color.White;
+        Color costColor = Color.White;
         Color shadowColor = Color.Black;
         statechangedeventdelegate unitChangedEvent;
         statechangedeventdelegate unitAcceptedEvent;
@@ -119,9 +119,9 @@ namespace Tower_Defense.Scenes
         
 
         private Label goldStringLabel;
-        private Label expStringLabel;
+        private Label costStringLabel;
         private Label goldValueLabel;
-        private Label expValueLabel;
+        private Label costValueLabel;
         private Vector2 dpadScale = new Vector2(0.75f, 0.75f);
         bool wasControllerConnected = true;
         bool wasPlacingUnit;
@@ -217,18 +217,18 @@ namespace Tower_Defense.Scenes
             }
 
             GoldPosition = new Vector2(startPoint.X + padding, startPoint.Y);
-            ExpLocation = new Vector2(GoldPosition.X, GoldPosition.Y + arial.LineSpacing);
+            CostLocation = new Vector2(GoldPosition.X, GoldPosition.Y + arial.LineSpacing);
 
             goldStringLabel = new Label(arial, GoldText, new Vector3(GoldPosition, 0), ReferencePoint.TopLeft, goldColor);
             goldStringLabel.SetDropShadow(shadowSpacing, shadowColor);
             goldValueLabel = new Label(arial, stateMachine.Player.GoldString, goldStringLabel.Position + new Vector3(goldStringLabel.Size.X, 0, 0), ReferencePoint.TopLeft, goldColor);
             goldValueLabel.SetDropShadow(shadowSpacing, shadowColor);
 
-            expStringLabel = new Label(arial, ExpText, new Vector3(ExpLocation, 0), ReferencePoint.TopLeft, expColor);
-            expStringLabel.SetDropShadow(shadowSpacing, shadowColor);
+            costStringLabel = new Label(arial, CostText, new Vector3(CostLocation, 0), ReferencePoint.TopLeft, costColor);
+            costStringLabel.SetDropShadow(shadowSpacing, shadowColor);
 
-            expValueLabel = new Label(arial,cost, expStringLabel.Position + new Vector3(expStringLabel.Size.X, 0, 0), ReferencePoint.TopLeft, expColor);
-            expValueLabel.SetDropShadow(shadowSpacing, shadowColor);
+            costValueLabel = new Label(arial,cost, costStringLabel.Position + new Vector3(costStringLabel.Size.X, 0, 0), ReferencePoint.TopLeft, costColor);
+            costValueLabel.SetDropShadow(shadowSpacing, shadowColor);
                         
             
 
@@ -657,8 +657,8 @@ namespace Tower_Defense.Scenes
             }
             goldStringLabel.Draw(gameTime);
             goldValueLabel.Draw(gameTime);
-            expStringLabel.Draw(gameTime);
-            expValueLabel.Draw(gameTime);
+            costStringLabel.Draw(gameTime);
+            costValueLabel.Draw(gameTime);
             spriteBatch.DrawString(arial, rewardText, rewardTextPosition+shadowSpacing, Color.Black);
             spriteBatch.DrawString(arial, rewardText, rewardTextPosition, Color.Yellow);
 
@@ -1047,7 +1047,7 @@ namespace Tower_Defense.Scenes
 
             if (selectedUnlockable != null)
             {
-                expValueLabel.Text = selectedUnlockable.CostString;
+                costValueLabel.Text = selectedUnlockable.CostString;
             }
         }
 
