@@ -61,7 +61,7 @@ namespace Tower_Defense.Scenes
             inputHelper = Component.GetService<InputHelper>();
 
             Vector3 panelPosition = new Vector3(NothingEngine.Component.Game.GraphicsDevice.Viewport.Width / 2, NothingEngine.Component.Game.GraphicsDevice.Viewport.Height / 2, 0);
-            float widthRatio = NothingEngine.Component.Game.GraphicsDevice.Viewport.Width / NothingEngine.Component.Game.GraphicsDevice.Viewport.AspectRatio;
+            float viewportHeight = NothingEngine.Component.Game.GraphicsDevice.Viewport.Width / NothingEngine.Component.Game.GraphicsDevice.Viewport.AspectRatio;
 
             menuPanel = new Sprite2D("menuPanel",
                                             panelPosition,
