@@ -123,7 +123,7 @@ namespace Tower_Defense.Units
             this.BaseDamageType = new DamageType(new string[] { "range" }, 3);
             this.BaseSpeed = 3f;
             this.unlocked = false;
-            ((AnimationCollection)animation)[AttackAnimationName].millisecondsPerFrame = 20;
+            animation[AttackAnimationName].millisecondsPerFrame = 20;
             this.general = general;
         }
 
@@ -263,7 +263,7 @@ namespace Tower_Defense.Units
                     }
                     else
                     {
-                        Rotation = (float)path.GetAngle(1) + MathHelper.Pi;
+                        Rotation = path.GetAngle(1) + MathHelper.Pi;
                     }
                 }
                 catch (Exception)

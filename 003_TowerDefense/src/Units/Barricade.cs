@@ -119,7 +119,7 @@ namespace Tower_Defense.Units
         {
             if (unitPlaced && (hitpoints > 0))
             {
-                monsterManager.FindAllMonstersInRange((Unit)this, ref targets);
+                monsterManager.FindAllMonstersInRange(this, ref targets);
                 foreach (Monster monster in targets)
                 {
                     monster.ReduceSpeed(speedreduction);
@@ -185,7 +185,7 @@ namespace Tower_Defense.Units
         public override void UpdateAttackSphere()
         {
             attackRangeCells.Clear();
-            attackRangeCells.Add(currentGrid.positionedPoints[(int)gridLocation.X, (int)gridLocation.Y]);
+            attackRangeCells.Add(currentGrid.positionedPoints[gridLocation.X, gridLocation.Y]);
         }
 
         public override bool IsInAttackRange(Monster monster)
@@ -197,10 +197,10 @@ namespace Tower_Defense.Units
 
         protected override void SetSpriteEffect()
         {
-            Vector3 topLeft = currentGrid.positionedPoints[(int)gridLocation.X, (int)gridLocation.Y].BottomLeft;
-            Vector3 topRight = currentGrid.positionedPoints[(int)gridLocation.X, (int)gridLocation.Y].TopRight;
-            Vector3 bottomLeft = currentGrid.positionedPoints[(int)gridLocation.X, (int)gridLocation.Y].BottomRight;
-            Vector3 bottomRight = currentGrid.positionedPoints[(int)gridLocation.X, (int)gridLocation.Y].TopLeft;
+            Vector3 topLeft = currentGrid.positionedPoints[gridLocation.X, gridLocation.Y].BottomLeft;
+            Vector3 topRight = currentGrid.positionedPoints[gridLocation.X, gridLocation.Y].TopRight;
+            Vector3 bottomLeft = currentGrid.positionedPoints[gridLocation.X, gridLocation.Y].BottomRight;
+            Vector3 bottomRight = currentGrid.positionedPoints[gridLocation.X, gridLocation.Y].TopLeft;
             Vector3 left = Vector3.Lerp(topLeft, bottomRight, 0.5f);
             Vector3 right = Vector3.Lerp(bottomLeft, topRight, 0.5f);
             Vector3 top = Vector3.Lerp(bottomRight, topRight, 0.5f);

@@ -66,7 +66,7 @@ namespace Tower_Defense.Units
                 if (general.Slot1 != null && general.Slot1 == Component.GetService<StateMachine>().GetUnlockable("EberonsRobeUnlockable")
                     || general.Slot2 != null && general.Slot2 == Component.GetService<StateMachine>().GetUnlockable("EberonsRobeUnlockable"))
                 {
-                    return (int)System.Math.Ceiling( (float)base.Cost - (float)base.Cost * Unlockables.EberonsRobeUnlockable.costReduction);
+                    return (int)System.Math.Ceiling( base.Cost - base.Cost * Unlockables.EberonsRobeUnlockable.costReduction);
                 }
 
                 return base.Cost;

@@ -94,7 +94,7 @@ namespace Tower_Defense.Units
             set
             {
                 gridLocation = value;
-                currentGrid.GetPoint((int)gridLocation.X, (int)gridLocation.Y, ReferencePoint.MiddleCenter, ref position);
+                currentGrid.GetPoint(gridLocation.X, gridLocation.Y, ReferencePoint.MiddleCenter, ref position);
                 unitAnimation.Position = position;
                 SetSize();
             }

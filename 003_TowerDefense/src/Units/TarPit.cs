@@ -100,7 +100,7 @@ namespace Tower_Defense.Units
         public override void SetBasePosition(Point point, Vector3 startingLocation, bool startingPositionOffscreen)
         {
             gridLocation = point;
-            tarpitFront.ZOffset = (float)(gridLocation.X * .0001f);
+            tarpitFront.ZOffset = gridLocation.X * .0001f;
             tarpitMiddleFront.ZOffset = tarpitFront.ZOffset;
             tarpitMiddle.ZOffset = tarpitFront.ZOffset;
             tarpitMiddleRear.ZOffset = tarpitFront.ZOffset;

@@ -109,7 +109,7 @@ namespace Tower_Defense.Units
                 Component.GetService<AudioManager>().PlaySound(coinsSoundBank, coinsCueName, unitAnimation, ref coinCue);
 
                 Component.GetService<StateMachine>().Player.Gold += 
-                    (int)(NothingEngine.Component.GetService<NothingEngine.Scenes.SceneManager>().CurrentScene as Scenes.GameScene)
+                    (NothingEngine.Component.GetService<NothingEngine.Scenes.SceneManager>().CurrentScene as Scenes.GameScene)
                     .GoldPerMonster / (int)BaseAttackSpeed;
             }
             Component.GetService<AudioManager>().PlaySound(swordsSoundBank, swordCueName, unitAnimation, ref attackCue);

@@ -207,7 +207,7 @@ namespace Tower_Defense.Units
 
         protected virtual void CalculateCost()
         {
-            cost = (int)((float)speed + damage.damage / (baseAttackPeriod / attackSpeed / 1000) + attackRadius);
+            cost = (int)(speed + damage.damage / (baseAttackPeriod / attackSpeed / 1000) + attackRadius);
             if (damage.keywords != null)
             {
                 foreach (string keyword in damage.keywords)
@@ -360,7 +360,7 @@ namespace Tower_Defense.Units
         // speed in tiles per second
         public virtual float Speed
         {
-            get { return (float)speed; }
+            get { return speed; }
         }
 
         public virtual float BaseSpeed

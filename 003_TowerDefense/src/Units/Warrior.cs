@@ -78,7 +78,7 @@ namespace Tower_Defense.Units
         {
             gridLocation = point;
 
-            unitAnimation.ZOffset = (float)(gridLocation.X * 0.0001f);
+            unitAnimation.ZOffset = gridLocation.X * 0.0001f;
             this.currentGrid.GetPoint(gridLocation.X, gridLocation.Y, ReferencePoint.MiddleCenter, ref position);
             this.currentGrid.GetPoint(gridLocation.X, gridLocation.Y, ReferencePoint.MiddleCenter, ref basePosition);
             UpdateMovementSphere();
@@ -120,8 +120,8 @@ namespace Tower_Defense.Units
         public override void UpdateAttackSphere()
         {
             currentGrid.GetCell(this.unitAnimation.Position, ref animationCell);
-            attackSphere.Min = new Vector3((float)(this.animationCell.X - this.AttackRadius), (float)(animationCell.Y - this.AttackRadius), 0);
-            attackSphere.Max = new Vector3((float)(this.animationCell.X + this.AttackRadius), (float)(animationCell.Y + this.AttackRadius), 0);
+            attackSphere.Min = new Vector3(this.animationCell.X - this.AttackRadius, animationCell.Y - this.AttackRadius, 0);
+            attackSphere.Max = new Vector3(this.animationCell.X + this.AttackRadius, animationCell.Y + this.AttackRadius, 0);
         }
 
         public override bool IsInAttackRange(Monster monster)

@@ -35,12 +35,12 @@ namespace Tower_Defense.Generals.Skills
         /// </summary>
         public override float GetModifier()
         {
-            return (float)Math.Round((double)(this.value * Modifier),2);
+            return (float)Math.Round(this.value * Modifier,2);
         }
 
         public override float GetModifier(int value)
         {
-            return (float)Math.Round((double)(value * Modifier), 2);
+            return (float)Math.Round(value * Modifier, 2);
         }
         #endregion
     }
