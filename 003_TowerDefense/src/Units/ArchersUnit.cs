@@ -170,8 +170,7 @@ namespace Tower_Defense.Units
         public void Attarget(object sender, EventArgs e)
         {
             arrow = null;
-            AudioManager am = Component.GetService<AudioManager>();
-            am.PlaySound(arrowSoundBank, arrowImpactSoundCue, unitAnimation, ref impactCue);
+            Component.GetService<AudioManager>().PlaySound(arrowSoundBank, arrowImpactSoundCue, unitAnimation, ref impactCue);
         }
 
         public override void Draw(GameTime gameTime)

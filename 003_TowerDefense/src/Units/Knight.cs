@@ -152,9 +152,7 @@ namespace Tower_Defense.Units
 
         public override Unit Clone(bool cloneIcon, bool resetAnimation)
         {
-            Unit unit = base.Clone(cloneIcon, resetAnimation);
-
-            return unit;
+            return base.Clone(cloneIcon, resetAnimation);
         }
 
         public override Monster FindTarget()

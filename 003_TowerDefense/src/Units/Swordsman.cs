@@ -96,8 +96,7 @@ namespace Tower_Defense.Units
 
         public override Unit Clone(bool cloneIcon, bool resetAnimation)
         {
-            Unit newSwordsman = base.Clone(cloneIcon, resetAnimation);
-            return newSwordsman;
+            return base.Clone(cloneIcon, resetAnimation);
         }
 
         public override Monster FindTarget()

@@ -123,7 +123,6 @@ namespace Tower_Defense.Units
         public override Battles.Monster FindTarget()
         {
             // We want to find the first Monster that is in range.
-			MonsterManager monsterManager = Unit.monsterManager;
 			return monsterManager.FindFirstMonsterInRange(this);      
         }
 
