@@ -217,8 +217,8 @@ namespace Tower_Defense.Units
                      currentGrid.Intersects(bottomRight, topRight, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]) ||
                      currentGrid.Intersects(topLeft, bottomLeft, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]))
                 {
-                    float res = monsterManager.CurrentPath.GetAngle(i);
-                    float absAngle = Math.Abs(res);
+                    float angle = monsterManager.CurrentPath.GetAngle(i);
+                    float absAngle = Math.Abs(angle);
                     if (absAngle >= MathHelper.PiOver4 && absAngle <= ThreePiOverFour)
                     {
                         unitAnimation.CurrentAnimationName = "Front";
@@ -227,7 +227,7 @@ namespace Tower_Defense.Units
                     {
                         unitAnimation.CurrentAnimationName = "Side";
                     }
-                    if (res < MathHelper.PiOver2 && res > -MathHelper.PiOver2)
+                    if (angle < MathHelper.PiOver2 && angle > -MathHelper.PiOver2)
                     {
                         unitAnimation.SpriteEffects = SpriteEffects.None;
                         break;
@@ -257,9 +257,9 @@ namespace Tower_Defense.Units
 
         public override Unit Clone(bool cloneIcon, bool resetAnimation)
         {
-            Barricade u = (Barricade)base.Clone(cloneIcon, false);
-            u.targets = new List<Monster>();
-            return u;
+            Barricade clone = (Barricade)base.Clone(cloneIcon, false);
+            clone.targets = new List<Monster>();
+            return clone;
         }
     }
 }

@@ -223,13 +223,13 @@ namespace Tower_Defense.Units
 
         public override Unit Clone(bool cloneIcon, bool resetAnimation)
         {
-            Cannon rosealia = (Cannon)base.Clone(cloneIcon, resetAnimation);
+            Cannon clone = (Cannon)base.Clone(cloneIcon, resetAnimation);
 
-            rosealia.explosion = new CustomExplosion(Component.Game, "explosion", explosionTextureAsset, Vector3.Zero,
+            clone.explosion = new CustomExplosion(Component.Game, "explosion", explosionTextureAsset, Vector3.Zero,
                 true, 1.0f, "Addition", 10, 24, 50, 50, Vector3.Zero, Color.White,
                 Color.White, 0, MathHelper.TwoPi, new Vector3(0, -2, 0));
 
-            return rosealia;
+            return clone;
         }
 
         public void UpdateTestNewCode(GameTime gameTime)

@@ -239,14 +239,14 @@ namespace Tower_Defense.Units
 
         public override Unit Clone(bool cloneIcon, bool resetAnimation)
         {
-          TarPit p = (TarPit)base.Clone(cloneIcon, false);
-          p.tarpitFront = tarpitFront.Clone();
-          p.tarpitMiddleFront = tarpitMiddleFront.Clone();
-          p.tarpitMiddle = tarpitMiddle.Clone();
-          p.tarpitMiddleRear = tarpitMiddleRear.Clone();
-          p.tarpitRear = tarpitRear.Clone();
-          p.targets = new List<Monster>();
-          return p;
+          TarPit clone = (TarPit)base.Clone(cloneIcon, false);
+          clone.tarpitFront = tarpitFront.Clone();
+          clone.tarpitMiddleFront = tarpitMiddleFront.Clone();
+          clone.tarpitMiddle = tarpitMiddle.Clone();
+          clone.tarpitMiddleRear = tarpitMiddleRear.Clone();
+          clone.tarpitRear = tarpitRear.Clone();
+          clone.targets = new List<Monster>();
+          return clone;
         }
     }
 }
