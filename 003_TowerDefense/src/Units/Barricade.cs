@@ -197,25 +197,25 @@ namespace Tower_Defense.Units
 
         protected override void SetSpriteEffect()
         {
-            Vector3 topLeft = currentGrid.positionedPoints[gridLocation.X, gridLocation.Y].BottomLeft;
+            Vector3 bottomLeft = currentGrid.positionedPoints[gridLocation.X, gridLocation.Y].BottomLeft;
             Vector3 topRight = currentGrid.positionedPoints[gridLocation.X, gridLocation.Y].TopRight;
-            Vector3 bottomLeft = currentGrid.positionedPoints[gridLocation.X, gridLocation.Y].BottomRight;
-            Vector3 bottomRight = currentGrid.positionedPoints[gridLocation.X, gridLocation.Y].TopLeft;
-            Vector3 left = Vector3.Lerp(topLeft, bottomRight, 0.5f);
-            Vector3 right = Vector3.Lerp(bottomLeft, topRight, 0.5f);
-            Vector3 top = Vector3.Lerp(bottomRight, topRight, 0.5f);
-            Vector3 bottom = Vector3.Lerp(topLeft, bottomLeft, 0.5f);
+            Vector3 bottomRight = currentGrid.positionedPoints[gridLocation.X, gridLocation.Y].BottomRight;
+            Vector3 topLeft = currentGrid.positionedPoints[gridLocation.X, gridLocation.Y].TopLeft;
+            Vector3 left = Vector3.Lerp(bottomLeft, topLeft, 0.5f);
+            Vector3 right = Vector3.Lerp(bottomRight, topRight, 0.5f);
+            Vector3 top = Vector3.Lerp(topLeft, topRight, 0.5f);
+            Vector3 bottom = Vector3.Lerp(bottomLeft, bottomRight, 0.5f);
             for (int i = 1; i < monsterManager.CurrentPath.TotalWaypoints; i++)
             {
-                if (currentGrid.Intersects(topLeft, topRight, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]) ||
-                     currentGrid.Intersects(bottomLeft, bottomRight, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]) ||
+                if (currentGrid.Intersects(bottomLeft, topRight, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]) ||
+                     currentGrid.Intersects(bottomRight, topLeft, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]) ||
                      currentGrid.Intersects(left, right, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]) ||
                      currentGrid.Intersects(top, bottom, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]) ||
 
-                     currentGrid.Intersects(topLeft, bottomRight, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]) ||
-                     currentGrid.Intersects(bottomLeft, topRight, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]) ||
+                     currentGrid.Intersects(bottomLeft, topLeft, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]) ||
                      currentGrid.Intersects(bottomRight, topRight, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]) ||
-                     currentGrid.Intersects(topLeft, bottomLeft, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]))
+                     currentGrid.Intersects(topLeft, topRight, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]) ||
+                     currentGrid.Intersects(bottomLeft, bottomRight, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]))
                 {
                     float angle = monsterManager.CurrentPath.GetAngle(i);
                     float absAngle = Math.Abs(angle);
