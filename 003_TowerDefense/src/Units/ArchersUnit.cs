@@ -15,7 +15,7 @@ namespace Tower_Defense.Units
 {
     public class RosealiaUnit : Unit
     {
-        protected const float FangBowDamage = 2;
+        protected const float FangBowRangeBonus = 2;
         protected const float QuiverOfSpeedModifier = 1f;
         protected float radiusModifier = 0;
         protected float attackSpeedModifier = 0;
@@ -82,7 +82,7 @@ namespace Tower_Defense.Units
             {
                 if ((general.Slot1 != null && general.Slot1 == Component.GetService<State_Machine.StateMachine>().GetUnlockable("FangBowUnlockable")) || (general.Slot2 != null && general.Slot2 == Component.GetService<State_Machine.StateMachine>().GetUnlockable("FangBowUnlockable")))
                 {
-                    radiusModifier = FangBowDamage;
+                    radiusModifier = FangBowRangeBonus;
                 }
                 else
                 {

@@ -22,7 +22,7 @@ namespace Tower_Defense.Units
 
         private const float fireballSpeed = .5f;
 
-        private const float EberonsRobeDamage = 1;
+        private const float WandOfTheUnblinkableEyeDamage = 1;
 
         protected const int attackStartFrame = 0;
         protected const int attackEndFrame = 11;
@@ -74,7 +74,7 @@ namespace Tower_Defense.Units
             {
                 if ((general.Slot1 != null && general.Slot1 == Component.GetService<StateMachine>().GetUnlockable("WandOfTheUnblinkableEyeUnlockable")) ||
                     (general.Slot2 != null && general.Slot2 == Component.GetService<StateMachine>().GetUnlockable("WandOfTheUnblinkableEyeUnlockable")))
-                    damageModifier = EberonsRobeDamage;
+                    damageModifier = WandOfTheUnblinkableEyeDamage;
                 else
                     damageModifier = 0;
 
