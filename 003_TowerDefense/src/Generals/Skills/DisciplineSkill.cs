@@ -40,13 +40,13 @@ namespace Tower_Defense.Generals.Skills
         public override float GetModifier()
         {
             // the number of skill levels above one; subtracting one ensures that at skill level 1 there is no bonus
-            return (int)Math.Floor((value - 1) / Modifier);
+            return (int)Math.Floor((value - Reduction) / Modifier);
         }
 
         public override float GetModifier(int value)
         {
             // the number of skill levels above one; subtracting one ensures that at skill level 1 there is no bonus
-            return (int)Math.Floor((value - 1) / Modifier);
+            return (int)Math.Floor((value - Reduction) / Modifier);
         }
     }
 }

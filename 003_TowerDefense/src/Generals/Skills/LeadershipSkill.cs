@@ -26,12 +26,12 @@ namespace Tower_Defense.Generals.Skills
 
         public override float GetModifier()
         {
-            return (int)Math.Floor((value-1) / Modifier);
+            return (int)Math.Floor((value-Reduction) / Modifier);
         }
 
         public override float GetModifier(int value)
         {
-            return (int)Math.Floor((value-1) / Modifier);
+            return (int)Math.Floor((value-Reduction) / Modifier);
         }
 
     }
