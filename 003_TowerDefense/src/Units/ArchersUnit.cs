@@ -123,7 +123,7 @@ namespace Tower_Defense.Units
             this.BaseDamageType = new DamageType(new string[] { "range" }, 3);
             this.BaseSpeed = 3f;
             this.unlocked = false;
-            animation[AttackAnimationName].millisecondsPerFrame = 20;
+            animation[AttackAnimationName].millisecondsPerFrame = animationTime;
             this.general = general;
         }
 

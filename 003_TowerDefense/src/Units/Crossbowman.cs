@@ -50,7 +50,7 @@ namespace Tower_Defense.Units
             BaseSpeed = 3;
             unlocked = false;
             StandingAnimationName = "Attacking";
-            animation[this.AttackAnimationName].millisecondsPerFrame = 20;
+            animation[this.AttackAnimationName].millisecondsPerFrame = animationTime;
             this.general = general;
         }
 

@@ -50,7 +50,7 @@ namespace Tower_Defense.Units
             BaseDamageType = new NothingEngine.Objects.DamageType(new string[] { "pierce" }, 2);
             BaseSpeed = 3f;
             this.unlocked = false;
-            animation[AttackAnimationName].millisecondsPerFrame = 20;
+            animation[AttackAnimationName].millisecondsPerFrame = animationTime;
 
             
             

@@ -52,8 +52,8 @@ namespace Tower_Defense.Units
             this.BaseSpeed = 3;
 
             //Override speed so attack animations look better.
-            animation[StabAttackName].millisecondsPerFrame = 20;
-            animation[SlashAttackName].millisecondsPerFrame = 20;
+            animation[StabAttackName].millisecondsPerFrame = animationTime;
+            animation[SlashAttackName].millisecondsPerFrame = animationTime;
 
             //Determine origins for flipped and non-flipped attack animations.
             flippedSlash = new Vector2(65, 161);
@@ -82,7 +82,7 @@ namespace Tower_Defense.Units
                 //Base damage.
                 if (general.Slot1 != null && general.Slot1 == Component.GetService<StateMachine>().GetUnlockable("SwordOfMightUnlockable") ||
                     general.Slot2 != null && general.Slot2 == Component.GetService<StateMachine>().GetUnlockable("SwordOfMightUnlockable"))
-                    damageModifier = 2;
+                    damageModifier = SwordOfMightDamage;
                 else
                     damageModifier = 0;
 

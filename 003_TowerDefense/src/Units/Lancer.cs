@@ -46,7 +46,7 @@ namespace Tower_Defense.Units
             BaseDamageType = new DamageType(new string[] { "shock" }, 3);
             BaseSpeed = 3;
             unlocked = false;
-            animation[this.AttackAnimationName].millisecondsPerFrame = 20;
+            animation[this.AttackAnimationName].millisecondsPerFrame = animationTime;
 
             #region Origin Inits
             flippedAttackingOrigin = new Vector2(162, 159);

@@ -103,7 +103,7 @@ namespace Tower_Defense.Units
         {
             if (general.Slot1 != null && general.Slot1 == NothingEngine.Component.GetService<StateMachine>().GetUnlockable("WandOfTheUnblinkableEyeUnlockable") || general.Slot2 != null && general.Slot2 == NothingEngine.Component.GetService<StateMachine>().GetUnlockable("WandOfTheUnblinkableEyeUnlockable"))
             {
-                radiusModifier = 1;
+                radiusModifier = WandRangeBonus;
             }
             else
             {

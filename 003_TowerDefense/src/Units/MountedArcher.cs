@@ -51,7 +51,7 @@ namespace Tower_Defense.Units
             unlocked = true;
 
             StandingAnimationName = "Attacking";
-            animation[AttackAnimationName].millisecondsPerFrame = 20;
+            animation[AttackAnimationName].millisecondsPerFrame = animationTime;
 
             this.general = general;
         }

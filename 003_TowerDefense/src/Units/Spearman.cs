@@ -44,7 +44,7 @@ namespace Tower_Defense.Units
 
             unlocked = true;
 
-            animation[AttackAnimationName].millisecondsPerFrame = 20;
+            animation[AttackAnimationName].millisecondsPerFrame = animationTime;
             flippedAttackingOrigin = new Vector2(125, 119);
             if (animation[AttackAnimationName].origin.HasValue)
                 nonflippedAttackingOrigin = animation[AttackAnimationName].origin.Value;

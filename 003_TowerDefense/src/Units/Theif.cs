@@ -77,7 +77,7 @@ namespace Tower_Defense.Units
             UnitPlaced = true;
 
             //Make up for the extra cells
-            unitAnimation.AnimationCollection[AttackAnimationName].millisecondsPerFrame = 20;
+            unitAnimation.AnimationCollection[AttackAnimationName].millisecondsPerFrame = animationTime;
         }
 
         /// <summary>

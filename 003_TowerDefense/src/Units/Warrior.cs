@@ -69,7 +69,7 @@ namespace Tower_Defense.Units
             grid.GetPoint(position, ReferencePoint.MiddleCenter, out basePos);
             SetBasePosition(position, basePos, false);
             UnitPlaced = true;
-            unitAnimation.AnimationCollection[AttackAnimationName].millisecondsPerFrame = 20;
+            unitAnimation.AnimationCollection[AttackAnimationName].millisecondsPerFrame = animationTime;
         }
 
         #region placement
