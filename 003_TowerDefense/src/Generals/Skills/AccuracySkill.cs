@@ -10,11 +10,11 @@ namespace Tower_Defense.Generals.Skills
 
         public override string GetValueDescription()
         {
-            string modeString = description + "\nCurrent Level:\n";
-            modeString += "+" + (GetModifier() * 100) + "% Weakness Damage\n";
+            string valueDescription = description + "\nCurrent Level:\n";
+            valueDescription += "+" + (GetModifier() * 100) + "% Weakness Damage\n";
             if (value < MaxSkill)
-                modeString += "Next Level:\n+" + (GetModifier(value + 1) * 100) + "% Weakness Damage\n";
-            return modeString;
+                valueDescription += "Next Level:\n+" + (GetModifier(value + 1) * 100) + "% Weakness Damage\n";
+            return valueDescription;
         }
 
         //return a fraction

@@ -25,16 +25,16 @@ namespace Tower_Defense.Generals.Skills
         public override string GetValueDescription()
         {
             // Returns a string representation of how the skill modifies the target stat
-            string temp = this.description + "\nCurrent Level:\n";
-            temp += "+" + GetModifier().ToString() + " Attack(s)\n";
+            string valueDescription = this.description + "\nCurrent Level:\n";
+            valueDescription += "+" + GetModifier().ToString() + " Attack(s)\n";
 
             // If the skill is not maxed out, we include an extra 
             // line that displays what it will be after its next level
             if (this.value < this.MaxSkill)
             {
-                temp += "Next Level:\n+" + GetModifier(value + 1).ToString() + " Attack(s)\n";
+                valueDescription += "Next Level:\n+" + GetModifier(value + 1).ToString() + " Attack(s)\n";
             }
-            return temp;
+            return valueDescription;
         }
 
         public override float GetModifier()

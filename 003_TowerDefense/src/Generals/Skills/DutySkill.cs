@@ -31,16 +31,16 @@ namespace Tower_Defense.Generals.Skills
 
         public override string GetValueDescription()
         {
-            string value = description + "\nCurrent Level:\n";
+            string valueDescription = description + "\nCurrent Level:\n";
 
-            value += "+" + (GetModifier() * 100) + "% Weakness Damage\n";
+            valueDescription += "+" + (GetModifier() * 100) + "% Weakness Damage\n";
 
             if (this.value < MaxSkill)
             {
-                value += "Next Level:\n+" + (GetModifier(this.value + 1) * 100) + "% Weakness Damage\n";
+                valueDescription += "Next Level:\n+" + (GetModifier(this.value + 1) * 100) + "% Weakness Damage\n";
             }
 
-            return value;
+            return valueDescription;
         }
 
         public override float GetModifier()
