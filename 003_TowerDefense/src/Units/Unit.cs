@@ -264,10 +264,10 @@ namespace Tower_Defense.Units
                 currentGrid.GetCell(AnimationPosition, ref spot);
                 if (spot != gridLocation)
                 {
-                    Path p = currentGrid.GetAStarPath(spot, gridLocation);
-                    if (p != null)
+                    Path path = currentGrid.GetAStarPath(spot, gridLocation);
+                    if (path != null)
                     {
-                        StartWalking(p);
+                        StartWalking(path);
                     }
                     else
                     {
