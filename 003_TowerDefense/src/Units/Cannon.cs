@@ -138,8 +138,8 @@ namespace Tower_Defense.Units
 
         class Cannonball : Sprite2D
         {
-            private const string ArrowAsset = "Units\\cannonball";
-            private const float ArrowSpeed = 0.7f;
+            private const string CannonballAsset = "Units\\cannonball";
+            private const float CannonballSpeed = 0.7f;
 
             private Path path;
             private EventHandler arrowLandedEvent;
@@ -148,7 +148,7 @@ namespace Tower_Defense.Units
             private DamageType damage;
 
             public Cannonball(Vector3 startingPoint, Monster monster, EventHandler arrowLandedEvent, EventHandler cancelEvent, DamageType damage, Vector2 scale)
-                : base("Arrow", ArrowAsset)
+                : base("Arrow", CannonballAsset)
             {
                 //Create the arrows path
                 path = new Path("ArrowPath", new Vector3[] { startingPoint, monster.Position + new Vector3(0, -(monster.AnimationSize.Y / 2), 0) });
@@ -175,7 +175,7 @@ namespace Tower_Defense.Units
                     if (!monster.Dead)
                         path[1] = monster.Position + new Vector3(0, -(monster.AnimationSize.Y / 2), 0);
 
-                    Position = path.GetLocation(ArrowSpeed, gameTime.ElapsedGameTime.TotalMilliseconds, 1);
+                    Position = path.GetLocation(CannonballSpeed, gameTime.ElapsedGameTime.TotalMilliseconds, 1);
                     path[0] = Position;
 
                     if (Position == path[1])
