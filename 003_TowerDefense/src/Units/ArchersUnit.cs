@@ -15,7 +15,7 @@ namespace Tower_Defense.Units
 {
     public class RosealiaUnit : Unit
     {
-        protected const float FangBowDamage = 2;
+        protected const float FangBowRangeBonus = 2;
         protected const float QuiverOfSpeedModifier = 1f;
         protected float radiusModifier = 0;
         protected float attackSpeedModifier = 0;
@@ -82,7 +82,7 @@ namespace Tower_Defense.Units
             {
                 if ((general.Slot1 != null && general.Slot1 == Component.GetService<State_Machine.StateMachine>().GetUnlockable("FangBowUnlockable")) || (general.Slot2 != null && general.Slot2 == Component.GetService<State_Machine.StateMachine>().GetUnlockable("FangBowUnlockable")))
                 {
-                    radiusModifier = FangBowDamage;
+                    radiusModifier = FangBowRangeBonus;
                 }
                 else
                 {
@@ -123,7 +123,7 @@ namespace Tower_Defense.Units
             this.BaseDamageType = new DamageType(new string[] { "range" }, 3);
             this.BaseSpeed = 3f;
             this.unlocked = false;
-            ((AnimationCollection)animation)[AttackAnimationName].millisecondsPerFrame = 20;
+            animation[AttackAnimationName].millisecondsPerFrame = animationTime;
             this.general = general;
         }
 
@@ -170,8 +170,7 @@ namespace Tower_Defense.Units
         public void Attarget(object sender, EventArgs e)
         {
             arrow = null;
-            AudioManager am = Component.GetService<AudioManager>();
-            am.PlaySound(arrowSoundBank, arrowImpactSoundCue, unitAnimation, ref impactCue);
+            Component.GetService<AudioManager>().PlaySound(arrowSoundBank, arrowImpactSoundCue, unitAnimation, ref impactCue);
         }
 
         public override void Draw(GameTime gameTime)
@@ -263,7 +262,7 @@ namespace Tower_Defense.Units
                     }
                     else
                     {
-                        Rotation = (float)path.GetAngle(1) + MathHelper.Pi;
+                        Rotation = path.GetAngle(1) + MathHelper.Pi;
                     }
                 }
                 catch (Exception)

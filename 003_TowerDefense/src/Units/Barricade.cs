@@ -119,7 +119,7 @@ namespace Tower_Defense.Units
         {
             if (unitPlaced && (hitpoints > 0))
             {
-                monsterManager.FindAllMonstersInRange((Unit)this, ref targets);
+                monsterManager.FindAllMonstersInRange(this, ref targets);
                 foreach (Monster monster in targets)
                 {
                     monster.ReduceSpeed(speedreduction);
@@ -185,7 +185,7 @@ namespace Tower_Defense.Units
         public override void UpdateAttackSphere()
         {
             attackRangeCells.Clear();
-            attackRangeCells.Add(currentGrid.positionedPoints[(int)gridLocation.X, (int)gridLocation.Y]);
+            attackRangeCells.Add(currentGrid.positionedPoints[gridLocation.X, gridLocation.Y]);
         }
 
         public override bool IsInAttackRange(Monster monster)
@@ -197,28 +197,28 @@ namespace Tower_Defense.Units
 
         protected override void SetSpriteEffect()
         {
-            Vector3 topLeft = currentGrid.positionedPoints[(int)gridLocation.X, (int)gridLocation.Y].BottomLeft;
-            Vector3 topRight = currentGrid.positionedPoints[(int)gridLocation.X, (int)gridLocation.Y].TopRight;
-            Vector3 bottomLeft = currentGrid.positionedPoints[(int)gridLocation.X, (int)gridLocation.Y].BottomRight;
-            Vector3 bottomRight = currentGrid.positionedPoints[(int)gridLocation.X, (int)gridLocation.Y].TopLeft;
-            Vector3 left = Vector3.Lerp(topLeft, bottomRight, 0.5f);
-            Vector3 right = Vector3.Lerp(bottomLeft, topRight, 0.5f);
-            Vector3 top = Vector3.Lerp(bottomRight, topRight, 0.5f);
-            Vector3 bottom = Vector3.Lerp(topLeft, bottomLeft, 0.5f);
+            Vector3 bottomLeft = currentGrid.positionedPoints[gridLocation.X, gridLocation.Y].BottomLeft;
+            Vector3 topRight = currentGrid.positionedPoints[gridLocation.X, gridLocation.Y].TopRight;
+            Vector3 bottomRight = currentGrid.positionedPoints[gridLocation.X, gridLocation.Y].BottomRight;
+            Vector3 topLeft = currentGrid.positionedPoints[gridLocation.X, gridLocation.Y].TopLeft;
+            Vector3 left = Vector3.Lerp(bottomLeft, topLeft, 0.5f);
+            Vector3 right = Vector3.Lerp(bottomRight, topRight, 0.5f);
+            Vector3 top = Vector3.Lerp(topLeft, topRight, 0.5f);
+            Vector3 bottom = Vector3.Lerp(bottomLeft, bottomRight, 0.5f);
             for (int i = 1; i < monsterManager.CurrentPath.TotalWaypoints; i++)
             {
-                if (currentGrid.Intersects(topLeft, topRight, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]) ||
-                     currentGrid.Intersects(bottomLeft, bottomRight, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]) ||
+                if (currentGrid.Intersects(bottomLeft, topRight, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]) ||
+                     currentGrid.Intersects(bottomRight, topLeft, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]) ||
                      currentGrid.Intersects(left, right, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]) ||
                      currentGrid.Intersects(top, bottom, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]) ||
 
-                     currentGrid.Intersects(topLeft, bottomRight, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]) ||
-                     currentGrid.Intersects(bottomLeft, topRight, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]) ||
+                     currentGrid.Intersects(bottomLeft, topLeft, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]) ||
                      currentGrid.Intersects(bottomRight, topRight, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]) ||
-                     currentGrid.Intersects(topLeft, bottomLeft, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]))
+                     currentGrid.Intersects(topLeft, topRight, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]) ||
+                     currentGrid.Intersects(bottomLeft, bottomRight, monsterManager.CurrentPath.Points[i - 1], monsterManager.CurrentPath.Points[i]))
                 {
-                    float res = monsterManager.CurrentPath.GetAngle(i);
-                    float absAngle = Math.Abs(res);
+                    float angle = monsterManager.CurrentPath.GetAngle(i);
+                    float absAngle = Math.Abs(angle);
                     if (absAngle >= MathHelper.PiOver4 && absAngle <= ThreePiOverFour)
                     {
                         unitAnimation.CurrentAnimationName = "Front";
@@ -227,7 +227,7 @@ namespace Tower_Defense.Units
                     {
                         unitAnimation.CurrentAnimationName = "Side";
                     }
-                    if (res < MathHelper.PiOver2 && res > -MathHelper.PiOver2)
+                    if (angle < MathHelper.PiOver2 && angle > -MathHelper.PiOver2)
                     {
                         unitAnimation.SpriteEffects = SpriteEffects.None;
                         break;
@@ -257,9 +257,9 @@ namespace Tower_Defense.Units
 
         public override Unit Clone(bool cloneIcon, bool resetAnimation)
         {
-            Barricade u = (Barricade)base.Clone(cloneIcon, false);
-            u.targets = new List<Monster>();
-            return u;
+            Barricade clone = (Barricade)base.Clone(cloneIcon, false);
+            clone.targets = new List<Monster>();
+            return clone;
         }
     }
 }

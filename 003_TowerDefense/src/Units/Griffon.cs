@@ -50,7 +50,7 @@ namespace Tower_Defense.Units
             BaseDamageType = new NothingEngine.Objects.DamageType(new string[] { "pierce" }, 2);
             BaseSpeed = 3f;
             this.unlocked = false;
-            animation[AttackAnimationName].millisecondsPerFrame = 20;
+            animation[AttackAnimationName].millisecondsPerFrame = animationTime;
 
             
             
@@ -66,7 +66,7 @@ namespace Tower_Defense.Units
                 if (general.Slot1 != null && general.Slot1 == Component.GetService<StateMachine>().GetUnlockable("EberonsRobeUnlockable")
                     || general.Slot2 != null && general.Slot2 == Component.GetService<StateMachine>().GetUnlockable("EberonsRobeUnlockable"))
                 {
-                    return (int)System.Math.Ceiling( (float)base.Cost - (float)base.Cost * Unlockables.EberonsRobeUnlockable.costReduction);
+                    return (int)System.Math.Ceiling( base.Cost - base.Cost * Unlockables.EberonsRobeUnlockable.costReduction);
                 }
 
                 return base.Cost;

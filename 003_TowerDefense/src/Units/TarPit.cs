@@ -100,7 +100,7 @@ namespace Tower_Defense.Units
         public override void SetBasePosition(Point point, Vector3 startingLocation, bool startingPositionOffscreen)
         {
             gridLocation = point;
-            tarpitFront.ZOffset = (float)(gridLocation.X * .0001f);
+            tarpitFront.ZOffset = gridLocation.X * .0001f;
             tarpitMiddleFront.ZOffset = tarpitFront.ZOffset;
             tarpitMiddle.ZOffset = tarpitFront.ZOffset;
             tarpitMiddleRear.ZOffset = tarpitFront.ZOffset;
@@ -239,14 +239,14 @@ namespace Tower_Defense.Units
 
         public override Unit Clone(bool cloneIcon, bool resetAnimation)
         {
-          TarPit p = (TarPit)base.Clone(cloneIcon, false);
-          p.tarpitFront = tarpitFront.Clone();
-          p.tarpitMiddleFront = tarpitMiddleFront.Clone();
-          p.tarpitMiddle = tarpitMiddle.Clone();
-          p.tarpitMiddleRear = tarpitMiddleRear.Clone();
-          p.tarpitRear = tarpitRear.Clone();
-          p.targets = new List<Monster>();
-          return p;
+          TarPit clone = (TarPit)base.Clone(cloneIcon, false);
+          clone.tarpitFront = tarpitFront.Clone();
+          clone.tarpitMiddleFront = tarpitMiddleFront.Clone();
+          clone.tarpitMiddle = tarpitMiddle.Clone();
+          clone.tarpitMiddleRear = tarpitMiddleRear.Clone();
+          clone.tarpitRear = tarpitRear.Clone();
+          clone.targets = new List<Monster>();
+          return clone;
         }
     }
 }

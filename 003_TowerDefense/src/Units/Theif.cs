@@ -77,7 +77,7 @@ namespace Tower_Defense.Units
             UnitPlaced = true;
 
             //Make up for the extra cells
-            unitAnimation.AnimationCollection[AttackAnimationName].millisecondsPerFrame = 20;
+            unitAnimation.AnimationCollection[AttackAnimationName].millisecondsPerFrame = animationTime;
         }
 
         /// <summary>
@@ -109,7 +109,7 @@ namespace Tower_Defense.Units
                 Component.GetService<AudioManager>().PlaySound(coinsSoundBank, coinsCueName, unitAnimation, ref coinCue);
 
                 Component.GetService<StateMachine>().Player.Gold += 
-                    (int)(NothingEngine.Component.GetService<NothingEngine.Scenes.SceneManager>().CurrentScene as Scenes.GameScene)
+                    (NothingEngine.Component.GetService<NothingEngine.Scenes.SceneManager>().CurrentScene as Scenes.GameScene)
                     .GoldPerMonster / (int)BaseAttackSpeed;
             }
             Component.GetService<AudioManager>().PlaySound(swordsSoundBank, swordCueName, unitAnimation, ref attackCue);
@@ -123,7 +123,6 @@ namespace Tower_Defense.Units
         public override Battles.Monster FindTarget()
         {
             // We want to find the first Monster that is in range.
-			MonsterManager monsterManager = Unit.monsterManager;
 			return monsterManager.FindFirstMonsterInRange(this);      
         }
 

@@ -207,7 +207,7 @@ namespace Tower_Defense.Units
 
         protected virtual void CalculateCost()
         {
-            cost = (int)((float)speed + damage.damage / (baseAttackPeriod / attackSpeed / 1000) + attackRadius);
+            cost = (int)(speed + damage.damage / (baseAttackPeriod / attackSpeed / 1000) + attackRadius);
             if (damage.keywords != null)
             {
                 foreach (string keyword in damage.keywords)
@@ -264,10 +264,10 @@ namespace Tower_Defense.Units
                 currentGrid.GetCell(AnimationPosition, ref spot);
                 if (spot != gridLocation)
                 {
-                    Path p = currentGrid.GetAStarPath(spot, gridLocation);
-                    if (p != null)
+                    Path path = currentGrid.GetAStarPath(spot, gridLocation);
+                    if (path != null)
                     {
-                        StartWalking(p);
+                        StartWalking(path);
                     }
                     else
                     {
@@ -360,7 +360,7 @@ namespace Tower_Defense.Units
         // speed in tiles per second
         public virtual float Speed
         {
-            get { return (float)speed; }
+            get { return speed; }
         }
 
         public virtual float BaseSpeed
