@@ -146,8 +146,8 @@ namespace Tower_Defense.Battles
         {
             CalculateTotals(database);
 
-            int GoldPerWave = TotalExp / TotalMonsters;
-            totalGold = (int)((int)Math.Round((double)GoldPerWave * TotalMonsters, 3) / 1000 * 1000 * 0.75f);
+            int expPerMonster = TotalExp / TotalMonsters;
+            totalGold = (int)((int)Math.Round((double)expPerMonster * TotalMonsters, 3) / 1000 * 1000 * 0.75f);
             GoldPerMonster = totalGold / TotalMonsters;
 
             LostBattleMark = (int)(TotalMonsters * 0.2f);
