@@ -1,38 +1,36 @@
-using System.Collections.Generic;
-using System.Linq;
-
-
 using Microsoft.Xna.Framework.Content;
+using Tower_Defense.DataTypes;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 
-using NothingEngine.Objects;
-
-using Tower_Defense.DataTypes;
 
 namespace Tower_Defense_Content_Readers
 {
-    public class ParticleDataReader : ContentTypeReader<ParticleTileData>
+    /// <summary>
+    /// Reads in tile data.
+    /// </summary>
+    public class TileDataReader : ContentTypeReader<TileData>
     {
-        protected override ParticleTileData Read(ContentReader input, ParticleTileData existingInstance)
+        /// <summary>
+        /// Reads in the tile data.
+        /// </summary>
+        /// <param name="input"></param>
+        /// <param name="existingInstance"></param>
+        /// <returns></returns>
+        protected override TileData Read(ContentReader input, TileData existingInstance)
         {
             if (existingInstance == null)
-                existingInstance = new ParticleTileData();
-
-            existingInstance.EmitterName = input.ReadString();
-
-            int numParams = input.ReadInt32();
-            List<object> parameters = new List<object>();
-
-            for (int i = 0; i < numParams; i++)
             {
-                parameters.Add(input.ReadObject<object>());
+                existingInstance = new TileData();
             }
-            existingInstance.parameters = parameters.ToArray();
+
+            existingInstance.texturefile = input.ReadString();
+            existingInstance.position = new Vector3(input.ReadSingle(), input.ReadSingle(), input.ReadSingle());
+            existingInstance.texture = input.ReadExternalReference<Texture2D>();
+            
 
             return existingInstance;
         }
-
-        
     }
 }
